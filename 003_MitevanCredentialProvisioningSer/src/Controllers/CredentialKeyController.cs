@@ -1,0 +1,58 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc;
+using Mitevan.CredentialProvisioning.Core.Models;
+using Mitevan.CredentialProvisioning.Server.Contracts.Models;
+using Mitevan.CredentialProvisioning.Server.Shared;
+using Mitevan.CredentialProvisioning.Server.Shared.Services;
+
+namespace Mitevan.CredentialProvisioning.Server.Controllers
+{
+    [ApiController]
+    [ManagementApi]
+    [Route("api/[controller]/[action]")]
+    [Authorize(Roles =
+            nameof(BuiltInRoleNames.Administrator) + "," +
+            nameof(BuiltInRoleNames.SystemUser) + "," +
+            nameof(BuiltInRoleNames.TemplateManager),
+        AuthenticationSchemes = "Bearer,OpenIddict.Validation.AspNetCore")]
+    public class CredentialKeyController(
+        ILogger<CredentialKeyController> logger,
+        IAuthorizationService authorizationService,
+        UserManager<ApplicationUser> userManager,
+        ICredentialKeyService service,
+        IProductionRecordService recordService
+    ) : OwnedCrudApiController<ICredentialKeyService, CredentialKey>(logger, authorizationService, userManager, service, recordService)
+    {
+        [HttpGet(Name = "Get[controller]")]
+        public override async Task<ActionResult<CredentialKey>> Get(Guid objId)
+        {
+            var result = await base.Get(objId);
+
+            // The actual key value is never sent to the client.
+            if (result.Value != null)
+            {
+                result.Value.Value = null;
+            }
+
+            return result.Value;
+        }
+
+        [HttpGet(Name = "GetAllCredentialKeysFiltered")]
+        public virtual IEnumerable<CredentialKeyItem> GetAllFiltered(string[]? keyTypes)
+        {
+            // Scoped to keys owned by the calling user.
+            var keys = _service.GetAll(_userManager.GetUserId(HttpContext.User));
+            // A null keyTypes returns every owned key, but an empty array matches nothing and
+            // yields an empty list.
+            if (keyTypes != null)
+                keys = keys.Where(k => keyTypes.Contains(k.KeyType));
+            // Only Id and Name are projected, so the key value stays out of this listing too.
+            return keys.Select(k => new CredentialKeyItem
+            {
+                Id = k.Id,
+                Name = k.Name
+            });
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Mitevan.CredentialProvisioning.Server.Contracts.Models;
+
+namespace Mitevan.CredentialProvisioning.Server.Services;
+
+/// <summary>
+/// Tracks connected production agents keyed by agent id. userId scopes visibility unless
+/// canAccessAll is set; connectionId identifies the live connection owning an agent.
+/// </summary>
+public interface IProductionAgentRegistry
+{
+    IReadOnlyList<ProductionAgentInfo> GetAgents(string userId, bool canAccessAll);
+    bool Register(string connectionId, string userId, ProductionAgentRegistration registration);
+    bool UpdateState(string connectionId, ProductionAgentState state);
+    bool TryGet(string agentId, string userId, bool canAccessAll, out ProductionAgentInfo agent, out string connectionId);
+    bool TryGetUserId(string connectionId, out string userId);
+    bool Unregister(string connectionId);
+}

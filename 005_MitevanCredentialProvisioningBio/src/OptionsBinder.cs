@@ -1,0 +1,43 @@
+using System.CommandLine.Binding;
+using System.CommandLine;
+
+namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server;
+
+/// <summary>
+/// Maps parsed command-line options onto an Options instance; JWT and EnableSwagger are not bound
+/// from the command line.
+/// </summary>
+public class OptionsBinder : BinderBase<Options>
+{
+    private readonly Options _options;
+    private readonly Option<string> _repositoryOption;
+    private readonly Option<bool?> _mgtapiOption;
+    private readonly Option<string> _apikeyOption;
+    private readonly Option<string> _integritykeyOption;
+    private readonly Option<bool?> _systrayOption;
+
+    public OptionsBinder(Options options, Option<string> repositoryOption, Option<bool?> mgtapiOption, Option<string> apikeyOption, Option<string> integritykeyOption, Option<bool?> systrayOption)
+    {
+        _options = options;
+        _repositoryOption = repositoryOption;
+        _mgtapiOption = mgtapiOption;
+        _apikeyOption = apikeyOption;
+        _integritykeyOption = integritykeyOption;
+        _systrayOption = systrayOption;
+    }
+
+    protected override Options GetBoundValue(BindingContext bindingContext)
+    {
+        // Fills the injected instance when one was given, so values already set from configuration
+        // get overwritten by the command line.
+        var result = _options ?? new Options();
+        // An option not given on the command line yields its default, typically null, which
+        // replaces any earlier value.
+        result.TemplateRepository = bindingContext.ParseResult.GetValueForOption(_repositoryOption);
+        result.ManagementApi = bindingContext.ParseResult.GetValueForOption(_mgtapiOption);
+        result.APIKey = bindingContext.ParseResult.GetValueForOption(_apikeyOption);
+        result.DataIntegrityKey = bindingContext.ParseResult.GetValueForOption(_integritykeyOption);
+        result.Systray = bindingContext.ParseResult.GetValueForOption(_systrayOption);
+        return result;
+    }
+}

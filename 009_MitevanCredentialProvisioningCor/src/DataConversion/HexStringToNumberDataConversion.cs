@@ -1,0 +1,33 @@
+using System.Text.Json.Serialization;
+using Mitevan.CredentialProvisioning.Core.Properties;
+
+namespace Mitevan.CredentialProvisioning.Core.Models.DataConversion;
+
+/// <summary>
+///     Converts a hex string in number. Returns the number or zero if conversion was impossible.
+/// </summary>
+public class HexStringToNumberDataConversion : FieldDataConversion
+{
+    /// <summary>
+    ///     Identifier for the <see cref="HexStringToNumberDataConversion" /> conversion process.
+    /// </summary>
+    public const string DISCRIMINATOR = "hexStringToNumber";
+
+    /// <inheritdoc />
+    [JsonIgnore]
+    public override string Name => Resources.HexStringToNumberDataConversion;
+
+    /// <inheritdoc />
+    public override object? Convert(object? oldValue, object? newValue)
+    {
+        var output = 0L;
+        var val = newValue?.ToString();
+
+        // Null or empty input gives zero; any other non-hex text makes ToInt64 throw, which is not
+        // caught.
+        if (!string.IsNullOrEmpty(val))
+            output = System.Convert.ToInt64(val, 16);
+
+        return output;
+    }
+}

@@ -1,0 +1,17 @@
+namespace Mitevan.CredentialProvisioning.Core.Models;
+
+/// <summary>
+///     Represents an object that may be created, updated or deleted from <see cref="MitevanProvisioningWorker" />.
+/// </summary>
+public interface ICrudObject<T> : ICloneable
+{
+    /// <summary>
+    ///     Unique identifier of the object.
+    /// </summary>
+    public T Id { get; set; }
+
+    /// <summary>
+    ///     Last update of the current object.
+    /// </summary>
+    public DateTime LastUpdate { get; set; }
+}
