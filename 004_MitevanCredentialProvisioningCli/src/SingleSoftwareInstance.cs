@@ -309,23 +309,49 @@ namespace Mitevan.CredentialProvisioning.Client.Library
 
         private void ListenForArguments(object? state)
         {
-            try
-            {
-                if (Thread.CurrentThread.Name is not null)
-                    Thread.CurrentThread.Name = "ListenForArguments";
+            if (Thread.CurrentThread.Name is null)
+                Thread.CurrentThread.Name = "ListenForArguments";
 
-                var security = new PipeSecurity();
+            // Windows pipes grant read/write only to the current user's SID, so other accounts
+            // cannot connect; elsewhere the pipe is a socket file of the current user.
+            PipeSecurity? security = null;
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                security = new PipeSecurity();
 
                 using var currentIdentity = WindowsIdentity.GetCurrent();
                 var sid = currentIdentity.User!;
 
                 security.AddAccessRule(new PipeAccessRule(sid, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            }
 
-                // The server allows a single pipe instance and grants read/write only to the
-                // current user's SID, so other accounts cannot connect and concurrent senders wait
-                // or time out.
-                using var server = NamedPipeServerStreamAcl.Create(_identifier, PipeDirection.InOut, 1,
+            // The server allows a single pipe instance, so concurrent senders wait or time out. It
+            // stays open between connections, so a sender never meets a closing pipe.
+#if NETFRAMEWORK
+            using var server = new NamedPipeServerStream(_identifier, PipeDirection.InOut, 1,
+                PipeTransmissionMode.Byte, PipeOptions.None, 1024, 1024, security);
+#else
+            using var server = security is null
+                ? new NamedPipeServerStream(_identifier, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.None, 1024, 1024)
+                : NamedPipeServerStreamAcl.Create(_identifier, PipeDirection.InOut, 1,
                     PipeTransmissionMode.Byte, PipeOptions.None, 1024, 1024, security);
+#endif
+
+            // Each connection is followed by a fresh listen unless MaxCalls is set and reached.
+            // Connections that carry no arguments or fail never raise _calls.
+            do
+            {
+                ListenForArgumentsOnce(server);
+            }
+            while (MaxCalls == 0 || _calls < MaxCalls);
+
+            _waitEnd.Set();
+        }
+
+        private void ListenForArgumentsOnce(NamedPipeServerStream server)
+        {
+            try
+            {
                 var result = false;
 
                 var streamReader = new StreamReader(server);
@@ -377,16 +403,8 @@ namespace Mitevan.CredentialProvisioning.Client.Library
             }
             finally
             {
-                // Each connection is followed by a fresh listen unless MaxCalls is set and
-                // reached. Connections that carry no arguments or fail never raise _calls.
-                if (MaxCalls == 0 || _calls < MaxCalls)
-                {
-                    ListenForArguments(null);
-                }
-                else
-                {
-                    _waitEnd.Set();
-                }
+                if (server.IsConnected)
+                    server.Disconnect();
             }
         }
 
@@ -397,7 +415,9 @@ namespace Mitevan.CredentialProvisioning.Client.Library
                 // Any other state type is ignored.
                 if (state is string[] args)
                 {
-                    Thread.CurrentThread.Name = "CallOnArgumentsReceived";
+                    // A pool thread keeps its first name, and renaming it throws on .NET Framework.
+                    if (Thread.CurrentThread.Name is null)
+                        Thread.CurrentThread.Name = "CallOnArgumentsReceived";
                     // Handler exceptions are logged here, because nothing else observes this pool
                     // thread.
                     CallOnArgumentsReceived(args, out _);

@@ -13,5 +13,14 @@ public enum CompletionStrategy
     /// <summary>
     ///     Never update the provisioning status. It stays to processing.
     /// </summary>
-    Never
+    Never,
+
+    /// <summary>
+    ///     Complete the provisioning status once an action was performed on the credential.
+    /// </summary>
+    PassIfActionPerformed,
+
+    // The names below are the same strategies as the client names them.
+    PassIfAllProduced = Default,
+    DoNotComplete = Never
 }

@@ -24,5 +24,9 @@ public enum CredentialAllocationStrategy
     ///     Represents a <see cref="CredentialTemplate" /> which uses the credential information from an API call.
     /// </summary>
     [Display(Name = nameof(Resources.CredentialAllocationFromClient), ResourceType = typeof(Resources))]
-    FromClient
+    FromClient,
+
+    // The names below are the same strategies as the server and the client name them.
+    Client = FromClient,
+    ReuseCredentials = Manual
 }

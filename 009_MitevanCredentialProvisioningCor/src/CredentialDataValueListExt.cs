@@ -25,7 +25,7 @@ namespace Mitevan.CredentialProvisioning.Core.Models
         {
             // Returns null when the sequence is empty, since Max over a nullable selector yields
             // null rather than throwing.
-            return data.Max(d => d.LastUpdate);
+            return data.Max(d => (System.DateTime?)d.LastUpdate);
         }
     }
 }

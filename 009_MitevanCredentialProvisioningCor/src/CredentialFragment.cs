@@ -19,6 +19,7 @@ namespace Mitevan.CredentialProvisioning.Core.Models
         [ForeignKey("Credential")]
         [Required]
         public Guid CredentialId { get; set; }
+        [JsonIgnore]
         [Display(Name = "Credential", ResourceType = typeof(Properties.Resources))]
         public Credential? Credential { get; set; }
 
@@ -89,7 +90,7 @@ namespace Mitevan.CredentialProvisioning.Core.Models
             {
                 CredentialId = CredentialId,
                 FragmentTemplateLinkId = FragmentTemplateLinkId,
-                FragmentDescription = FragmentDescription,
+                FragmentDescription = (FragmentDescription)FragmentDescription.Clone(),
                 State = State,
                 LastUpdate = DateTime.UtcNow,
                 Priority = Priority,

@@ -18,5 +18,9 @@ public enum CredentialKeyScope
     /// <summary>
     ///     Represents a key that is private to the LCP service.
     /// </summary>
-    Internal
+    Internal,
+
+    // The names below are the same scopes as the server names them.
+    Global = Template,
+    Volatile = Credential
 }

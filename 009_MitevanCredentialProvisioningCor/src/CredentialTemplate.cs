@@ -13,6 +13,7 @@ public class CredentialTemplate : IOwnedCrudObject
     public CredentialTemplate()
     {
         FragmentTemplates = new HashSet<CredentialTemplateFragmentTemplate>();
+        DynamicFragmentTemplates = new HashSet<DynamicFragmentTemplate>();
         DataFields = new HashSet<CredentialDataField>();
         DataProviders = new HashSet<CredentialDataProvider>();
         Credentials = new HashSet<Credential>();

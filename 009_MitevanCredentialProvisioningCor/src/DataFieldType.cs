@@ -12,5 +12,18 @@ public enum DataFieldType
     SignedNumber,
     UnsignedNumber,
     Binary,
-    Boolean
+    Boolean,
+
+    /// <summary>
+    /// A reference to binary data stored elsewhere.
+    /// </summary>
+    BlobRef,
+
+    // The names below are the same types as the server and the client name them.
+    Text = String,
+    Number = SignedNumber,
+    Integer = SignedNumber,
+    Unsigned = UnsignedNumber,
+    Blob = Binary,
+    Printing = Boolean
 }

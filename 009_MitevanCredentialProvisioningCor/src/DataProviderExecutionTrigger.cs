@@ -49,5 +49,14 @@ public enum DataProviderExecutionTrigger
     /// <summary>
     ///     Indicates that the credential is queued.
     /// </summary>
-    CredentialQueued
+    CredentialQueued,
+
+    // The names below are the same triggers as the server fires them.
+    OnCreate = CredentialAllocated,
+    PostCredentialNotProduced = CredentialProductionFailed,
+    PostCredentialProduced = CredentialProductionSucceeded,
+    PostFragmentNotProduced = FragmentProductionFailed,
+    PostFragmentProduced = FragmentProductionSucceeded,
+    OnRecordChanged = DataFieldUpdated,
+    OnCredentialStatusChanged = CredentialQueued
 }

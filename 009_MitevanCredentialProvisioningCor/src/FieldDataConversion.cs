@@ -26,7 +26,8 @@ namespace Mitevan.CredentialProvisioning.Core.Models;
 [JsonDerivedType(typeof(HexStringToStringDataConversion), "hexstrtostr")]
 [JsonDerivedType(typeof(TruncateRightDataConversion), "truncateRight")]
 [JsonDerivedType(typeof(DecimalAdditionDataConversion), "decimalAddition")]
-public abstract class FieldDataConversion : ICrudObject<Guid>, ICloneable
+[JsonDerivedType(typeof(DateTimeFormatDataConversion), DateTimeFormatDataConversion.DISCRIMINATOR)]
+public abstract class FieldDataConversion : ICrudObject
 {
     [JsonIgnore]
     public abstract string Name { get; }

@@ -15,3 +15,10 @@ public interface ICrudObject<T> : ICloneable
     /// </summary>
     public DateTime LastUpdate { get; set; }
 }
+
+/// <summary>
+///     Represents a create, read, update and delete object identified by a <see cref="Guid" />.
+/// </summary>
+public interface ICrudObject : ICrudObject<Guid>
+{
+}

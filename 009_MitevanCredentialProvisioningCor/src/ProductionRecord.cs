@@ -8,7 +8,7 @@ namespace Mitevan.CredentialProvisioning.Core.Models;
 /// <summary>
 /// Audit entry describing an action taken on a target entity, identified by its type name and Id.
 /// </summary>
-public class ProductionRecord : ICrudObject<Guid>, ICloneable
+public class ProductionRecord : ICrudObject
 {
     /// <summary>
     /// Values intended for Client, naming where the action originated.

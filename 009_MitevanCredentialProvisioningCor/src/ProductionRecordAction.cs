@@ -23,5 +23,16 @@ public enum ProductionRecordAction
     /// <summary>
     ///     Trace a <see cref="Credential" /> production.
     /// </summary>
-    Produce
+    Produce,
+
+    /// <summary>
+    ///     Trace a <see cref="Credential" /> reprint.
+    /// </summary>
+    Reprint,
+
+    // The names below are the same actions as the server names them.
+    Created = Create,
+    Credential = Create,
+    Updated = Update,
+    StateChanged = Produce
 }

@@ -39,6 +39,11 @@ public abstract class ProductionSetNotification
         ];
     }
 
+    /// <summary>
+    /// Headers sent with the notification, by name.
+    /// </summary>
+    public Dictionary<string, string> Headers { get; set; } = new();
+
     [JsonIgnore]
     public Guid ProductionSetId { get; set; }
 

@@ -18,5 +18,16 @@ public enum ProductionTokenState
     /// <summary>
     ///     A <see cref="ProductionToken" /> is expired when its lifetime is reached.
     /// </summary>
-    Expired = 2
+    Expired = 2,
+
+    /// <summary>
+    ///     A <see cref="ProductionToken" /> is consumed when it was used up.
+    /// </summary>
+    Consumed = 3,
+
+    // The names below are the same states as the views name them.
+    Active = Valid,
+    New = Valid,
+    Pending = Valid,
+    Canceled = Revoked
 }

@@ -9,7 +9,7 @@ namespace Mitevan.CredentialProvisioning.Core.Models;
 /// <summary>
 /// Group of users that owns templates, keys, production sets and credentials.
 /// </summary>
-public class Team : ICrudObject<Guid>, ICloneable
+public class Team : ICrudObject
 {
     public Team()
     {

@@ -56,9 +56,9 @@ public class WorkerCredentialBase
             var data = Data as IDictionary<string, object>;
             foreach (var key in newData.Keys)
             {
-                // The != compares object references, so two boxed numbers or two separate strings
-                // with equal content count as a change.
-                if (!data.ContainsKey(key) || data[key] != newData[key])
+                // Values are compared by content, so two boxed numbers or two separate strings
+                // with equal content do not count as a change.
+                if (!data.ContainsKey(key) || !Equals(data[key], newData[key]))
                 {
                     count++;
                 }

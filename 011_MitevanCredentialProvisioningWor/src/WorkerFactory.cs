@@ -75,7 +75,7 @@ public abstract class WorkerFactory
         settings.HttpMessageHandlerFactory = () => CreateHttpMessageHandler(address, sslConfig, proxyConfig);
         if (!string.IsNullOrEmpty(authToken))
         {
-            settings.AuthorizationHeaderValueGetter = (request, cancel) => Task.FromResult(authToken ?? string.Empty);
+            settings.AuthorizationHeaderValueGetter = (request, cancel) => new ValueTask<string>(authToken ?? string.Empty);
         }
 
         var addr = address;

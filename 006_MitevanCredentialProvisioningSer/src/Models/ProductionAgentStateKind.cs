@@ -7,5 +7,8 @@ public enum ProductionAgentStateKind
     /// </summary>
     Idle,
     Running,
-    Paused
+    Paused,
+
+    // An agent connected and waiting for production.
+    Ready = Idle
 }

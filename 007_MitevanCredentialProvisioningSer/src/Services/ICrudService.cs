@@ -17,3 +17,10 @@ public interface ICrudService<T1, T2> where T1 : ICrudObject<T2>
 
     Task Delete(T2 objId);
 }
+
+/// <summary>
+/// Create, read, update and delete of objects identified by a <see cref="System.Guid" />.
+/// </summary>
+public interface ICrudService<T> : ICrudService<T, Guid> where T : ICrudObject
+{
+}

@@ -11,7 +11,10 @@ public enum RestApiAuthenticationType
     None,
     Basic,
     Bearer,
-    ApiKey
+    ApiKey,
+
+    // Sends the token as a bearer token.
+    OAuth = Bearer
 }
 
 /// <summary>
@@ -20,5 +23,10 @@ public enum RestApiAuthenticationType
 public enum RestApiApiKeyLocation
 {
     Header,
-    Query
+    Query,
+    None,
+
+    // The names below are the same locations as the server names them.
+    HttpHeader = Header,
+    QueryString = Query
 }

@@ -90,9 +90,10 @@ public static class AN10922KeyDiversification
         if ((k1[0] & 0x80) == 0x80)
             k2[15] ^= 0x87;
 
-        // xor
+        // xor, on a copy so that the caller's buffer stays as it was
         if (data.Length != 0 && data.Length % padsize == 0)
         {
+            data = (byte[])data.Clone();
             for (var i = 0; i < k1.Length; i++)
                 data[^(k1.Length - i)] ^= k1[i];
         }

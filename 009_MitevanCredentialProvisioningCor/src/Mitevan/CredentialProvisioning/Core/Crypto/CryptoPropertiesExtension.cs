@@ -68,8 +68,9 @@ public static class CryptoPropertiesExtension
 
                 case CryptoOperation.Sign:
                     // The CMAC helper always uses AES, so signing with a 3DES key type fails when
-                    // the key is applied.
-                    var mac = AN10922KeyDiversification.AESCMAC(algo.Key, data, 16, algo.IV); // 16 is the actual block size for aes.
+                    // the key is applied. Without a given IV the subkeys come from a zero IV, not
+                    // from the random IV the algorithm was created with.
+                    var mac = AN10922KeyDiversification.AESCMAC(algo.Key, data, 16, iv != null ? algo.IV : null); // 16 is the actual block size for aes.
                     if (mac.Length < 8)
                         return mac;
 
@@ -140,6 +141,10 @@ public static class CryptoPropertiesExtension
     private static RSA? GetAsymmetricAlgorithm(CredentialKey key)
     {
         RSA? algo = null;
+#if NETFRAMEWORK
+        if (key.KeyType is "rsa-public" or "rsa-private")
+            throw new PlatformNotSupportedException("RSA keys need .NET 5 or later.");
+#else
 
         if (key.KeyType == "rsa-public")
         {
@@ -152,6 +157,7 @@ public static class CryptoPropertiesExtension
             algo = RSA.Create();
             algo.ImportFromPem(ConvertFromDERToPEM(key.Value!, true));
         }
+#endif
 
         return algo;
     }
@@ -162,7 +168,7 @@ public static class CryptoPropertiesExtension
     /// <param name="derKey">DER format encoded key, PKCS #8.</param>
     /// <param name="isPrivate">Indicates if the key is a private key.</param>
     /// <returns>Key in PEM format.</returns>
-    public static string ConvertFromDERToPEM(string derKey, bool isPrivate = false)
+    public static string ConvertFromDERToPEM(this string derKey, bool isPrivate = false)
     {
         // The PEM labels are the PKCS#1 RSA labels, so the DER content must match that format for
         // import to work.
