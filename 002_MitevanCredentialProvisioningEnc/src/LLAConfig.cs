@@ -12,6 +12,16 @@ namespace Mitevan.CredentialProvisioning.Encoding.Client
     public class LLAConfig : ObservableObject
     {
         /// <summary>
+        /// A reader that is not enabled is not initialized.
+        /// </summary>
+        private bool _enabled;
+        public bool Enabled
+        {
+            get { return _enabled; }
+            set { SetProperty(ref _enabled, value); }
+        }
+
+        /// <summary>
         /// Provider name passed to LibLogicalAccess to look up the reader provider.
         /// </summary>
         private string _readerProvider = "PCSC";

@@ -99,14 +99,15 @@ namespace Mitevan.CredentialProvisioning.Encoding.Client
             // Clears everything first, so a throw below leaves no readers initialized.
             UnInitReaders();
 
-            if (rfidReader == null)
+            // An RFID reader is required; the SAM reader is skipped when it is missing or disabled.
+            if (rfidReader == null || !rfidReader.Enabled)
             {
                 throw new Exception("The related RFID reader is not configured.");
             }
             // The RFID reader uses the empty alias; the SAM reader, when given, uses "SAM".
             InitReader(string.Empty, rfidReader);
 
-            if (samReader != null)
+            if (samReader != null && samReader.Enabled)
             {
                 InitReader("SAM", samReader);
             }

@@ -104,7 +104,9 @@ public partial class App : Application
         // main window is loaded.
         var settingsSingleton = UserAppSettings.GetSingletonInstance(false);
 
-        _singleInstance = new SingleSoftwareInstance(MitevanAppInfo.Instance.ApplicationCode) { Async = true };
+        // Arguments are handed over synchronously, so the first instance answers once they are
+        // handled and a capture's output goes back with the answer.
+        _singleInstance = new SingleSoftwareInstance(MitevanAppInfo.Instance.ApplicationCode);
         if (_singleInstance.IsFirstInstance)
         {
             _singleInstance.ArgumentsReceived += singleInstance_ArgumentsReceived;

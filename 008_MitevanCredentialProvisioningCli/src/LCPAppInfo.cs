@@ -55,10 +55,10 @@ namespace Mitevan.CredentialProvisioning.Client
                 var window = new SettingsWindow()
                 {
                     DataContext = new SettingsWindowViewModel(
-                        connectionOptions: _services.GetService<IWritableOptions<ConnectionConfig>>(),
-                        devicesOptions: _services.GetService<IWritableOptions<DevicesConfig>>(),
-                        behaviorsOptions: _services.GetService<IWritableOptions<BehaviorsConfig>>(),
-                        customizationOptions: _services.GetService<IWritableOptions<CustomizationConfig>>()),
+                        connection: _services.GetService<IWritableOptions<ConnectionConfig>>(),
+                        devices: _services.GetService<IWritableOptions<DevicesConfig>>(),
+                        behaviors: _services.GetService<IWritableOptions<BehaviorsConfig>>(),
+                        customization: _services.GetService<IWritableOptions<CustomizationConfig>>()),
                 };
                 window.ShowDialog();
             });

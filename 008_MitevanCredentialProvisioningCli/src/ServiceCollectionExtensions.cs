@@ -61,8 +61,9 @@ namespace Mitevan.CredentialProvisioning.Client
 
         private string GetConfigFilePath(bool perUser=true)
         {
-            // An explicit folder overrides the per-user or per-machine root folder.
-            return Path.Combine(_folder ?? App.GetRootFolder(perUser), _file);
+            // An explicit folder overrides the per-user or per-machine root folder, which is
+            // created when missing.
+            return Path.Combine(_folder ?? App.GetRootFolder(perUser, true), _file);
         }
 
         public T Value => _options.CurrentValue;

@@ -85,7 +85,7 @@ public partial class ConnectionConfigControl : UserControl
             // the initial Authenticate call needs.
             if (!string.IsNullOrEmpty(TestToken))
             {
-                settings.AuthorizationHeaderValueGetter = (message, cancel) => { return Task.FromResult(TestToken); };
+                settings.AuthorizationHeaderValueGetter = (message, cancel) => { return new ValueTask<string>(TestToken); };
             }
             return RestService.For<IAuthenticationAPI>(url, settings);
         }

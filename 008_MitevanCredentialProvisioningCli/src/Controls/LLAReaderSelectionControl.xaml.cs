@@ -1,4 +1,4 @@
-using Mitevan.CredentialProvisioning.Client.Data.DevicesConfig;
+using static Mitevan.CredentialProvisioning.Client.Data.DevicesConfig;
 using LibLogicalAccess;
 using System;
 using System.Collections.ObjectModel;

@@ -32,17 +32,10 @@ public class DevicesConfig : ConfigBase
     }
     
     /// <summary>
-    /// Adds an enable flag to the settings inherited from LLAConfig.
+    /// The settings of one reader; its enable flag is inherited from LLAConfig.
     /// </summary>
     public class ReaderConfig : LLAConfig
     {
-        private bool _enabled;
-
-        public bool Enabled
-        {
-            get => _enabled;
-            set => SetProperty(ref _enabled, value);
-        }
     }
     
     public class PrinterConfig : ObservableObject

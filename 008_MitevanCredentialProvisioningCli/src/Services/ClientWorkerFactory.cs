@@ -26,7 +26,7 @@ public class ClientWorkerFactory(ILogger<ClientWorkerFactory> logger, IOptionsMo
     /// Builds the worker for one fragment type: "RFID" gets an encoding worker over the reader hub,
     /// "Print" a printing worker, "Biometric" a biometric worker; any other type throws.
     /// </summary>
-    public override Worker CreateWorker(string address, string authToken, SslConnectionConfig sslConfig, ProxyConnectionConfig proxyConfig, FragmentDescription fragmentDescription)
+    public override Worker.API.Worker CreateWorker(string address, string authToken, SslConnectionConfig sslConfig, ProxyConnectionConfig proxyConfig, FragmentDescription fragmentDescription)
     {
         // Force remove the last / if the server address contains it, this is
         // to avoid the server sending a 302 redirect preventing authentication
@@ -68,15 +68,22 @@ public class ClientWorkerFactory(ILogger<ClientWorkerFactory> logger, IOptionsMo
             }
             else
             {
+                var rfidReader = devicesConfig.RFIDReader;
                 if (!string.IsNullOrEmpty(devicesConfig.Automate.Automate))
                 {
                     // When an automate is configured the card is moved by the machine, so waiting
-                    // for removal is turned off. This writes into the shared CurrentValue, so it
-                    // stays off for later workers too.
-                    devicesConfig.RFIDReader.WaitCardRemoval = false;
+                    // for removal is turned off, on a copy so the saved settings keep their value.
+                    rfidReader = new DevicesConfig.ReaderConfig
+                    {
+                        Enabled = rfidReader.Enabled,
+                        ReaderProvider = rfidReader.ReaderProvider,
+                        ReaderUnit = rfidReader.ReaderUnit,
+                        SkipCSNRead = rfidReader.SkipCSNRead,
+                        WaitCardRemoval = false
+                    };
                 }
 
-                reader.Client.InitReaders(devicesConfig.RFIDReader, devicesConfig.SAMReader);
+                reader.Client.InitReaders(rfidReader, devicesConfig.SAMReader);
             }
 
             // A missing or zero timeout keeps the current value. MAX_TIMEOUT is static, so it

@@ -1,5 +1,5 @@
 using Mitevan.CredentialProvisioning.Client.Data;
-using Mitevan.CredentialProvisioning.Client.Data.DevicesConfig;
+using static Mitevan.CredentialProvisioning.Client.Data.DevicesConfig;
 using Mitevan.CredentialProvisioning.Client.Properties;
 using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Server.Contracts.Models;
@@ -86,7 +86,7 @@ namespace Mitevan.CredentialProvisioning.Client.Services
                         {
                             // WPF print and layout types need an STA thread with a dispatcher, so
                             // the whole print step runs on a dedicated thread.
-                            state = await StartSTATask(async () =>
+                            state = await StartSTATask<ProvisioningState?>(async () =>
                             {
                                 // Create flow document (300 DPI) and printing dialog
                                 var doc = new FlowDocument();

@@ -6,10 +6,7 @@ using System.Runtime.InteropServices;
 using Mitevan.CredentialProvisioning.API;
 using Mitevan.CredentialProvisioning.CardAutomate;
 using Mitevan.CredentialProvisioning.Client.Data;
-using Mitevan.CredentialProvisioning.Client.Extensions;
 using Mitevan.CredentialProvisioning.Client.Properties;
-using Mitevan.CredentialProvisioning.Core.Date;
-using Mitevan.CredentialProvisioning.Core.Exceptions;
 using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Encoding.Client;
 using Mitevan.CredentialProvisioning.Server.Contracts.Models;
@@ -655,14 +652,19 @@ public class ProductionProcess : IDisposable
                 if (!_behaviorsConfig.SkipFragmentSelectionIfUnique || distinctFragmentDescriptions.Count() > 1)
                 {
                     var selectedFragmentDescription = await SelectFragment(distinctFragmentDescriptions);
-                    
+
+                    // Cancelling the choice cancels the credential rather than finishing it.
+                    if (selectedFragmentDescription == null)
+                    {
+                        context.Cancel.Credential?.Cancel();
+                        throw new OperationCanceledException();
+                    }
+
                     // was a change requested?
                     fragmentFiltering = selectedFragmentDescription;
                 }
             }
 
-            // A null selection from the prompt returns no fragments, which the caller treats as
-            // the credential being finished.
             if (fragmentFiltering != null)
             {
                 nextFragments = fragments.Where(f => f.FragmentDescription.Type == fragmentFiltering.Type && f.FragmentDescription.SubType == fragmentFiltering.SubType).ToArray();
@@ -1163,7 +1165,7 @@ public class ProductionProcess : IDisposable
     {
         // this function gets data from the worker of a fragment and post it to the server so data resulting of the production are stored on the server
         // this can be other RFID numbers, some credential elements, etc.
-        var credData = context.CurrentCredential?.WorkerCredential?.Data;
+        var credData = context.CurrentCredential?.WorkerCredential?.Data as IDictionary<string, object>;
         if (credData != null && data != null)
         {
             var dataToUpdate = new Dictionary<string, string>();

@@ -994,17 +994,17 @@ public class ProduceControlViewModel : ObservableObject
     {
         // Clear data from previous run...
         Application.Current.Dispatcher.Invoke(() => Data.Clear());
-        ProductionStarted();
         // Before a successful connect no process exists, so the call returns without running.
         if (_process == null)
             return Task.CompletedTask;
 
         // Production runs only with a license key or when the server reports
-        // CLIENT_MAINT_OPTIONAL. Otherwise the registration screen opens and nothing runs,
-        // although ProductionStarted has already marked the screen as running.
+        // CLIENT_MAINT_OPTIONAL. Otherwise the registration screen opens and nothing runs, so the
+        // screen is marked as running only once production starts.
         if (!string.IsNullOrEmpty(MaintenancePlan.GetSingletonInstance().LicenseKey) ||
             _server.Attributes.Contains("CLIENT_MAINT_OPTIONAL"))
         {
+            ProductionStarted();
             _productionContext = _productionFactory.CreateProductionContext(token);
             _productionContext.AllocationStrategy = allocationStrategy;
             // Servers at API version 1.6.0 or later accept the set's completion strategy. For
