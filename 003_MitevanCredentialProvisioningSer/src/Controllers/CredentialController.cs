@@ -5,7 +5,7 @@ using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
-using ServerHelper;
+using Mitevan.ServerHelper;
 
 namespace Mitevan.CredentialProvisioning.Server.Controllers
 {
@@ -101,7 +101,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
 
                     if (cred.Credential?.Data is not null)
                     {
-                        var data = cred.Credential!.Data!;
+                        var data = (IDictionary<string, object?>)cred.Credential!.Data!;
 
                         // Keys match field names exactly; keys with no matching field are silently
                         // ignored, and a null value clears the field.

@@ -3,7 +3,7 @@ using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
-using ServerHelper;
+using Mitevan.ServerHelper;
 
 namespace Mitevan.CredentialProvisioning.Server.Controllers;
 

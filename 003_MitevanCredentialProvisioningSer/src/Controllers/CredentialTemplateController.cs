@@ -22,7 +22,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
 
         public override async Task<ActionResult<CredentialTemplate>> Get(Guid objId)
         {
-            var obj = await _service.Get(objId, includeCredentialProfiles: true, includeCategories: true, includeRestockAction: true, includeEmailRecipients: true, includeRestockCooldownDays: false);
+            var obj = await _service.Get(objId, withFragments: true, withDataFields: true, withDataProviders: true, withFieldLinks: true, withOwner: false);
             if (obj == null) return NotFound();
             var authorization = await _authorizationService.AuthorizeAsync(User, obj, Operations.Read);
             if (!authorization.Succeeded) return new ForbidResult();

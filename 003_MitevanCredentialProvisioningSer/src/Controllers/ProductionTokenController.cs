@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
 using OpenIddict.Validation.AspNetCore;
+using Mitevan.ServerHelper;
 using Refit;
 using System.Net.Http.Json;
 using System.Security.Claims;
@@ -25,7 +26,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
     /// </summary>
     [ApiController]
     [Route("api/[controller]/[action]")]
-    [Authorize(Roles = "Administrator,SystemUser,User",
+    [Microsoft.AspNetCore.Authorization.Authorize(Roles = "Administrator,SystemUser,User",
                    AuthenticationSchemes = $"{JwtBearerDefaults.AuthenticationScheme},{OpenIddictValidationAspNetCoreDefaults.AuthenticationScheme}")]
     public class ProductionTokenController : ApiController
     {
@@ -206,7 +207,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
         protected async Task<ProductionSet> GetProductionSet(string token)
         {
             var tok = await GetProductionToken(token);
-            var prodset = await _prodsetService.Get(tok.ProductionSetId, includeCredentials: true, includeOwnerTags: false, includeTags: false);
+            var prodset = await _prodsetService.Get(tok.ProductionSetId, withCredentials: true, withProdTokens: false, withOwner: false);
 
             return prodset ?? throw new UnauthorizedAccessException("Cannot find associated ProductionSet.");
         }
@@ -594,7 +595,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                     return Unauthorized();
                 }
 
-                var credential = await _credentialService.Get(credId, includeData: false, includeFragments: true);
+                var credential = await _credentialService.Get(credId, withProductionSets: false, withData: false, withLocks: false);
 
                 if (credential == null)
                 {
@@ -774,7 +775,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
         {
             try
             {
-                var fragment = await _credentialService.GetFragment(fragmentId, includeWorker: false);
+                var fragment = await _credentialService.GetFragment(fragmentId, withTemplate: false);
 
                 if (fragment == null)
                 {
@@ -862,7 +863,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
         {
             try
             {
-                var fragment = await _credentialService.GetFragment(fragmentId, includeWorker: true);
+                var fragment = await _credentialService.GetFragment(fragmentId, withTemplate: true);
 
                 if (fragment == null)
                 {
@@ -1109,7 +1110,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
 
                     // Read when the request is made, not now. A missing token sends an empty
                     // value.
-                    refitConfig.AuthorizationHeaderValueGetter = (req, cancel) => Task.FromResult(response.AuthToken?.TokenValue ?? string.Empty);
+                    refitConfig.AuthorizationHeaderValueGetter = (req, cancel) => ValueTask.FromResult(response.AuthToken?.TokenValue ?? string.Empty);
 
                     var worker = RestService.For<Worker.API.IWorkerAPI>(workerSettings.Address, refitConfig);
                     // The template revision is its LastUpdate in Unix seconds: a template saved 90
@@ -1131,7 +1132,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                         // reach a worker only with the next template revision.
                         if (fragmentTemplate.FragmentDescription.Type == "RFID" && !fragmentTemplate.FragmentDescription.IsRFIDLowFrequency())
                         {
-                            var keys = _credentialKeyService.GetAll(scope: CredentialKeyScope.Global)
+                            var keys = _credentialKeyService.GetAll(null, scope: CredentialKeyScope.Global)
                                                             .Where(k => k.OwnerId == fragmentTemplate.OwnerId);
 
                             await worker.LoadKeys(keys.ToArray());
@@ -1165,7 +1166,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                             // the address with no token at all.
                             if (data != null)
                             {
-                                var keys = _credentialKeyService.GetAll(scope: CredentialKeyScope.Volatile, data: credential.Data)
+                                var keys = _credentialKeyService.GetAll(null, scope: CredentialKeyScope.Volatile, data: credential.Data)
                                                                 .Where(k => k.OwnerId == fragmentTemplate.OwnerId)
                                                                 .ToArray();
                                 

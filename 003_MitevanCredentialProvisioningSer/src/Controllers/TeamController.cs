@@ -2,8 +2,6 @@ using System.CodeDom;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
 using System.Threading.Tasks.Sources;
-using Mitevan.CredentialProvisioning.Core.DTO;
-using Mitevan.CredentialProvisioning.Core.Helper;
 using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Server.Shared;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;

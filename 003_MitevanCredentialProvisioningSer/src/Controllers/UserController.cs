@@ -2,7 +2,6 @@ using Mitevan.CredentialProvisioning.Server.Authorization.Definitions;
 using Mitevan.CredentialProvisioning.Server.Contracts.Models;
 using Mitevan.CredentialProvisioning.Server.Services;
 using Mitevan.CredentialProvisioning.Server.Settings;
-using Mitevan.CredentialProvisioning.Server.Shared.Entities.Teams;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Mitevan.ServerHelper;
 using Mitevan.SharedServices;

@@ -186,8 +186,6 @@ namespace Mitevan.CredentialProvisioning.Server.Data
             // Adds the OpenIddict application, authorization, scope and token entities to this
             // model.
             modelBuilder.UseOpenIddict();
-
-            modelBuilder.UseOpenIddict();
             // Each provider and tracker subtype gets its own table joined to the base table.
             // Changing a name here requires a migration.
             modelBuilder.Entity<SequentialDataProvider>().ToTable("SequentialDataProviders");
@@ -204,23 +202,6 @@ namespace Mitevan.CredentialProvisioning.Server.Data
             modelBuilder.Entity<FileDataProviderTracker>().ToTable("FileDataProviderTrackers");
             modelBuilder.Entity<ExcelDataProvider>().ToTable("ExcelDataProviders");
             modelBuilder.Entity<ExcelDataProviderTracker>().ToTable("ExcelDataProviderTrackers");
-			modelBuilder.Entity<LanguageConstraint>(entity =>
-			{
-				entity.Property(c => c.LanguageCode)
-					.HasMaxLength(16);
-				entity.Property(c => c.DisplayName)
-					.HasMaxLength(64);
-				entity.Property(c => c.Alphabet)
-					.HasMaxLength(256);
-				entity.Property(c => c.DiacriticsToStrip)
-					.HasMaxLength(128);
-				entity.Property(c => c.ExpansionsJson)
-					.HasMaxLength(4096);
-				// Stored as the enum's integer value, so reordering or renumbering the enum
-				// silently changes the meaning of existing rows.
-				entity.Property(c => c.Script)
-					.HasConversion<int>();
-			});
 			modelBuilder.Entity<DateTimeDataProvider>().ToTable("DateTimeDataProviders");
             modelBuilder.Entity<DateTimeDataProviderTracker>().ToTable("DateTimeDataProviderTrackers");
             modelBuilder.Entity<CryptoDataProvider>().ToTable("CryptoDataProviders");
@@ -235,45 +216,6 @@ namespace Mitevan.CredentialProvisioning.Server.Data
             modelBuilder.Entity<SoapApiDataProviderTracker>().ToTable("SoapApiDataProviderTrackers");
             modelBuilder.Entity<ConsoleDataProvider>().ToTable("ConsoleDataProviders");
             modelBuilder.Entity<ConsoleDataProviderTracker>().ToTable("ConsoleDataProviderTrackers");
-			modelBuilder.Entity<PostProductionNotification>(entity =>
-			{
-				entity.Property(b => b.FragmentsJson)
-					.HasJsonConversion()
-					.HasColumnType("jsonb");
-			});
-			modelBuilder.Entity<EmailTemplate>(entity =>
-			{
-				entity.Property(t => t.SupportedLanguagesJson)
-					.HasJsonConversion()
-					.HasColumnType("jsonb");
-				entity.Property(t => t.FragmentContextKeysJson)
-					.HasJsonConversion()
-					.HasColumnType("jsonb");
-				entity.Property(t => t.FromName)
-					.HasMaxLength(SmtpFragmentDefaults.FromNameMaxLength)
-					.HasDefaultValue((string?)null!);
-				entity.Property(t => t.FromEmail)
-					.HasMaxLength(SmtpFragmentDefaults.FromEmailMaxLength)
-					.HasDefaultValue((string?)null!);
-				entity.Property(t => t.Cc)
-					.HasMaxLength(SmtpFragmentDefaults.CcDefaultMaxLength)
-					.HasDefaultValue((string?)null!);
-				entity.Property(t => t.Bcc)
-					.HasMaxLength(SmtpFragmentDefaults.BccDefaultMaxLength)
-					.HasDefaultValue((string?)null!);
-			});
-			modelBuilder.Entity<CredentialTemplate>(entity =>
-			{
-				entity.Property(t => t.TemporaryLanguages)
-					.HasJsonConversion()
-					.HasColumnType("jsonb");
-			});
-			modelBuilder.Entity<CellDataSource>(entity =>
-			{
-				entity.Property(c => c.TemporaryLanguages)
-					.HasJsonConversion()
-					.HasColumnType("jsonb");
-			});
 			// FieldDataConversion inheritance
 			modelBuilder.Entity<FieldDataConversion>()
                 .HasDiscriminator<string>("conversionType")

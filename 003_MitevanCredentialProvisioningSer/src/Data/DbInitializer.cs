@@ -224,7 +224,7 @@ namespace Mitevan.CredentialProvisioning.Server.Data
             }
 
             // Any existing team is reused as is. Which team comes first depends on GetAll's order.
-            var team = teamSvc.GetAll().FirstOrDefault();
+            var team = teamSvc.GetAll(null).FirstOrDefault();
 
             if (team == null)
             {

@@ -62,10 +62,10 @@ public class CredentialService : OwnedCrudService<Credential>, ICredentialServic
     {
         CredentialTemplate? tpl = await _credentialTemplateService.Get(templateId,
             withFragments: true,
-            withData: false,
-            withRenewables: false,
-            withProductionSets: false,
-            withDataProviders: false);
+            withDataFields: false,
+            withDataProviders: false,
+            withFieldLinks: false,
+            withOwner: false);
         return tpl;
     }
 

@@ -1,4 +1,3 @@
-using Mitevan.CredentialProvisioning.Core.Enum;
 using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Core.Models.DataProvider;
 using Mitevan.CredentialProvisioning.Server.Data;

@@ -3,7 +3,6 @@ using Mitevan.CredentialProvisioning.Server.Authorization.Definitions;
 using Mitevan.CredentialProvisioning.Server.Contracts;
 using Mitevan.CredentialProvisioning.Server.Contracts.Models;
 using Mitevan.CredentialProvisioning.Server.Data;
-using Mitevan.CredentialProvisioning.Server.Data.Entities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
@@ -74,8 +73,8 @@ public class NotificationHub : Hub<INotificationClient>, INotificationHub
 
     private async Task<List<Guid?>> GetAuthorizedTeams(string userId, string targetType)
     {
-        List<string> globalRoles = await (from userToRole in _dbContext.UserToRoles
-        join role in _dbContext.LCPRoles on userToRole.RoleId equals role.Id
+        List<string> globalRoles = await (from userToRole in _dbContext.UserRoles
+        join role in _dbContext.Roles on userToRole.RoleId equals role.Id
         where userToRole.UserId == userId
         select role.NormalizedName).ToListAsync();
 
@@ -95,12 +94,11 @@ public class NotificationHub : Hub<INotificationClient>, INotificationHub
         // Otherwise returns teams whose permissions match both the target type and the read
         // operation. If none match, the list is empty and no groups are joined.
         return (await (from member in _dbContext.TeamMembers
-            join teamPermission in _dbContext.TeamPermissions on member.TeamId equals teamPermission.TeamId
             where member.UserId == userId
             select new
             {
                 member.TeamId,
-                teamPermission.Permission
+                member.Permission
             }).ToListAsync())
             .Where(m => Permissions.Check(m.Permission, targetType) 
                         && Permissions.Check(m.Permission, Operations.Read.Name))

@@ -8,13 +8,6 @@ namespace Mitevan.CredentialProvisioning.Server.Services;
 /// <summary>
 /// Relays start, pause and stop commands to one connected agent after an access check.
 /// </summary>
-public interface IProductionAgentCommandService
-{
-    Task StartProductionAsync(ClaimsPrincipal user, string agentId, string productionToken);
-    Task PauseProductionAsync(ClaimsPrincipal user, string agentId);
-    Task StopProductionAsync(ClaimsPrincipal user, string agentId);
-}
-
 public sealed class ProductionAgentCommandService : IProductionAgentCommandService
 {
     private readonly IProductionAgentRegistry _registry;

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Server.Contracts;
 using Mitevan.CredentialProvisioning.Server.Contracts.Models;
+using Mitevan.CredentialProvisioning.Server.Data;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
@@ -12,7 +13,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Mitevan.CredentialProvisioning.Server.Services
 {
-  public class ProductionRecordService(LpsDbContext dbContext, ILogger<CrudService<ProductionRecord, Guid>> logger, TimeProvider clock, SignalRNotificationService notificationService, IHubContext<NotificationHub, INotificationClient> hubContext) : CrudService<ProductionRecord>(dbContext, logger, clock, notificationService), IProductionRecordService
+  public class ProductionRecordService(CredentialProvisioningContext dbContext, ILogger<ProductionRecordService> logger, TimeProvider clock, IHubContext<NotificationHub, INotificationClient> hubContext) : CrudService<ProductionRecord>(logger, dbContext.ProductionRecords, dbContext), IProductionRecordService
   {
     protected readonly IHubContext<NotificationHub, INotificationClient>? _hubContext = hubContext;
 

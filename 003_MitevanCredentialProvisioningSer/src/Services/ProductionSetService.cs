@@ -9,11 +9,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Server.Data;
-using Mitevan.CredentialProvisioning.Server.Helpers;
 using Mitevan.CredentialProvisioning.Server.Shared.Models;
-using Mitevan.CredentialProvisioning.Server.Shared.Models.Errors;
-using Mitevan.CredentialProvisioning.Server.Shared.Models.Misc;
-using Mitevan.CredentialProvisioning.Server.Shared.Props;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 namespace Mitevan.CredentialProvisioning.Server.Services;
 
@@ -73,7 +69,7 @@ public class ProductionSetService : OwnedCrudService<ProductionSet>,
     /// <summary>
     /// Count boolean-flag credentials (Locked / Initialized / Reviewed) for a production set.
     /// </summary>
-    public async Task<(int Locked, int Initialized, int Reviewed)> GetFlagCounts(Guid prodsetId)
+    public async Task<(int locked, int initialized, int reviewed)> GetFlagCounts(Guid prodsetId)
     {
         // These are three separate queries, so the counts may reflect slightly different moments
         // if credentials change in between.
@@ -221,7 +217,7 @@ public class ProductionSetService : OwnedCrudService<ProductionSet>,
         //Attempted to save entity with a non-existant notification
         foreach (ProductionSetNotification notif in obj.Notifications)
         {
-            await _dbContext.Notifications.Where(n => n.Id == notif.Id).CountAsync();
+            await _dbContext.Set<ProductionSetNotification>().Where(n => n.Id == notif.Id).CountAsync();
         }
 
         await base.Update(obj);

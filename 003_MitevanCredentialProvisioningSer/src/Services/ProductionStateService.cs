@@ -1,5 +1,4 @@
 using Mitevan.CredentialProvisioning.Core.Models;
-using Mitevan.CredentialProvisioning.Core.Utils;
 using Mitevan.CredentialProvisioning.Server.Shared;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Microsoft.Extensions.Logging;

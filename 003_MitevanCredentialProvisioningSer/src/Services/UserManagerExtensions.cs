@@ -51,7 +51,7 @@ public static class UserManagerExtensions
             else
             {
                 // If several teams share the name, the first one returned is used.
-                team = teamService.GetAll().Where(t => t.Name == userSettings.DefaultTeam).FirstOrDefault();
+                team = teamService.GetAll(null).Where(t => t.Name == userSettings.DefaultTeam).FirstOrDefault();
             }
 
             bool teamFound = (team != null);

@@ -11,6 +11,11 @@ public enum AuthenticationBackendMethod
     Internal = 0,
 
     /// <summary>
+    /// Same as Internal: the bind itself validates the password.
+    /// </summary>
+    Active = Internal,
+
+    /// <summary>
     /// Compare the provided password with the stored LDAP password value.
     /// </summary>
     Plain = 1,

@@ -299,7 +299,7 @@ public class ExportController : Controller
     {
         var parameters = new List<ImportParameterViewModel>();
 
-        foreach (var template in draft.Package.Content.CredentialTemplates ?? Array.Empty<CredentialTemplate>())
+        foreach (var template in draft.Package.Content.CredentialTemplates ?? Array.Empty<Core.Models.CredentialTemplate>())
         {
             // Links without a fragment template are skipped, the same filter
             // HasCustomizableParameters applies, and FragmentTemplate is therefore non-null below.

@@ -5,18 +5,13 @@ using System.Linq;
 using Mitevan.CredentialProvisioning.Core;
 using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Server.Shared;
-using Mitevan.CredentialProvisioning.Server.Shared.Helpers;
-using Mitevan.CredentialProvisioning.Server.Shared.ViewModels;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.Extensions.Logging;
-using Mitevan.CredentialProvisioning.Server.Contracts.Services;
-using Mitevan.CredentialProvisioning.Server.Contracts.Shared;
 using Mitevan.CredentialProvisioning.Server.Contracts.Models;
-using Mitevan.CredentialProvisioning.Core.Extensions;
 
 namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
 {

@@ -4,6 +4,7 @@ using Mitevan.CredentialProvisioning.Server.Controllers;
 using Mitevan.CredentialProvisioning.Server.Services;
 using Mitevan.CredentialProvisioning.Server.Settings;
 using Mitevan.CredentialProvisioning.Server.Shared;
+using Mitevan.ServerHelper;
 using Mitevan.SharedServices;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Hosting;

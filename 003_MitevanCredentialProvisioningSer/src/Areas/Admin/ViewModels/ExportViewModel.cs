@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Mitevan.CredentialProvisioning.Core.Properties;
-using SharedServices;
+using Mitevan.SharedServices;
 
 namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.ViewModels;
 

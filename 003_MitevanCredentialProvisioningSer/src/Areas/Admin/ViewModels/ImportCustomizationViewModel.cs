@@ -1,4 +1,4 @@
-using SharedServices;
+using Mitevan.SharedServices;
 
 namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.ViewModels;
 

@@ -1,5 +1,5 @@
 using Mitevan.CredentialProvisioning.Core.Models;
-using SharedServices;
+using Mitevan.SharedServices;
 
 namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.ViewModels;
 

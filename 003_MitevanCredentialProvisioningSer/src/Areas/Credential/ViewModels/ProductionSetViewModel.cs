@@ -1,6 +1,7 @@
 using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Server.Areas.Credential.Binders;
 using Mitevan.CredentialProvisioning.Core.Properties;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System;

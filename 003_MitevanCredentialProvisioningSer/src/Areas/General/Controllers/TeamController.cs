@@ -6,7 +6,6 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.General.Controllers;
 using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Server.Authorization.Definitions;
 using Mitevan.CredentialProvisioning.Server.Contracts.Models;
-using Mitevan.CredentialProvisioning.Server.Helpers;
 using Mitevan.CredentialProvisioning.Server.Shared;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Mitevan.CredentialProvisioning.Server.Areas.General.ViewModels;
