@@ -190,8 +190,8 @@ namespace Mitevan.CredentialProvisioning.Client.Library
             if (!_disposed)
             {
                 // Only the owner releases. ReleaseMutex must run on the thread that owns the
-                // mutex.
-                if (_mutex is not null && _ownsMutex)
+                // mutex, so the finalizer thread leaves it to the system to free at exit.
+                if (disposing && _mutex is not null && _ownsMutex)
                 {
                     _mutex.ReleaseMutex();
                     _mutex = null;

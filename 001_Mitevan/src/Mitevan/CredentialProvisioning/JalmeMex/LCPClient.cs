@@ -55,7 +55,7 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
         {
             // Returns null when the hand-off fails or the client wrote no output; non-empty output
             // that is not valid Base64 throws FormatException.
-            if (PassArgumentsToFirstInstance("capture", "--technology", technology)
+            if (PassArgumentsToFirstInstance(new[] {"capture", "--technology", technology})
                 && !string.IsNullOrEmpty(LatestOutput))
             {
                 return System.Convert.FromBase64String(LatestOutput);

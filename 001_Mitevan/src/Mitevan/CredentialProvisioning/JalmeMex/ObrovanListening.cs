@@ -59,6 +59,7 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
             // Both names default to the lower-cased machine name, so the object URIs become e.g.
             // "CardPrinter_ws01" and "capture_ws01".
             CaptureName = PrinterNames = Environment.MachineName.ToLower();
+            ProductionSetField = "Layout";
 
             PhotoDataSource = "Webcam";
             SignatureDataSource = "Signotec";
@@ -205,7 +206,7 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
                     // non-string registry type makes the cast throw.
                     PrinterDriver = (string)stationKey.GetValue(@"PrinterDriver", typeof(LCPPrinterDriver).FullName);
                     CardPrinterPrefix = (string)stationKey.GetValue(@"Prefix", @"CardPrinter_");
-                    PrinterNames = (string)stationKey.GetValue(@"Name", @"");
+                    PrinterNames = (string)stationKey.GetValue(@"Name", Environment.MachineName.ToLower());
 
                     ProductionSetField = (string)stationKey.GetValue(@"ProductionSetField", @"Layout");
                     ProductionSet = (string)stationKey.GetValue(@"ProductionSet", @"");
@@ -253,7 +254,7 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
                     // disables capture even though the constructor sets a default.
                     CaptureDriver = (string)captureKey.GetValue(@"CaptureDriver", @"");
                     CapturePrefix = (string)captureKey.GetValue(@"Prefix", @"capture_");
-                    CaptureName = (string)captureKey.GetValue(@"Name", @"");
+                    CaptureName = (string)captureKey.GetValue(@"Name", Environment.MachineName.ToLower());
 
                     // If AEOS_CardPrinter not Open, than get the ConnectionSettings under AEOS_Capture
                     if (stationKey == null)
@@ -366,10 +367,8 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
                 if (captureKey == null)
                 {
                     log.Warn(@"SaveRegistry(): Open <Software\Obrovan\AEOS_Capture>  FAILED");
-                    // This fallback assigns subKey, not captureKey, so a key opened here is never
-                    // written or disposed.
-                    subKey = regLocalMachine.CreateSubKey(@"Software\Wow6432Node\Obrovan\AEOS_Capture");
-                    if (subKey != null)
+                    captureKey = regLocalMachine.CreateSubKey(@"Software\Wow6432Node\Obrovan\AEOS_Capture");
+                    if (captureKey != null)
                     {
                         log.Info(
                             @"SaveRegistry(): Open <Software\Wow6432Node\Obrovan\AEOS_Capture>  SUCCESSFULL");

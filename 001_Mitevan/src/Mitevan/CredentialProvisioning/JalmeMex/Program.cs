@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 using log4net;
+using log4net.Config;
  
 namespace Mitevan.CredentialProvisioning.JalmeMex
 {
@@ -14,6 +15,8 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
         [STAThread]
         static void Main()
         {
+            // Logging is set up by the log4net section of the application configuration file.
+            XmlConfigurator.Configure();
             log.Debug("Starting up the application...");
             // Both calls must run before the first window is created;
             // SetCompatibleTextRenderingDefault throws once any control exists.

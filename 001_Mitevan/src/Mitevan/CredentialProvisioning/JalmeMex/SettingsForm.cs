@@ -30,13 +30,17 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
             if (chkEnableCardPrinter.Checked)
             {
                 // The driver type name doubles as the on/off flag: SetConfig ticks this box
-                // whenever PrinterDriver is non-empty. When unticked, the printer settings keep
-                // whatever they held before.
+                // whenever PrinterDriver is non-empty. When unticked, the driver is cleared and the
+                // other printer settings keep whatever they held before.
                 settings.PrinterDriver = typeof(com.obrovan.aeos.cardprinter.LCPPrinterDriver).FullName;
                 settings.PrinterNames = tbxCardPrinterName.Text;
                 settings.CardPrinterPrefix = tbxCardPrinterPrefix.Text;
 				settings.ProductionSetField = tbxProductionSetField.Text;
 				settings.ProductionSet = tbxProductionSet.Text;
+            }
+            else
+            {
+                settings.PrinterDriver = string.Empty;
             }
             // Capture
             if (chkEnableCapture.Checked)
@@ -47,6 +51,10 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
                 settings.CapturePrefix = tbxCapturePrefix.Text;
                 settings.PhotoDataSource = tbxPhotoSource.Text;
                 settings.SignatureDataSource = tbxSignatureSource.Text;
+            }
+            else
+            {
+                settings.CaptureDriver = string.Empty;
             }
         }
 
