@@ -19,15 +19,15 @@ namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server
 
         public BiometricProcess()
         {
-            // The calling assembly is where technology implementations are later searched, so the
-            // process must be created from the assembly that holds them.
-            _assembly = Assembly.GetCallingAssembly();
+            // Technology implementations are searched in the assembly of the process class, which
+            // holds them.
+            _assembly = GetType().Assembly;
         }
 
         public BiometricProcess(ILogger? logger)
         {
             _logger = logger;
-            _assembly = Assembly.GetCallingAssembly();
+            _assembly = GetType().Assembly;
         }
 
         public override async Task Run(DeviceContext context) 
@@ -127,9 +127,8 @@ namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server
             }
             if (represImpl != null)
                 return Activator.CreateInstance(represImpl, propClone) as T1;
-            // nameof(T1) always logs the literal "T1", not the actual type name.
             _logger?.LogError("Cannot found dedicated {Type} with properties type `{Property}` on assembly `{Assembly}`.",
-              nameof(T1),
+              typeof(T1).Name,
               properties.GetType().FullName,
               _assembly.FullName
             );

@@ -1,5 +1,6 @@
 using System.CommandLine.Binding;
 using System.CommandLine;
+using BindingContext = System.CommandLine.Binding.BindingContext;
 
 namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server;
 
@@ -31,13 +32,12 @@ public class OptionsBinder : BinderBase<Options>
         // Fills the injected instance when one was given, so values already set from configuration
         // get overwritten by the command line.
         var result = _options ?? new Options();
-        // An option not given on the command line yields its default, typically null, which
-        // replaces any earlier value.
-        result.TemplateRepository = bindingContext.ParseResult.GetValueForOption(_repositoryOption);
-        result.ManagementApi = bindingContext.ParseResult.GetValueForOption(_mgtapiOption);
-        result.APIKey = bindingContext.ParseResult.GetValueForOption(_apikeyOption);
-        result.DataIntegrityKey = bindingContext.ParseResult.GetValueForOption(_integritykeyOption);
-        result.Systray = bindingContext.ParseResult.GetValueForOption(_systrayOption);
+        // An option not given on the command line yields null and keeps the earlier value.
+        result.TemplateRepository = bindingContext.ParseResult.GetValueForOption(_repositoryOption) ?? result.TemplateRepository;
+        result.ManagementApi = bindingContext.ParseResult.GetValueForOption(_mgtapiOption) ?? result.ManagementApi;
+        result.APIKey = bindingContext.ParseResult.GetValueForOption(_apikeyOption) ?? result.APIKey;
+        result.DataIntegrityKey = bindingContext.ParseResult.GetValueForOption(_integritykeyOption) ?? result.DataIntegrityKey;
+        result.Systray = bindingContext.ParseResult.GetValueForOption(_systrayOption) ?? result.Systray;
         return result;
     }
 }

@@ -14,7 +14,7 @@ public class PolymorphicTypeResolver : DefaultJsonTypeInfoResolver
     public override JsonTypeInfo GetTypeInfo(Type type, JsonSerializerOptions options)
     {
         var result = base.GetTypeInfo(type, options);
-        HandlePolymorphism(result, typeof(Technology.BiometricTechnologyProperties), "$type", Technology.BiometricTechnologyProperties.GetAllTypes());
+        HandlePolymorphism(result, typeof(BiometricTechnologyProperties), "$type", BiometricTechnologyProperties.GetAllTypes());
         return result;
     }
 
@@ -53,7 +53,7 @@ public class PolymorphicTypeResolver : DefaultJsonTypeInfoResolver
     public static string? GetSubTypeDiscriminator(Type subType)
     {
         string? parentClass = null;
-        if (subType.IsAssignableTo(typeof(Technology.BiometricTechnologyProperties)))
+        if (subType.IsAssignableTo(typeof(BiometricTechnologyProperties)))
         {
             parentClass = "Mitevan.CredentialProvisioning.Biometric.Technology";
         }

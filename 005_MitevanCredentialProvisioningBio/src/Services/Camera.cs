@@ -74,6 +74,21 @@ public class Camera : IDisposable
         IMoniker[] monikers = new IMoniker[100];
         IPropertyBag? bag = null;
 
+        // The COM device enumerator exists on Windows only (Mono aborts on it elsewhere): there the
+        // video4linux devices are listed instead.
+        if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+        {
+            const string videoDevices = "/sys/class/video4linux";
+            var devices = Directory.Exists(videoDevices) ? Directory.GetDirectories(videoDevices, "video*") : new string[0];
+            foreach (var device in devices.OrderBy(d => d.Length).ThenBy(d => d, StringComparer.Ordinal))
+            {
+                var nameFile = Path.Combine(device, "name");
+                var name = File.Exists(nameFile) ? File.ReadAllText(nameFile).Trim() : Path.GetFileName(device);
+                cameras.Add($"Camera {cameras.Count} - {name}");
+            }
+            return cameras.ToArray();
+        }
+
         try
         {
             // Create the System Device Enumerator
@@ -168,8 +183,18 @@ public class Camera : IDisposable
         capture = new VideoCapture(CurrentCamera, VideoCaptureAPIs.ANY);
         capture.Open(CurrentCamera, VideoCaptureAPIs.ANY);
 
-        // If the device cannot be opened, the thread ends without raising any frame.
-        if (capture?.IsOpened() == true)
+        // If the device cannot be opened, the thread ends without raising any frame, and the
+        // camera no longer counts as running.
+        if (capture?.IsOpened() != true)
+        {
+            lock (_lock)
+            {
+                IsCameraRunning = false;
+                capture?.Dispose();
+                capture = null;
+            }
+        }
+        else
         {
             while (IsCameraRunning)
             {

@@ -26,19 +26,19 @@ public class Morpho : BiometricTechnology<Biometric.Technology.Morpho>
             frm.BringWindowsToFront();
 
             // CustomMessage takes precedence as the prompt, and Name is used only when it is null.
-            frm.CaptureBioInfo(Properties.CustomMessage  ?? Properties.Name, out var iso19794MinTemplate,
-                out var iso19794MinRecord, out var iso19794Img,
-                out var bmp, out var iso19794CompliantRecord);
+            frm.CaptureBioInfo(Properties.CustomMessage  ?? Properties.Name, out var data,
+                out var ansi378, out var iso19794_2,
+                out var pkCompV2, out var pkLite);
 
             // A Format value not listed here yields null, the same result the caller sees when
             // nothing was captured.
             capturedFingerprint = Properties.Format switch
             {
-                MorphoCaptureFormat.MinTemplate => iso19794MinTemplate,
-                MorphoCaptureFormat.MinRecord => iso19794MinRecord,
-                MorphoCaptureFormat.ImageIso19794 => iso19794Img,
-                MorphoCaptureFormat.RawImage => bmp,
-                MorphoCaptureFormat.Iso19794CompliantRecord => iso19794CompliantRecord,
+                MorphoCaptureFormat.Data => data,
+                MorphoCaptureFormat.ANSI378 => ansi378,
+                MorphoCaptureFormat.ISO19794_2 => iso19794_2,
+                MorphoCaptureFormat.PkCompV2 => pkCompV2,
+                MorphoCaptureFormat.PkLite => pkLite,
                 _ => null
             };
         }
