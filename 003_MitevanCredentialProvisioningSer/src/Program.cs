@@ -49,6 +49,11 @@ var databaseSettings = config.GetSection("Database").Get<DatabaseSettings>() ?? 
 var userSettings = config.GetSection("User").Get<UserSettings>() ?? new UserSettings();
 var iaSettings = config.GetSection("AI").Get<IASettings>() ?? new IASettings();
 var jwtSettings = config.GetSection("JWT").Get<JwtSettings>() ?? new JwtSettings();
+if (string.IsNullOrEmpty(jwtSettings.Key))
+{
+    // Without a configured key, the tokens are signed with a key of this run only.
+    jwtSettings.Key = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(48));
+}
 services.AddSingleton(jwtSettings);
 
 // Database
@@ -153,6 +158,7 @@ services.AddControllersWithViews(options =>
 services.AddRazorPages(options =>
 {
     options.Conventions.AuthorizeFolder("/");
+    options.Conventions.AllowAnonymousToPage("/Error");
 });
 services.AddSignalR();
 services.AddHttpClient();
