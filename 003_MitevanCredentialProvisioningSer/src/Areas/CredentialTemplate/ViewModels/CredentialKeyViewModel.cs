@@ -56,9 +56,9 @@ public class CredentialKeyViewModel
     /// <summary>
     /// Name of a CredentialKeyScope member.
     /// </summary>
-    [Display(Name = nameof(Scope), ResourceType = typeof(Resources))]
+    [Display(Name = "KeyScope", ResourceType = typeof(Resources))]
     public string? Scope { get; set; }
 
-    [Display(Name = nameof(ScopeDiversifier), ResourceType = typeof(Resources))]
+    [Display(Name = "KeyScopeDiversifier", ResourceType = typeof(Resources))]
     public string? ScopeDiversifier { get; set; }
 }

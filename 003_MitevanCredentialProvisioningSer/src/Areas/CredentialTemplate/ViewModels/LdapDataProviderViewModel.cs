@@ -15,13 +15,13 @@ public class LdapDataProviderViewModel : CredentialDataProviderViewModel
     [Display(Name = nameof(Port), ResourceType = typeof(Resources))]
     public int Port { get; set; } = 389;
 
-    [Display(Name = nameof(CredentialUser), ResourceType = typeof(Resources))]
+    [Display(Name = "Username", ResourceType = typeof(Resources))]
     public string? CredentialUser { get; set; }
 
-    [Display(Name = nameof(CredentialPassword), ResourceType = typeof(Resources))]
+    [Display(Name = "Password", ResourceType = typeof(Resources))]
     public string? CredentialPassword { get; set; }
 
-    [Display(Name = nameof(CredentialDomain), ResourceType = typeof(Resources))]
+    [Display(Name = "Domain", ResourceType = typeof(Resources))]
     public string? CredentialDomain { get; set; }
 
     [Display(Name = nameof(DistinguishedName), ResourceType = typeof(Resources))]

@@ -12,7 +12,7 @@ public class SoapApiDataProviderViewModel(IOptions<UploadSettings>? uploadSettin
 {
     public override string Type => "SOAP API";
 
-    [Display(Name = nameof(Endpoint), ResourceType = typeof(Resources))]
+    [Display(Name = "Endpoint")]
     public string? Endpoint { get; set; }
 
     [Display(Name = nameof(Username), ResourceType = typeof(Resources))]
@@ -27,13 +27,13 @@ public class SoapApiDataProviderViewModel(IOptions<UploadSettings>? uploadSettin
     [Display(Name = nameof(TimeoutSeconds), ResourceType = typeof(Resources))]
     public int TimeoutSeconds { get; set; } = 30;
 
-    [Display(Name = nameof(OperationName), ResourceType = typeof(Resources))]
+    [Display(Name = "Operation name")]
     public string? OperationName { get; set; }
 
-    [Display(Name = nameof(RequestXml), ResourceType = typeof(Resources))]
+    [Display(Name = "Request XML")]
     public string? RequestXml { get; set; }
 
-    [Display(Name = nameof(Envelope), ResourceType = typeof(Resources))]
+    [Display(Name = "Envelope")]
     public string? Envelope { get; set; }
 
     [Display(Name = nameof(Parameters), ResourceType = typeof(Resources))]
