@@ -32,8 +32,10 @@ public class CredentialDataIntegrityService : WorkerCredentialDataIntegrity, ICr
                 LoadPrivateKey(privateKey);
             }
 
+            // A private key holds its public key; importing the public key after it would leave
+            // a key that cannot sign.
             var publicKey = _integritySettings.Value.GetPublicKey();
-            if (!string.IsNullOrEmpty(publicKey))
+            if (string.IsNullOrEmpty(privateKey) && !string.IsNullOrEmpty(publicKey))
             {
                 LoadPublicKey(publicKey);
             }

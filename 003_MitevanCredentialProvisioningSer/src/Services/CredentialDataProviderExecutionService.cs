@@ -103,7 +103,7 @@ public abstract class CredentialDataProviderExecutionService<T> : ICredentialDat
 
     /// <summary>
     /// Applies the link's data conversions in order (each gets the field's current value and the
-    /// incoming one) and stores the result as the credential's value of the linked field.
+    /// result of the one before) and stores the result as the credential's value of the linked field.
     /// </summary>
     protected async Task SetToCredentialValue(CredentialDataFieldLink link, CredentialDataProviderTracker tracker, object? value)
     {
@@ -126,7 +126,7 @@ public abstract class CredentialDataProviderExecutionService<T> : ICredentialDat
         }
 
         object? converted = value;
-        foreach (var conversion in link.DataConversions ?? [])
+        foreach (var conversion in GetConversions(link))
         {
             converted = conversion.Convert(data.Value, converted);
         }
@@ -160,13 +160,20 @@ public abstract class CredentialDataProviderExecutionService<T> : ICredentialDat
                 continue;
 
             object? converted = value?.Value;
-            foreach (var conversion in link.DataConversions ?? [])
+            foreach (var conversion in GetConversions(link))
             {
                 converted = conversion.Convert(null, converted);
             }
             action(field, converted);
         }
     }
+
+    /// <summary>
+    /// A link's conversions in the order they were added (they are only added and removed, so
+    /// LastUpdate is their creation time); the database gives no order of its own.
+    /// </summary>
+    private static IEnumerable<FieldDataConversion> GetConversions(CredentialDataFieldLink link) =>
+        (link.DataConversions ?? []).OrderBy(c => c.LastUpdate);
 
     private IEnumerable<CredentialDataFieldLink> GetLinks(string fieldName) =>
         (_provider.FieldLinks ?? []).Where(l => l.FieldName == fieldName);

@@ -44,7 +44,8 @@ public class CredentialDataProviderService : CrudService<CredentialDataProvider>
     /// <summary>
     /// Runs every provider of the credential's template bound to this trigger, in ascending
     /// Priority order. A null or empty triggerParameter means providers are not filtered by
-    /// parameter. Provider changes are saved once, after the loop.
+    /// parameter; otherwise a provider runs when its own parameter is empty or equal to it.
+    /// Provider changes are saved once, after the loop.
     /// </summary>
     public async Task Trigger(Guid credId, DataProviderExecutionTrigger trigger, string? triggerParameter = null)
     {
@@ -65,7 +66,7 @@ public class CredentialDataProviderService : CrudService<CredentialDataProvider>
                     .OrderBy(p => p.Priority);
 
                 if(!string.IsNullOrEmpty(triggerParameter)) {
-                    providers = providers.Where(p => p.ExecutionTriggerParameter == triggerParameter);
+                    providers = providers.Where(p => p.ExecutionTriggerParameter == null || p.ExecutionTriggerParameter == "" || p.ExecutionTriggerParameter == triggerParameter);
                 }
 
                 if (providers.Any())

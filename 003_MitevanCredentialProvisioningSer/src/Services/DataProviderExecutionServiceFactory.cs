@@ -37,6 +37,11 @@ public class DataProviderExecutionServiceFactory(IServiceProvider services, ILog
             RestApiDataProvider p => new RestApiDataProviderExecutionService(p, credService,
                 services.GetRequiredService<RestApiRequestExecutor>(), logger),
             SoapApiDataProvider p => new SoapApiDataProviderExecutionService(p, credService, logger),
+            RandomDataProvider p => new RandomDataProviderExecutionService(p, credService, logger,
+                services.GetRequiredService<CredentialProvisioningContext>()),
+            DateTimeDataProvider p => new DateTimeDataProviderExecutionService(p, credService, logger),
+            ConsoleDataProvider p => new ConsoleDataProviderExecutionService(p, credService, logger),
+            DatabaseDataProvider p => new DatabaseDataProviderExecutionService(p, credService, logger),
             _ => null,
         };
     }

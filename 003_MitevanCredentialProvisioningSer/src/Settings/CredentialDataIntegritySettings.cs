@@ -7,13 +7,16 @@ public class CredentialDataIntegritySettings
 {
     public bool Enabled { get; set; }
 
-    /// <summary>PEM private key (inline).</summary>
+    /// <summary>
+    /// The RSA private key (PKCS#1), DER in base64, i.e. the body of a "RSA PRIVATE KEY" PEM block
+    /// (inline). Signing needs it.
+    /// </summary>
     public string PrivateKey { get; set; }
-    /// <summary>Path to a file containing the PEM private key.</summary>
+    /// <summary>Path to a file containing the base64 private key.</summary>
     public string PrivateKeyFile { get; set; }
-    /// <summary>PEM public key (inline).</summary>
+    /// <summary>The RSA public key (PKCS#1), DER in base64 (inline); used only without a private key.</summary>
     public string PublicKey { get; set; }
-    /// <summary>Path to a file containing the PEM public key.</summary>
+    /// <summary>Path to a file containing the base64 public key.</summary>
     public string PublicKeyFile { get; set; }
 
     /// <summary>
