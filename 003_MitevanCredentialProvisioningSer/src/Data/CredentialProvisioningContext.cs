@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.DataProtection.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -236,6 +237,17 @@ namespace Mitevan.CredentialProvisioning.Server.Data
                 .HasValue<TruncateRightDataConversion>("truncateRight")
                 .HasValue<DecimalAdditionDataConversion>("decimalAddition")
                 .HasValue<DateTimeFormatDataConversion>("datetimeFormat");
+
+            // The model's classes compile with nullable annotations, which would make each of
+            // their string columns NOT NULL; as in the migrations, only [Required] ones are.
+            foreach (var property in modelBuilder.Model.GetEntityTypes()
+                         .Where(t => t.ClrType.Namespace?.StartsWith("Mitevan.") == true)
+                         .SelectMany(t => t.GetDeclaredProperties())
+                         .Where(p => p.ClrType == typeof(string) && p.PropertyInfo != null && !p.IsKey() && !p.IsForeignKey()
+                                     && p.PropertyInfo.GetCustomAttribute<System.ComponentModel.DataAnnotations.RequiredAttribute>() == null))
+            {
+                property.IsNullable = true;
+            }
         }
 
         /// <summary>
