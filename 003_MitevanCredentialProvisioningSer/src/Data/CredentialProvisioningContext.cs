@@ -239,11 +239,12 @@ namespace Mitevan.CredentialProvisioning.Server.Data
                 .HasValue<DateTimeFormatDataConversion>("datetimeFormat");
 
             // The model's classes compile with nullable annotations, which would make each of
-            // their string columns NOT NULL; as in the migrations, only [Required] ones are.
+            // their string (and string array) columns NOT NULL; as in the migrations, only
+            // [Required] ones are.
             foreach (var property in modelBuilder.Model.GetEntityTypes()
                          .Where(t => t.ClrType.Namespace?.StartsWith("Mitevan.") == true)
                          .SelectMany(t => t.GetDeclaredProperties())
-                         .Where(p => p.ClrType == typeof(string) && p.PropertyInfo != null && !p.IsKey() && !p.IsForeignKey()
+                         .Where(p => !p.ClrType.IsValueType && p.PropertyInfo != null && !p.IsKey() && !p.IsForeignKey()
                                      && p.PropertyInfo.GetCustomAttribute<System.ComponentModel.DataAnnotations.RequiredAttribute>() == null))
             {
                 property.IsNullable = true;

@@ -189,13 +189,14 @@ public abstract class CredentialDataProviderExecutionService<T> : ICredentialDat
 
     /// <summary>
     /// Values are stored as text: binary as hexadecimal, dates in the round-trip format, numbers
-    /// in the invariant culture.
+    /// in the invariant culture, codes (such as an HTTP status) as their number.
     /// </summary>
     protected static string? ToText(object? value) => value switch
     {
         null => null,
         string s => s,
         byte[] bytes => Convert.ToHexString(bytes),
+        Enum code => code.ToString("D"),
         DateTime date => date.ToString("o", CultureInfo.InvariantCulture),
         IFormattable formattable => formattable.ToString(null, CultureInfo.InvariantCulture),
         _ => value.ToString(),

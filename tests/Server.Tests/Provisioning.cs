@@ -9,12 +9,12 @@ using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Server.Data;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 
-namespace Server.Providers.Tests;
+namespace Server.Tests;
 
 /// <summary>
 /// The server started on a fresh database, with an upload folder of its own.
 /// </summary>
-public class ProvidersServer : DraftServer
+public class ProvidersServer : ServerFactory
 {
     public string UploadPath { get; }
 
@@ -25,14 +25,21 @@ public class ProvidersServer : DraftServer
     {
         UploadPath = uploadPath;
     }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        if (disposing && Directory.Exists(UploadPath))
+            Directory.Delete(UploadPath, true);
+    }
 }
 
 /// <summary>
 /// Builds templates through the server's services and creates credentials from them.
 /// </summary>
-public abstract class ProvisioningTests(DraftServer server)
+public abstract class ProvisioningTests(ServerFactory server)
 {
-    protected DraftServer Server { get; } = server;
+    protected ServerFactory Server { get; } = server;
 
     protected async Task<T> Scoped<T>(Func<IServiceProvider, Task<T>> action)
     {

@@ -7,7 +7,7 @@ using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Npgsql;
 using Xunit;
 
-namespace Server.Providers.Tests;
+namespace Server.Tests;
 
 /// <summary>
 /// Each provider kind fills a credential created from its template.
