@@ -48,9 +48,8 @@ public class Worker(string? apiKey, uint insertionTimeout, uint removalTimeout)
         {
             return true;
         }
-        var token = request.Headers.Authorization.ToString() is var header && header.StartsWith("Bearer ")
-            ? header["Bearer ".Length..]
-            : request.Query["access_token"].ToString();
+        var header = request.Headers.Authorization.ToString();
+        var token = header.StartsWith("Bearer ") ? header["Bearer ".Length..] : request.Query["access_token"].ToString();
         return _tokens.TryGetValue(token, out var expiration) && expiration > DateTime.UtcNow;
     }
 
