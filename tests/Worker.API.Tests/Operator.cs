@@ -48,17 +48,26 @@ public class Operator
     public void SignAndSave(bool sign = true)
     {
         var dialog = Window("Signature Capture", 345, 218);
-        if (sign)
+        // A busy machine may lay the dialog out after it is shown: a stroke or click that misses
+        // leaves the dialog open, so the person tries again.
+        for (var attempt = 0; attempt < 5 && Visible("Signature Capture"); attempt++)
         {
-            Move(dialog, 40, 120);
-            Xdo("mousedown", "1");
-            foreach (var (x, y) in new[] { (70, 60), (110, 140), (160, 50), (210, 130), (280, 70) })
-                Move(dialog, x, y);
-            Xdo("mouseup", "1");
+            Thread.Sleep(500);
+            if (sign)
+            {
+                Move(dialog, 40, 120);
+                Xdo("mousedown", "1");
+                foreach (var (x, y) in new[] { (70, 60), (110, 140), (160, 50), (210, 130), (280, 70) })
+                    Move(dialog, x, y);
+                Xdo("mouseup", "1");
+            }
+            Move(dialog, 97, 194);
+            Xdo("click", "1");
+            Thread.Sleep(1500);
         }
-        Move(dialog, 97, 194);
-        Xdo("click", "1");
     }
+
+    private bool Visible(string title) => Xdo("search", "--onlyvisible", "--name", $"^{title}$").Length > 0;
 
     /// <summary>Answers the message box of that title with Enter.</summary>
     public void Confirm(string title)
