@@ -357,7 +357,7 @@ namespace Mitevan.CredentialProvisioning.Server.Areas
             }
             catch
             {
-                return View();
+                return View(await _service.Get(id));
             }
         }
 

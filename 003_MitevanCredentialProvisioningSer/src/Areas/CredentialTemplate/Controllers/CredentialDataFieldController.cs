@@ -228,8 +228,8 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.CredentialTemplate.Control
             }
             catch
             {
-                // Returns the view with no model, unlike the GET, which passes the field.
-                return View();
+                // The confirmation page is shown again with the field, as the GET shows it.
+                return View(await _service.Get(id));
             }
         }
     }

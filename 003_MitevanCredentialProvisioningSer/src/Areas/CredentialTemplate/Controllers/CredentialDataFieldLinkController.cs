@@ -192,6 +192,8 @@ public class CredentialDataFieldLinkController : Controller
         }
         catch
         {
+            // The provider list is not posted back; the form needs it again.
+            model.DataProviders = CreateProviderList(model.CredentialTemplateId);
             return View(model);
         }
     }
@@ -274,6 +276,8 @@ public class CredentialDataFieldLinkController : Controller
         }
         catch
         {
+            // The provider list is not posted back; the form needs it again.
+            model.DataProviders = CreateProviderList(model.CredentialTemplateId);
             return View(model);
         }
     }
@@ -346,7 +350,7 @@ public class CredentialDataFieldLinkController : Controller
         }
         catch
         {
-            return View();
+            return View(await _service.Get(id));
         }
     }
 

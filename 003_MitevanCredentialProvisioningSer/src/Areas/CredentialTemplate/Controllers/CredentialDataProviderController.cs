@@ -365,7 +365,7 @@ public class CredentialDataProviderController : Microsoft.AspNetCore.Mvc.Control
         }
         catch
         {
-            return View();
+            return View(await _service.Get(id, false));
         }
     }
 

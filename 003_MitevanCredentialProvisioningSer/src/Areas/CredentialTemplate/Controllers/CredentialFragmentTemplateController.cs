@@ -611,7 +611,7 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.CredentialTemplate.Control
             }
             catch
             {
-                return View();
+                return View(await _service.Get(id));
             }
         }
 

@@ -10,9 +10,12 @@ public class CredentialTemplateViewModel()
   [Display(Name = "Identifier", ResourceType = typeof(Resources))]
   public Guid? Id { get; set; }
 
+  [Required]
+  [MaxLength(256)]
   [Display(Name = nameof(Name), ResourceType = typeof(Resources))]
   public string? Name { get; set; }
 
+  [Required]
   [Display(Name = nameof(Owner), ResourceType = typeof(Resources))]
   public Guid? Owner { get; set; }
 
