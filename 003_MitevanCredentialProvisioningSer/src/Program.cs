@@ -198,7 +198,10 @@ services.AddSingleton(_ => MaintenancePlan.GetSingletonInstance());
 services.AddSingleton<ITokenCreationService, TokenCreationService>();
 services.AddConfiguredAIChatClient(config, iaSettings);
 // Without AI there is no chat client; the service checks it on each call.
-services.AddScoped<IAIService>(sp => ActivatorUtilities.CreateInstance<AIService>(sp, new object[] { sp.GetService<IChatClient>()! }));
+// (ActivatorUtilities cannot match a null argument to a constructor, so the service is built here.)
+services.AddScoped<IAIService>(sp => new AIService(sp.GetRequiredService<Microsoft.Extensions.Options.IOptions<IASettings>>(),
+    sp.GetService<IChatClient>()!, sp.GetRequiredService<Microsoft.Extensions.Options.IOptions<ChatOptions>>(),
+    sp.GetRequiredService<ILogger<AIService>>(), sp.GetRequiredService<IWebHostEnvironment>()));
 if (string.Equals(userSettings.AuthenticationBackend, "LDAP", StringComparison.OrdinalIgnoreCase))
 {
     services.AddLdapAuthentication<LdapUserExtended>(options => config.GetSection("AuthenticationBackend:Ldap").Bind(options));

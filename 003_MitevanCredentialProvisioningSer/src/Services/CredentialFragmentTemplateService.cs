@@ -107,6 +107,11 @@ public class CredentialFragmentTemplateService : OwnedCrudService<CredentialFrag
         // "Badge" becomes "Copy of Badge".
         clone.Id = Guid.Empty;
         clone.Name = "Copy of " + clone.Name;
+        // The parameters' copies keep their source's ids, which the source still holds.
+        foreach (var parameter in clone.Parameters)
+        {
+            parameter.Id = Guid.Empty;
+        }
 
         await Create(clone);
         await _dbContext.SaveChangesAsync();

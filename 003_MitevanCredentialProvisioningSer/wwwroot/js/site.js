@@ -10,9 +10,15 @@
             e.preventDefault();
             return;
         }
-        // List inputs (one value per input) left empty are not sent.
+        // List inputs (one value per input) left empty are not sent, nor the rows whose key input
+        // (data-app-drop-row) is empty.
         form.querySelectorAll('[data-app-drop-empty]').forEach(function (input) {
             if (!input.value.trim()) { input.disabled = true; }
+        });
+        form.querySelectorAll('[data-app-drop-row]').forEach(function (input) {
+            if (!input.value.trim()) {
+                input.closest('tr').querySelectorAll('input').forEach(function (i) { i.disabled = true; });
+            }
         });
         if (form.hasAttribute('data-app-busy')) {
             setTimeout(function () {

@@ -96,8 +96,6 @@ public class CredentialTemplateController(
         }
 
         var id = await _service.Create(tpl);
-        // The owner was loaded for the check; the links below are added on their own.
-        tpl.Owner = null!;
 
         foreach (var fragmentTplId in model.FragmentTemplateIds.Distinct())
         {

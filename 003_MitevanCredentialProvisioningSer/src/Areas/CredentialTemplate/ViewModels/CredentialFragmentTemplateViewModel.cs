@@ -2,6 +2,7 @@ using Mitevan.CredentialProvisioning.Core.Models;
 using Mitevan.CredentialProvisioning.Core.Properties;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.ComponentModel.DataAnnotations;
+using Microsoft.AspNetCore.Mvc.ModelBinding.Validation;
 
 namespace Mitevan.CredentialProvisioning.Server.Areas.CredentialTemplate.ViewModels
 {
@@ -29,6 +30,8 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.CredentialTemplate.ViewMod
         /// Teams, FragmentSubTypes and AllFragmentTags are option lists for the form and must be
         /// set whenever the model is built.
         /// </summary>
+        // Option lists are not posted: a required member is otherwise validated as a required field.
+        [ValidateNever]
         public required SelectList Teams { get; set; }
 
         [Display(Name = nameof(Resources.FragmentType), ResourceType = typeof(Resources))]
@@ -53,8 +56,10 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.CredentialTemplate.ViewMod
         [Display(Name = nameof(Resources.Preview), ResourceType = typeof(Resources))]
         public string? Preview { get; set; }
 
+        [ValidateNever]
         public required List<SelectListItem> FragmentSubTypes { get; set; }
 
+        [ValidateNever]
         public required List<SelectListItem> AllFragmentTags { get; set; }
 
         /// <summary>
