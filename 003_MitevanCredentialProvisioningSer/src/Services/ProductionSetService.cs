@@ -191,8 +191,9 @@ public class ProductionSetService : OwnedCrudService<ProductionSet>,
 
         if (withCredentials)
         {
-            // Fragments are loaded together with the credentials.
-            tmp = tmp.Include(t => t.Credentials).ThenInclude(c => c.Fragments);
+            // Fragments are loaded together with the credentials, with their template links (the
+            // fragments' template ids are read through them).
+            tmp = tmp.Include(t => t.Credentials).ThenInclude(c => c.Fragments).ThenInclude(f => f.FragmentTemplateLink);
         }
         if (withProdTokens)
         {
