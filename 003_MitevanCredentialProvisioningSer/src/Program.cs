@@ -101,13 +101,14 @@ services.AddAuthentication()
             IssuerSigningKey = TokenCreationService.GetSigningKey(jwtSettings),
             ValidateLifetime = true,
         };
-        // The agent hub's client sends its token as a query parameter.
+        // The hubs' clients send their token as a query parameter.
         options.Events = new JwtBearerEvents
         {
             OnMessageReceived = context =>
             {
                 var token = context.Request.Query["access_token"];
-                if (!string.IsNullOrEmpty(token) && context.HttpContext.Request.Path.StartsWithSegments("/production-agent"))
+                var path = context.HttpContext.Request.Path;
+                if (!string.IsNullOrEmpty(token) && (path.StartsWithSegments("/production-agent") || path.StartsWithSegments("/notifications")))
                     context.Token = token;
                 return Task.CompletedTask;
             }

@@ -35,8 +35,12 @@ public class CredentialTemplateFragmentTemplate : ICrudObject
     /// <summary>
     /// Credential template's identifier.
     /// </summary>
+    /// <remarks>
+    /// Empty for the link of a fragment chosen for one credential (dynamic fragment templates):
+    /// that link belongs to no credential template.
+    /// </remarks>
     [ForeignKey(nameof(CredentialTemplate))]
-    public Guid CredentialTemplateId { get; set; }
+    public Guid? CredentialTemplateId { get; set; }
 
     /// <summary>
     /// Credential template.

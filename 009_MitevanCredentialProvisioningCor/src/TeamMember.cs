@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Text.Json.Serialization;
 
 using Mitevan.CredentialProvisioning.Core.Properties;
 
@@ -39,6 +40,8 @@ public class TeamMember
     /// <summary>
     /// Gets or sets the Team that the Team Member is part of.
     /// </summary>
+    // The team lists its members: serializing the way back would loop.
+    [JsonIgnore]
     [Display(Name = "Team", ResourceType = typeof(Resources))]
     public Team Team { get; set; }
 }

@@ -35,11 +35,12 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                 result.Value.Value = null;
             }
 
-            return result.Value;
+            // NotFound and Forbid pass through as they are.
+            return result;
         }
 
         [HttpGet(Name = "GetAllCredentialKeysFiltered")]
-        public virtual IEnumerable<CredentialKeyItem> GetAllFiltered(string[]? keyTypes)
+        public virtual IEnumerable<CredentialKeyItem> GetAllFiltered([FromQuery] string[]? keyTypes)
         {
             // Scoped to keys owned by the calling user.
             var keys = _service.GetAll(_userManager.GetUserId(HttpContext.User));

@@ -3,6 +3,7 @@ using Mitevan.CredentialProvisioning.Server.Authorization.Definitions;
 using Mitevan.CredentialProvisioning.Server.Shared;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Mitevan.CredentialProvisioning.Server.Services;
+using Mitevan.CredentialProvisioning.Server.Data;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
@@ -41,11 +42,19 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
         [HttpPost(Name = "Update[controller]")]
         public virtual async Task<IActionResult> Update(T2 obj)
         {
-            var authorization = await _authorizationService.AuthorizeAsync(User, obj, Operations.Update);
+            // The stored object decides who may change it; an owned object may only be moved to an
+            // owner the caller may update as well.
+            var stored = await _service.Get(obj.Id);
+            if (stored == null) return NotFound();
+            var authorization = await _authorizationService.AuthorizeAsync(User, stored, Operations.Update);
+            if (authorization.Succeeded && obj is IOwnedCrudObject)
+                authorization = await _authorizationService.AuthorizeAsync(User, obj, Operations.Update);
             if (!authorization.Succeeded)
                 return new ForbidResult();
             else
             {
+                // The stored copy read for the check is let go, so the posted object is the one saved.
+                HttpContext.RequestServices.GetRequiredService<CredentialProvisioningContext>().ChangeTracker.Clear();
                 await _service.Update(obj);
                 return new OkResult();
             }
@@ -65,6 +74,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
         public virtual async Task<IActionResult> Delete(Guid objId)
         {
             var obj = await _service.Get(objId);
+            if (obj == null) return NotFound();
             var authorization = await _authorizationService.AuthorizeAsync(User, obj, Operations.Delete);
             if (!authorization.Succeeded)
                 return new ForbidResult();

@@ -11,7 +11,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers;
 
 [ApiController]
 [Route("api/[controller]")]
-[Authorize]
+[Authorize(AuthenticationSchemes = "Bearer,OpenIddict.Validation.AspNetCore")]
 public class OAuthClientsController : ControllerBase
 {
     private readonly IOpenIddictApplicationManager _appManager;

@@ -28,7 +28,8 @@ public class OpenIddictController : Controller {
     }
 
     /// <summary>
-    /// Adds the owner's roles to the principal as access-token role claims. It does nothing if any
+    /// Adds the owner's roles to the principal as access-token "role" claims, the claim type
+    /// OpenIddict validation checks roles with. It does nothing if any
     /// role claim ("role" or ClaimTypes.Role) is already present. A client's owner takes precedence
     /// over the principal's own subject. Any exception leaves the principal as it was.
     /// </summary>
@@ -67,7 +68,7 @@ public class OpenIddictController : Controller {
                     var identity = principal.Identity as System.Security.Claims.ClaimsIdentity;
                     if (identity != null) {
                         foreach (var r in roles) {
-                            identity.AddClaim(ClaimTypes.Role, r, OpenIddictConstants.Destinations.AccessToken);
+                            identity.AddClaim(new Claim(OpenIddictConstants.Claims.Role, r).SetDestinations(OpenIddictConstants.Destinations.AccessToken));
                         }
                     }
                 }
@@ -139,7 +140,7 @@ public class OpenIddictController : Controller {
             var claimsIdentity = new System.Security.Claims.ClaimsIdentity("OpenIddict.Server.AspNetCore");
             // Without a client id the identity has no subject, and role lookup then finds no
             // owner.
-            if (!string.IsNullOrEmpty(clientId)) claimsIdentity.AddClaim(OpenIddictConstants.Claims.Subject, clientId, OpenIddictConstants.Destinations.AccessToken);
+            if (!string.IsNullOrEmpty(clientId)) claimsIdentity.AddClaim(new Claim(OpenIddictConstants.Claims.Subject, clientId).SetDestinations(OpenIddictConstants.Destinations.AccessToken));
             var principal = new System.Security.Claims.ClaimsPrincipal(claimsIdentity);
 
             var scope = request.Scope;

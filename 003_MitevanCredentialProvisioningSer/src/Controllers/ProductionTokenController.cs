@@ -625,7 +625,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                     FragmentTemplateLink = new CredentialTemplateFragmentTemplate
                     {
                         FragmentTemplateId = fragmentTemplateId,
-                        Parameters = fragmentTemplate.Parameters.Select(p => (CredentialTemplateFragmentTemplateParameter)p.Clone()).ToList(),
+                        Parameters = fragmentTemplate.Parameters.Select(p => new CredentialTemplateFragmentTemplateParameter { CredentialFragmentTemplateParameterId = p.Id, Value = p.Value }).ToList(),
                         LastUpdate = DateTime.UtcNow
                     },
                     DynamicFragmentTemplateId = dynId,
@@ -945,7 +945,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                                                                                            Guid? fragmentId,
                                                                                            CredentialKeyScope scope,
                                                                                            DateTime? updatedAfter = null,
-                                                                                           Guid[]? keyIds = null)
+                                                                                           [FromQuery] Guid[]? keyIds = null)
         {
             try
             {
@@ -1156,7 +1156,8 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                     // that queue item's id.
                     if (workerSettings.QueueFromServer)
                     {
-                        var credential = await _credentialService.Get(fragment.CredentialId);
+                        // With its data: the queue item and the Volatile keys are made from it.
+                        var credential = await _credentialService.Get(fragment.CredentialId, withProductionSets: false, withData: true, withLocks: false);
 
                         if (credential != null)
                         {

@@ -56,8 +56,9 @@ public class CredentialFragmentTemplateService : OwnedCrudService<CredentialFrag
         AssignParameterIds(obj);
 
         // Remove deleted parameters.
+        // Read untracked: the given parameters may be other instances of the same rows.
         var existingParameters = await _dbContext.Set<CredentialFragmentTemplateParameter>()
-            .Where(p => p.CredentialFragmentTemplateId == obj.Id).ToListAsync();
+            .Where(p => p.CredentialFragmentTemplateId == obj.Id).AsNoTracking().ToListAsync();
         var existingParameterIds = existingParameters.Select(p => p.Id).ToHashSet();
         var currentParameterIds = obj.Parameters.Select(p => p.Id).ToHashSet();
         foreach (var item in existingParameters.Where(p => !currentParameterIds.Contains(p.Id)))

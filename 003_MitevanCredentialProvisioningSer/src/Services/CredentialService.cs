@@ -118,7 +118,7 @@ public class CredentialService : OwnedCrudService<Credential>, ICredentialServic
                         FragmentTemplateLink = new CredentialTemplateFragmentTemplate()
                         {
                             FragmentTemplateId = tpl.Id,
-                            Parameters = tpl.Parameters.Select(p => (CredentialTemplateFragmentTemplateParameter)p.Clone()).ToList(),
+                            Parameters = tpl.Parameters.Select(p => new CredentialTemplateFragmentTemplateParameter { CredentialFragmentTemplateParameterId = p.Id, Value = p.Value }).ToList(),
                             LastUpdate = DateTime.UtcNow,
                         },
                         LastUpdate = DateTime.UtcNow,

@@ -230,7 +230,7 @@ public class CredentialTemplateService : OwnedCrudService<CredentialTemplate>, I
                 FragmentTemplateLink = new CredentialTemplateFragmentTemplate
                 {
                     FragmentTemplateId = fragmentTpl.Id,
-                    Parameters = fragmentTpl.Parameters.Select(p => (CredentialTemplateFragmentTemplateParameter)p.Clone()).ToList(),
+                    Parameters = fragmentTpl.Parameters.Select(p => new CredentialTemplateFragmentTemplateParameter { CredentialFragmentTemplateParameterId = p.Id, Value = p.Value }).ToList(),
                     LastUpdate = DateTime.UtcNow,
                 },
                 DynamicFragmentTemplateId = dyn.Id,

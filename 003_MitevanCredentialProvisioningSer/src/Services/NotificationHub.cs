@@ -17,9 +17,11 @@ using Permission = Mitevan.CredentialProvisioning.Server.Authorization.Definitio
 namespace Mitevan.CredentialProvisioning.Server.Services;
 
 /// <summary>
-/// Pushes production-record and agent-update notifications. Only these three roles may connect.
+/// Pushes production-record and agent-update notifications. Only these three roles may connect,
+/// signed in on the web site or with an API token.
 /// </summary>
-[Authorize(Roles = "Administrator,SystemUser,CredentialManager")]
+[Authorize(Roles = "Administrator,SystemUser,CredentialManager",
+    AuthenticationSchemes = "Identity.Application,Bearer,OpenIddict.Validation.AspNetCore")]
 public class NotificationHub : Hub<INotificationClient>, INotificationHub
 {
     public const string PrivilegedProductionAgentGroup = "ProductionAgentUpdates;privileged";
