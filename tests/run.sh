@@ -8,7 +8,9 @@ results=TestResults
 rm -rf "$results" && mkdir -p "$results"
 dotnet build Mitevan.CredentialProvisioning.sln || exit 1
 status=0
-dotnet test Mitevan.CredentialProvisioning.sln --no-build --logger trx --results-directory "$results" || status=1
+# One test project at a time: several servers, worker processes and displays at once overload a small machine.
+export VSTEST_CONNECTION_TIMEOUT=600
+dotnet test Mitevan.CredentialProvisioning.sln --no-build -m:1 --logger trx --results-directory "$results" || status=1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 for dll in tests/*/bin/Debug/net48/*Tests.dll; do
   xvfb-run -a mono "$runner" "$dll" -xml "$results/$(basename "$dll" .dll).net48.xml" || status=1
