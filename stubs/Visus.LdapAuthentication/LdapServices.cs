@@ -59,7 +59,7 @@ namespace Visus.LdapAuthentication
         {
             using (var connection = LdapConnector.Connect(_options, _options.User, _options.Password))
             {
-                return LdapConnector.Search(connection, _options, filter).Select(e => LdapConnector.Map<TUser>(e, _options.Schema)).ToList();
+                return LdapConnector.Search<TUser>(connection, _options, filter).Select(e => LdapConnector.Map<TUser>(e, _options.Schema)).ToList();
             }
         }
     }
@@ -80,7 +80,7 @@ namespace Visus.LdapAuthentication
             SearchResultEntry entry;
             using (var connection = LdapConnector.Connect(_options, _options.User, _options.Password))
             {
-                entry = LdapConnector.Search(connection, _options, string.Format(_options.Mapping.UserFilter, LdapConnector.Escape(username))).FirstOrDefault();
+                entry = LdapConnector.Search<TUser>(connection, _options, string.Format(_options.Mapping.UserFilter, LdapConnector.Escape(username))).FirstOrDefault();
             }
             if (entry == null)
                 return null;
@@ -129,12 +129,19 @@ namespace Visus.LdapAuthentication
             return connection;
         }
 
-        public static IEnumerable<SearchResultEntry> Search(LdapConnection connection, LdapOptions options, string filter)
+        /// <summary>
+        /// Searches each base for the entries of the filter, with the attributes TUser maps (named, since
+        /// operational attributes such as memberOf come only when asked for).
+        /// </summary>
+        public static IEnumerable<SearchResultEntry> Search<TUser>(LdapConnection connection, LdapOptions options, string filter)
         {
+            var attributes = typeof(TUser).GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .SelectMany(p => p.GetCustomAttributes<LdapAttributeAttribute>())
+                .Where(a => a.Schema == options.Schema).Select(a => a.Name).Distinct().ToArray();
             var bases = options.SearchBases?.Length > 0 ? options.SearchBases : new[] { string.Empty };
             foreach (var searchBase in bases)
             {
-                var response = (SearchResponse)connection.SendRequest(new SearchRequest(searchBase, filter, SearchScope.Subtree));
+                var response = (SearchResponse)connection.SendRequest(new SearchRequest(searchBase, filter, SearchScope.Subtree, attributes));
                 foreach (SearchResultEntry entry in response.Entries)
                     yield return entry;
             }

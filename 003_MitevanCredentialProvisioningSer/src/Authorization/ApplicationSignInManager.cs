@@ -1,10 +1,17 @@
+using Mitevan.CredentialProvisioning.Server.Authorization.Definitions;
+using Mitevan.CredentialProvisioning.Server.Services;
+using Mitevan.CredentialProvisioning.Server.Settings;
 using Mitevan.CredentialProvisioning.Server.Shared;
+using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using System;
+using System.Linq;
+using System.Security.Claims;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Mitevan.CredentialProvisioning.Server.Authorization;
 using System.Threading.Tasks;
@@ -40,6 +47,45 @@ public class ApplicationSignInManager : SignInManager<ApplicationUser>
             return false;
 
         return !user.IsDisabled;
+    }
+
+    /// <summary>
+    /// With an authentication backend (User:AuthenticationBackend), the backend checks the password,
+    /// as api/User/Authenticate does; the local user of the backend's id is then created when
+    /// missing, given the backend's roles and the default team, and signed in.
+    /// </summary>
+    public override async Task<SignInResult> PasswordSignInAsync(string userName, string password, bool isPersistent, bool lockoutOnFailure)
+    {
+        var backend = Context.RequestServices.GetService<IAuthenticationBackendService>();
+        if (backend == null)
+            return await base.PasswordSignInAsync(userName, password, isPersistent, lockoutOnFailure);
+
+        var principal = backend.Login(userName, password);
+        var id = principal == null ? null : UserManager.GetUserId(principal);
+        if (string.IsNullOrEmpty(id))
+            return SignInResult.Failed;
+
+        var user = await UserManager.FindByIdAsync(id);
+        if (user == null)
+        {
+            user = new ApplicationUser
+            {
+                Id = id,
+                UserName = principal!.FindFirstValue(ClaimTypes.Name) ?? userName,
+                Email = principal.FindFirstValue(ClaimTypes.Email),
+            };
+            if (!(await UserManager.CreateAsync(user)).Succeeded)
+                return SignInResult.Failed;
+        }
+
+        var roles = principal!.FindAll(ClaimTypes.Role).Select(c => c.Value).Distinct().ToList();
+        var current = await UserManager.GetRolesAsync(user);
+        await UserManager.RemoveFromRolesAsync(user, current.Except(roles));
+        await UserManager.AddToRolesAsync(user, roles.Except(current));
+        await UserManagerExtensions.AddToDefaultTeam(id, Context.RequestServices.GetRequiredService<IOptions<UserSettings>>().Value,
+            Context.RequestServices.GetService<ITeamService>(), roles.Contains("Administrator") ? Permissions.Admin : Permissions.Read);
+
+        return await SignInOrTwoFactorAsync(user, isPersistent);
     }
 
     protected override async Task<SignInResult> SignInOrTwoFactorAsync(ApplicationUser user, bool isPersistent,

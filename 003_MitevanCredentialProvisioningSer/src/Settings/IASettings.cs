@@ -15,7 +15,8 @@ public class IASettings
     public int TimeoutSeconds { get; set; } = 120;
 
     /// <summary>
-    /// Folder holding the instructions and suggestions files; the content root when empty.
+    /// Folder holding the instructions/ and suggestions/ files (relative to the working directory);
+    /// when empty, none are read.
     /// </summary>
     public string WorkspacePath { get; set; }
 }

@@ -1,0 +1,3 @@
+// Stand-in for a language model served over the Ollama chat protocol: see ChatServer.cs.
+// Usage: OllamaServer [--urls http://127.0.0.1:11434]
+await OllamaServer.ChatServer.Create(args).RunAsync();
