@@ -75,9 +75,10 @@ services.AddIdentity<ApplicationUser, IdentityRole>(options =>
         if (userSettings.Lockout != null) options.Lockout = userSettings.Lockout;
     })
     .AddEntityFrameworkStores<CredentialProvisioningContext>()
-    .AddSignInManager<ApplicationSignInManager>()
     .AddDefaultTokenProviders()
-    .AddDefaultUI();
+    .AddDefaultUI()
+    // After AddDefaultUI, which registers the plain SignInManager again.
+    .AddSignInManager<ApplicationSignInManager>();
 services.ConfigureApplicationCookie(options =>
 {
     options.LoginPath = "/Identity/Account/Login";

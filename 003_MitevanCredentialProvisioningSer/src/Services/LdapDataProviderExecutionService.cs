@@ -42,6 +42,10 @@ namespace Mitevan.CredentialProvisioning.Server.Services
                 using (var connection = new LdapConnection(new LdapDirectoryIdentifier(_provider.Server, _provider.Port),
                     new NetworkCredential(_provider.CredentialUser, _provider.CredentialPassword, _provider.CredentialDomain)))
                 {
+                    // A domain account signs in by Negotiate; without a domain, the user is a
+                    // distinguished name bound with its password (LDAP v3 simple bind).
+                    connection.AuthType = string.IsNullOrEmpty(_provider.CredentialDomain) ? AuthType.Basic : AuthType.Negotiate;
+                    connection.SessionOptions.ProtocolVersion = 3;
                     // The filter is filled from the credential; both read and write attributes are
                     // requested so existing values of write attributes are known.
                     var request = new SearchRequest(_provider.DistinguishedName, SetParameters(_provider.Filter, tracker.Credential), SearchScope.Subtree,
@@ -99,7 +103,7 @@ namespace Mitevan.CredentialProvisioning.Server.Services
                                     // trips on the open connection.
                                     SetToDataProviderValues(tracker, attribute, (field, value) =>
                                     {
-                                        SetLDAPValue(connection, entry, field, value);
+                                        SetLDAPValue(connection, entry, attribute, value);
                                     });
                                 }
                             }
@@ -141,26 +145,26 @@ namespace Mitevan.CredentialProvisioning.Server.Services
             return null;
         }
 
-        private void SetLDAPValue(LdapConnection connection, SearchResultEntry entry, CredentialDataField field, object? value)
+        private void SetLDAPValue(LdapConnection connection, SearchResultEntry entry, string attributeName, object? value)
         {
             var directoryAttributeModification = new DirectoryAttributeModification();
 
 
             // If the attribute exists, it is replaced and the cached entry is updated to match. If
             // not, it is added. A null value is written as an empty string.
-            if (entry.Attributes.Contains(field.Name))
+            if (entry.Attributes.Contains(attributeName))
             {
-                entry.Attributes[field.Name].Clear();
-                entry.Attributes[field.Name].Add(value?.ToString() ?? string.Empty);
+                entry.Attributes[attributeName].Clear();
+                entry.Attributes[attributeName].Add(value?.ToString() ?? string.Empty);
                 directoryAttributeModification.Operation = DirectoryAttributeOperation.Replace;
             }
             else
             {
-                _logger.LogInformation($"LDAP Entry doesn't yet contains attribute `{field.Name}`.");
+                _logger.LogInformation($"LDAP Entry doesn't yet contains attribute `{attributeName}`.");
                 directoryAttributeModification.Operation = DirectoryAttributeOperation.Add;
             }
 
-            directoryAttributeModification.Name = field.Name;
+            directoryAttributeModification.Name = attributeName;
             directoryAttributeModification.Add(value?.ToString() ?? string.Empty);
 
             var modRequest = new ModifyRequest(entry.DistinguishedName, directoryAttributeModification);
