@@ -71,15 +71,15 @@ public class AiServer : ServerFactory
 /// </summary>
 public class AiTests(AiServer server) : IClassFixture<AiServer>
 {
-    private async Task<(HttpClient Browser, string Token, Guid Team)> OpenPromptPage(ServerFactory factory, string fragmentType)
+    private async Task<(HttpClient Browser, string Token, Guid Team, string Page)> OpenPromptPage(ServerFactory factory, string fragmentType)
     {
         var browser = factory.CreateBrowser();
         await ServerFactory.SignIn(browser, ServerFactory.AdminUser, ServerFactory.AdminPassword);
-        var page = await browser.GetStringAsync("/"); // TEMP
+        var page = await browser.GetStringAsync($"/CredentialTemplate/CredentialFragmentTemplate/Prompt?fragmentType={fragmentType}");
         var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
         using var scope = factory.Services.CreateScope();
         var team = await scope.ServiceProvider.GetRequiredService<CredentialProvisioningContext>().Teams.Select(t => t.Id).FirstAsync();
-        return (browser, token, team);
+        return (browser, token, team, page);
     }
 
     private static Task<HttpResponseMessage> PostPrompt(HttpClient browser, string token, Guid team, string fragmentType, string prompt) =>
@@ -94,7 +94,8 @@ public class AiTests(AiServer server) : IClassFixture<AiServer>
     public async Task Prompt_generates_a_print_template_from_the_language_model()
     {
         await server.StartLanguageModel();
-        var (browser, token, team) = await OpenPromptPage(server, "Print");
+        var (browser, token, team, page) = await OpenPromptPage(server, "Print");
+        Assert.Contains("Employee badge", page);
 
         var response = await PostPrompt(browser, token, team, "Print", "An employee badge with FirstName, LastName and the Photo.");
 
@@ -109,7 +110,7 @@ public class AiTests(AiServer server) : IClassFixture<AiServer>
     public async Task Prompt_with_the_language_model_down_says_the_template_could_not_be_generated()
     {
         await server.StartLanguageModel();
-        var (browser, token, team) = await OpenPromptPage(server, "RFID");
+        var (browser, token, team, _) = await OpenPromptPage(server, "RFID");
         await server.StopLanguageModel();
 
         var response = await PostPrompt(browser, token, team, "RFID", "Read the card serial number and write EmployeeId.");

@@ -74,7 +74,7 @@ public class LdapTests(LdapServer server) : ProvisioningTests(server), IClassFix
         var signIn = await ServerFactory.SignIn(browser, "alice@example.org", "alice-pass");
 
         Assert.Equal(HttpStatusCode.Redirect, signIn.StatusCode);
-        Assert.Contains(">alice<", await browser.GetStringAsync("/"));
+        Assert.Contains("</i> alice</span>", await browser.GetStringAsync("/"));
         await Scoped(async sp =>
         {
             var users = sp.GetRequiredService<UserManager<ApplicationUser>>();
