@@ -72,8 +72,13 @@ public class HubTests : IClassFixture<HubTests.Fixture>
         Assert.Equal(["start token-1", "pause", "stop"], commands);
 
         await agent.DisposeAsync();
+        // The server unregisters the agent when it sees the connection close, which may come after
+        // DisposeAsync returns; the update it then sends is counted with the earlier ones.
+        var registry = _server.Services.GetRequiredService<IProductionAgentRegistry>();
+        for (var waited = 0; registry.GetAgents(adminId, true).Any() && waited < Wait.TotalMilliseconds; waited += 50)
+            await Task.Delay(50);
+        Assert.Empty(registry.GetAgents(adminId, true));
         Assert.True(await updated.WaitAsync(Wait));
-        Assert.Empty(_server.Services.GetRequiredService<IProductionAgentRegistry>().GetAgents(adminId, true));
         await Assert.ThrowsAsync<InvalidOperationException>(() => agents.StopProductionAsync(user, "desk-1"));
         await watcher.DisposeAsync();
     }
