@@ -13,6 +13,12 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Credential.ViewModels
         public Guid? CredentialTemplate { get; set; }
 
         /// <summary>
+        /// The team chosen in the Teams drop-down.
+        /// </summary>
+        [Display(Name = nameof(Resources.Owner), ResourceType = typeof(Resources))]
+        public Guid? Owner { get; set; }
+
+        /// <summary>
         /// Options for the team drop-down, filled by the controller.
         /// </summary>
         public required SelectList Teams { get; set; }
