@@ -150,8 +150,8 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         Assert.Equal(("bob@example.org", "B-0"), (bob.Data.Single(d => d.DataField.Name == "Email").Value, bob.Data.Single(d => d.DataField.Name == "Badge").Value));
 
         // The export lists the same credentials, a column per field.
-        var export = await browser.Client.GetStringAsync($"/Credential/Credential/ExportCsv?productionSet={setId}&sortOrder=CreationDate");
-        Assert.StartsWith("\uFEFFName,Badge,Email\r\n", export);
+        var export = Encoding.UTF8.GetString(await browser.Client.GetByteArrayAsync($"/Credential/Credential/ExportCsv?productionSet={setId}&sortOrder=CreationDate"));
+        Assert.StartsWith("\uFEFFName,Badge,Email\n", export.ReplaceLineEndings("\n"));
         Assert.Contains("\"Lovelace, Ada\",B-0,ada@example.org", export);
     }
 

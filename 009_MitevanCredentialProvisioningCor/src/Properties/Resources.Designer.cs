@@ -779,4 +779,19 @@ public class Resources
     ///   Looks up a localized string similar to Write attributes.
     /// </summary>
     public static string WriteAttributes => ResourceManager.GetString("WriteAttributes", resourceCulture);
+
+    /// <summary>
+    ///   Looks up a localized string similar to Licence key.
+    /// </summary>
+    public static string LicenseKey => ResourceManager.GetString("LicenseKey", resourceCulture);
+
+    /// <summary>
+    ///   Looks up a localized string similar to Machine identifier (UUID).
+    /// </summary>
+    public static string UUID => ResourceManager.GetString("UUID", resourceCulture);
+
+    /// <summary>
+    ///   Looks up a localized string similar to Verification code.
+    /// </summary>
+    public static string VerificationCode => ResourceManager.GetString("VerificationCode", resourceCulture);
 }
