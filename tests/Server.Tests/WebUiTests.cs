@@ -261,9 +261,27 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         Assert.Contains("last line", await browser.Page("/Admin/System/Logs"));
         Assert.Equal("first line\nlast line\n", (await browser.Client.GetStringAsync("/Admin/System/DownloadLogs")).ReplaceLineEndings("\n"));
         Assert.Contains("_ProductionSetProgress", await browser.Page("/Admin/System/Components"));
-        foreach (var page in new[] { "/Credential/ProductionSet", "/Credential/Credential", $"/Credential/ProductionSet/Edit/{setId}", $"/Credential/ProductionSet/Clone/{setId}",
-                     $"/Credential/ProductionSet/Delete/{setId}", "/General/Team/Create", "/Admin/Export/Export", "/Admin/Export/Import", "/ProductionAgents" })
-            await browser.Page(page);
+        // Every link of these pages, from the layout on, opens a page.
+        await NewCredential(await Template([Field("Email")]));
+        var seen = new HashSet<string> { "/" };
+        var queue = new Queue<string>(["/", $"/Credential/ProductionSet/Details/{setId}"]);
+        while (queue.Count > 0 && seen.Count < 150)
+        {
+            var url = queue.Dequeue();
+            var response = await browser.Client.GetAsync(url);
+            Assert.True(response.StatusCode is HttpStatusCode.OK or HttpStatusCode.Redirect, $"{url}: {response.StatusCode}");
+            // The gallery's sample links lead nowhere.
+            if (response.Content.Headers.ContentType?.MediaType != "text/html" || url == "/Admin/System/Components")
+                continue;
+            foreach (Match link in Regex.Matches(await response.Content.ReadAsStringAsync(), "<a [^>]*href=\"(/[^\"#]*)"))
+            {
+                var href = WebUtility.HtmlDecode(link.Groups[1].Value);
+                if (Regex.IsMatch(href, "^/(Credential|General|Admin|ProductionAgents|$)") && !href.StartsWith("/Admin/System/DownloadLogs") && seen.Add(href))
+                    queue.Enqueue(href);
+            }
+        }
+        Assert.Contains("/General/Team", seen);
+        Assert.Contains($"/Credential/Credential?productionSet={setId}", seen);
 
         // The licence stand-in refuses every key; the page says so.
         var register = await browser.Post("/Admin/System/Register", "/Admin/System/Register", ("LicenseKey", "ABCD-EFGH"), ("VerificationCode", "1234"));
