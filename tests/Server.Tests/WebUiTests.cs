@@ -20,16 +20,16 @@ namespace Server.Tests;
 /// A signed-in browser on the server's pages: keeps the cookies, reads each form's anti-forgery
 /// token, posts forms.
 /// </summary>
-public sealed class Browser(HttpClient client)
+public sealed class PageBrowser(HttpClient client)
 {
     public HttpClient Client { get; } = client;
 
-    public static async Task<Browser> SignIn(ServerFactory server, string user = ServerFactory.AdminUser, string password = ServerFactory.AdminPassword)
+    public static async Task<PageBrowser> SignIn(ServerFactory server, string user = ServerFactory.AdminUser, string password = ServerFactory.AdminPassword)
     {
         var client = server.CreateBrowser();
         var response = await ServerFactory.SignIn(client, user, password);
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
-        return new Browser(client);
+        return new PageBrowser(client);
     }
 
     public async Task<string> Page(string url)
@@ -97,7 +97,7 @@ public class WebUiServer : ProvidersServer
 /// </summary>
 public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassFixture<WebUiServer>
 {
-    private async Task<Guid> CreateSet(Browser browser, string name, Guid? templateId = null)
+    private async Task<Guid> CreateSet(PageBrowser browser, string name, Guid? templateId = null)
     {
         var teamId = await TeamId();
         var response = await browser.Post("/Credential/ProductionSet/Create", "/Credential/ProductionSet/Create",
@@ -115,7 +115,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
     [Fact]
     public async Task ProductionSetGetsCredentialsCreatedAddedAndImportedFromCsv()
     {
-        var browser = await Browser.SignIn(Server);
+        var browser = await PageBrowser.SignIn(Server);
         var templateId = await Template([Field("Email"), Field("Badge", "B-0")]);
         var setId = await CreateSet(browser, "Visitors 2026", templateId);
         Assert.Contains("Visitors 2026", await browser.Page($"/Credential/ProductionSet/Details/{setId}"));
@@ -158,7 +158,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
     [Fact]
     public async Task ProductionTokenIsCreatedAndRunOnAConnectedAgent()
     {
-        var browser = await Browser.SignIn(Server);
+        var browser = await PageBrowser.SignIn(Server);
         var setId = await CreateSet(browser, "Badges");
         await browser.Follow(await browser.Post($"/Credential/ProductionSet/Details/{setId}", $"/Credential/ProductionSet/CreateProductionToken/{setId}", ("n", "2")));
         var tokens = (await Set(setId)).ProductionTokens.ToList();
@@ -196,7 +196,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
     [Fact]
     public async Task ProjectIsExportedThenImported()
     {
-        var browser = await Browser.SignIn(Server);
+        var browser = await PageBrowser.SignIn(Server);
         var setId = await CreateSet(browser, "Exported set");
 
         var export = await browser.Post("/Admin/Export/Export", "/Admin/Export/Export",
@@ -212,7 +212,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         var draftId = Regex.Match(review, "name=\"DraftId\" value=\"([^\"]+)\"").Groups[1].Value;
         var done = await browser.Client.PostAsync(import.Headers.Location!.OriginalString, new FormUrlEncodedContent(new Dictionary<string, string>
         {
-            ["__RequestVerificationToken"] = Browser.Token(review),
+            ["__RequestVerificationToken"] = PageBrowser.Token(review),
             ["DraftId"] = draftId,
             ["ProductionSets[0].Id"] = setId.ToString(),
             ["ProductionSets[0].Selected"] = "true",
@@ -224,7 +224,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
     [Fact]
     public async Task TeamGetsAMember()
     {
-        var browser = await Browser.SignIn(Server);
+        var browser = await PageBrowser.SignIn(Server);
         await Scoped(sp => sp.GetRequiredService<UserManager<ApplicationUser>>().CreateAsync(
             new ApplicationUser { UserName = "grace@vendor.example", Email = "grace@vendor.example" }, "P@ssword1"));
 
@@ -249,7 +249,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
     [Fact]
     public async Task DashboardAndAdministrationPagesOpen()
     {
-        var browser = await Browser.SignIn(Server);
+        var browser = await PageBrowser.SignIn(Server);
         var setId = await CreateSet(browser, "Dashboard set");
 
         var home = await browser.Page("/");
@@ -314,7 +314,7 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
         });
         var setId = await NewSet("Admin's set");
         var credentialId = await NewCredential(await Template([Field("Email")]));
-        var outsider = await Browser.SignIn(Server, "outsider@vendor.example", "P@ssword1");
+        var outsider = await PageBrowser.SignIn(Server, "outsider@vendor.example", "P@ssword1");
 
         foreach (var page in new[] { "/Admin/System/Details", "/Admin/Export/Export", "/General/Team", $"/Credential/Credential/Delete/{credentialId}",
                      $"/Credential/ProductionSet/Details/{setId}", $"/Credential/Credential/Details/{credentialId}", $"/Credential/Credential/Index?productionSet={setId}" })
@@ -329,7 +329,7 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
     [Fact]
     public async Task LockedSetKeepsItsSettingsAndCredentials()
     {
-        var browser = await Browser.SignIn(Server);
+        var browser = await PageBrowser.SignIn(Server);
         var templateId = await Template([Field("Email")]);
         var setId = await NewSet("Locked set", templateId: templateId);
         var details = $"/Credential/ProductionSet/Details/{setId}";
@@ -357,7 +357,7 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
     [Fact]
     public async Task FormsRefuseMissingOrWrongValues()
     {
-        var browser = await Browser.SignIn(Server);
+        var browser = await PageBrowser.SignIn(Server);
         var teamId = (await TeamId()).ToString();
         var before = await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.CountAsync());
 
@@ -389,7 +389,7 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
     [Fact]
     public async Task CsvImportUpdatesByIdentifierAndKeepsZipFiles()
     {
-        var browser = await Browser.SignIn(Server);
+        var browser = await PageBrowser.SignIn(Server);
         var photo = new CredentialDataField { Name = "Photo", DataType = DataFieldType.Binary, OverrideRendering = "image" };
         var scan = new CredentialDataField { Name = "Scan", DataType = DataFieldType.BlobRef };
         var templateId = await Template([Field("Email"), photo, scan]);
@@ -432,7 +432,7 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
     [Fact]
     public async Task TokensAreRevokedDeletedAndOnlyValidOnesRun()
     {
-        var browser = await Browser.SignIn(Server);
+        var browser = await PageBrowser.SignIn(Server);
         var setId = await NewSet("Tokens");
         var details = $"/Credential/ProductionSet/Details/{setId}";
         await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/CreateProductionToken/{setId}", ("n", "3")));
