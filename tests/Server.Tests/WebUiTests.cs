@@ -189,8 +189,23 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         Assert.Contains("role=\"status\"", run);
         Assert.Equal(tokens[0].Id, await started.Task.WaitAsync(TimeSpan.FromSeconds(10)));
 
-        // The agents page lists it.
-        Assert.Contains("Station 1", await browser.Page("/ProductionAgents"));
+        // Producing, the agent shows on the dashboard with its set, and the agents page pauses and stops it.
+        Assert.True(await agent.InvokeAsync<bool>("UpdateState", new ProductionAgentState(ProductionAgentStateKind.Running, null, tokens[0].Id)));
+        var home = await browser.Page("/");
+        Assert.Contains("Station 1", home);
+        Assert.Contains($"/Credential/ProductionSet/Details/{setId}", home);
+        var commands = new List<string>();
+        agent.On("PauseProduction", () => { lock (commands) commands.Add("pause"); });
+        agent.On("StopProduction", () => { lock (commands) commands.Add("stop"); });
+        foreach (var handler in new[] { "Pause", "Stop" })
+        {
+            var page = await browser.Follow(await browser.Post("/ProductionAgents", $"/ProductionAgents?handler={handler}&agentId=agent-1"));
+            Assert.Contains("Station 1", page);
+        }
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (commands.Count < 2 && DateTime.UtcNow < deadline)
+            await Task.Delay(100);
+        Assert.Equal(["pause", "stop"], commands);
     }
 
     [Fact]
