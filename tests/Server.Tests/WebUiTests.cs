@@ -392,6 +392,15 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
         Assert.Equal([("rest", ProvisioningState.Completed), ("email", ProvisioningState.Failed)],
             notifications.Notifications.Select(n => (n is RestProductionSetNotification ? "rest" : "email", n.States.Single())).OrderByDescending(n => n.Item1));
 
+        // An edit keeps a notification by its id and drops the ones not posted.
+        var restId = notifications.Notifications.OfType<RestProductionSetNotification>().Single().Id;
+        await browser.Follow(await browser.Post($"/Credential/ProductionSet/Edit/{id}", $"/Credential/ProductionSet/Edit/{id}", ("Name", "Renamed"), ("Owner", teamId),
+            ("Notifications.index", "a"), ("Notifications[a].Type", "Rest"), ("Notifications[a].Id", restId.ToString()),
+            ("Notifications[a].Request.Uri", "http://127.0.0.1:9/other"), ("Notifications[a].States", "Failed")));
+        var edited = await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.Include(p => p.Notifications).AsNoTracking().SingleAsync(p => p.Id == id));
+        var kept = (RestProductionSetNotification)edited.Notifications.Single();
+        Assert.Equal(("Renamed", restId, "http://127.0.0.1:9/other", ProvisioningState.Failed), (edited.Name, kept.Id, kept.Request.Uri, kept.States.Single()));
+
         var noOwner = await browser.Post("/Credential/Credential/Create", "/Credential/Credential/Create", ("Name", "Nobody's"));
         Assert.Equal(HttpStatusCode.OK, noOwner.StatusCode);
         var team = (await browser.Post("/General/Team/Create", "/General/Team/Create", ("Name", "Members"))).Headers.Location!.OriginalString.Split('/').Last();
