@@ -68,10 +68,27 @@ public class ServerFactory : WebApplicationFactory<Program>
         if (disposing)
         {
             NpgsqlConnection.ClearAllPools();
-            using var connection = new NpgsqlConnection(ServerConnection + ";Database=postgres");
-            connection.Open();
-            using var command = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{DatabaseName}\" WITH (FORCE)", connection);
-            command.ExecuteNonQuery();
+            // The drop is tidying only: when the server's own background work still holds the
+            // database, it is tried again, then left for the next cluster reset.
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    using var connection = new NpgsqlConnection(ServerConnection + ";Database=postgres");
+                    connection.Open();
+                    using var command = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{DatabaseName}\" WITH (FORCE)", connection);
+                    command.ExecuteNonQuery();
+                    return;
+                }
+                catch (PostgresException) when (attempt < 3)
+                {
+                    Thread.Sleep(1000);
+                }
+                catch (PostgresException)
+                {
+                    return;
+                }
+            }
         }
     }
 }
