@@ -86,11 +86,13 @@ public class WorkerCredentialDataIntegrity
     }
 
     /// <summary>
-    /// Signer and verifier must serialize Data with the same default options and property order, or
-    /// the same data fails verification.
+    /// Signer and verifier must serialize Data with the same default options; the fields are taken
+    /// in name order, so the order in which the values were loaded does not matter.
     /// </summary>
     protected string FlatData(WorkerCredentialBase credential)
     {
-        return JsonSerializer.Serialize(credential.Data);
+        return credential.Data is IDictionary<string, object> data
+            ? JsonSerializer.Serialize(new SortedDictionary<string, object>(data, StringComparer.Ordinal))
+            : JsonSerializer.Serialize(credential.Data);
     }
 }

@@ -1,5 +1,6 @@
 using Mitevan.CredentialProvisioning.Core.Crypto;
 using Mitevan.CredentialProvisioning.Core.Models;
+using Mitevan.CredentialProvisioning.Server.Shared;
 using System.Security.Cryptography;
 using Xunit;
 
@@ -65,5 +66,28 @@ public class CryptoTests
         Assert.Throws<NotSupportedException>(() => props.Run(new CredentialKey { KeyType = "aes128", KeyStoreType = "file", Value = "00" }, [1]));
         Assert.Throws<Exception>(() => props.Run(StoredKey("aes128", ""), [1]));
         Assert.Throws<NotSupportedException>(() => props.Run(StoredKey("ecc", "00"), [1]));
+    }
+
+    [Fact]
+    public void CredentialSignatureDoesNotDependOnTheOrderOfItsFields()
+    {
+        using var rsa = RSA.Create(2048);
+        var integrity = new WorkerCredentialDataIntegrity();
+        integrity.LoadPrivateKey(Convert.ToBase64String(rsa.ExportRSAPrivateKey()));
+        static WorkerCredentialBase Credential(params (string Name, object Value)[] fields)
+        {
+            var data = new System.Dynamic.ExpandoObject();
+            foreach (var (name, value) in fields)
+                ((IDictionary<string, object>)data!)[name] = value;
+            return new WorkerCredentialBase { Data = data };
+        }
+
+        var signed = Credential(("Name", "Ada"), ("Id", "7"));
+        var loadedOtherwise = Credential(("Id", "7"), ("Name", "Ada"));
+        loadedOtherwise.Signature = integrity.Sign(signed);
+
+        Assert.True(integrity.Verify(loadedOtherwise));
+        ((IDictionary<string, object>)loadedOtherwise.Data)["Name"] = "Eve";
+        Assert.False(integrity.Verify(loadedOtherwise));
     }
 }
