@@ -18,6 +18,7 @@ using Mitevan.CredentialProvisioning.Server.Shared;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Mitevan.ServerHelper;
 using Mitevan.SharedServices;
+using Serilog;
 using Visus.LdapAuthentication;
 
 // DateTime values of any kind are written to "timestamp with time zone" columns as they are.
@@ -28,6 +29,10 @@ Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 var builder = WebApplication.CreateBuilder(args);
 var config = builder.Configuration;
 var services = builder.Services;
+
+// Logging:File:Path names the file that the administration's Logs page reads: the log goes there too.
+if (config["Logging:File:Path"] is { Length: > 0 } logFile)
+    builder.Logging.AddSerilog(new Serilog.LoggerConfiguration().WriteTo.File(logFile, shared: true).CreateLogger(), dispose: true);
 
 // Settings
 services.Configure<DatabaseSettings>(config.GetSection("Database"));

@@ -273,8 +273,9 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
 
         Assert.Contains("Dashboard set", await browser.Page("/Admin/ProductionRecord?targetTypeFilter=ProductionSet"));
         Assert.Contains("1.10.0", await browser.Page("/Admin/System/Details"));
-        Assert.Contains("last line", await browser.Page("/Admin/System/Logs"));
-        Assert.Equal("first line\nlast line\n", (await browser.Client.GetStringAsync("/Admin/System/DownloadLogs")).ReplaceLineEndings("\n"));
+        // The server writes its own log after the lines that were in the file.
+        Assert.Contains("[INF]", await browser.Page("/Admin/System/Logs"));
+        Assert.StartsWith("first line\nlast line\n", (await browser.Client.GetStringAsync("/Admin/System/DownloadLogs")).ReplaceLineEndings("\n"));
         Assert.Contains("_ProductionSetProgress", await browser.Page("/Admin/System/Components"));
         // Every link of these pages, from the layout on, opens a page.
         await NewCredential(await Template([Field("Email")]));
