@@ -190,10 +190,13 @@ namespace Mitevan.CredentialProvisioning.Client.Library
             if (!_disposed)
             {
                 // Only the owner releases. ReleaseMutex must run on the thread that owns the
-                // mutex, so the finalizer thread leaves it to the system to free at exit.
-                if (disposing && _mutex is not null && _ownsMutex)
+                // mutex, so the finalizer thread leaves it to the system to free at exit. The handle
+                // is closed too: while any handle is open, the next instance is not the first.
+                if (disposing && _mutex is not null)
                 {
-                    _mutex.ReleaseMutex();
+                    if (_ownsMutex)
+                        _mutex.ReleaseMutex();
+                    _mutex.Dispose();
                     _mutex = null;
                 }
 

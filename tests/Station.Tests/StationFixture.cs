@@ -6,6 +6,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using AccessControlServer;
 using Ch.Elca.Iiop;
+using com.obrovan.aeos.cardprinter;
 using Microsoft.Win32;
 using Mitevan.CredentialProvisioning.Client.Library;
 using Xunit;
@@ -14,8 +15,9 @@ namespace Station.Tests;
 
 /// <summary>
 /// What the station meets: the access-control stand-in's naming service on a loopback port, and the
-/// client's first instance listening as the client's App does. Settings go to a registry store of the
-/// tests' own (MONO_REGISTRY_PATH, also seen by the processes the tests start).
+/// client's first instance listening as the client's App does, started after the station was sent a
+/// print request while no client ran. Settings go to a registry store of the tests' own
+/// (MONO_REGISTRY_PATH, also seen by the processes the tests start).
 /// </summary>
 public sealed class StationFixture : IDisposable
 {
@@ -27,6 +29,7 @@ public sealed class StationFixture : IDisposable
     public NamingService Naming { get; } = new NamingService();
     public int NamingPort { get; } = FreePort();
     public SingleSoftwareInstance Client { get; }
+    public Exception PrintWithoutClient { get; }
     public string[] LastArgs { get; private set; }
     public string Answer { get; set; } = "";
 
@@ -36,9 +39,10 @@ public sealed class StationFixture : IDisposable
         ChannelServices.RegisterChannel(new IiopChannel(new Hashtable { { "port", NamingPort }, { "bindTo", "127.0.0.1" } }), false);
         RemotingServices.Marshal(Naming, "JBoss/Naming/root");
 
+        PrintWithoutClient = Record.Exception(() => new LCPPrinterDriver("desk0", "Layout", "").print(new Hashtable { { "Layout", "Front" } }));
         Client = new SingleSoftwareInstance("lcp/client-windows");
         Client.ArgumentsReceived += (_, e) => { LastArgs = e.Args; e.Output = Answer; };
-        Client.ListenForArgumentsFromSuccessiveInstances();
+        if (Client.IsFirstInstance) Client.ListenForArgumentsFromSuccessiveInstances();
     }
 
     public static int FreePort()

@@ -39,6 +39,17 @@ public class StationTests
         Assert.Empty(_env.Naming.Names);
     }
 
+    /// <summary>
+    /// The fixture sent a print request before starting the client; the print and capture tests send the
+    /// next requests to that client.
+    /// </summary>
+    [Fact]
+    public void ARequestWithoutAClientIsRefusedAndAClientStartedLaterIsTheFirstInstance()
+    {
+        Assert.Equal("This is the first instance.", _env.PrintWithoutClient?.Message);
+        Assert.True(_env.Client.IsFirstInstance);
+    }
+
     [Theory]
     [InlineData("", "Front")]
     [InlineData("Staff", "Staff")]

@@ -16,17 +16,20 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
 
         protected LCPClient() : base(@"lcp/client-windows")
         {
-            
+            // The station only sends: the client's mutex, taken when no client runs, is given back
+            // at once, on the thread that took it, so a client started later is the first instance.
+            Dispose();
         }
 
         /// <summary>
         /// Lazily creates one shared instance; with createIfMissing false this returns null until
-        /// some caller has created it. The check is not locked, so concurrent first calls can
+        /// some caller has created it. An instance made while no client ran refuses every request,
+        /// so the next call makes a new one. The check is not locked, so concurrent first calls can
         /// create two instances.
         /// </summary>
         public static LCPClient GetSingleton(bool createIfMissing = true)
         {
-            if (_instance == null && createIfMissing)
+            if ((_instance == null || _instance.IsFirstInstance) && createIfMissing)
             {
                 _instance = new LCPClient();
             }
