@@ -44,9 +44,9 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
         {
             // Scoped to keys owned by the calling user.
             var keys = _service.GetAll(_userManager.GetUserId(HttpContext.User));
-            // A null keyTypes returns every owned key, but an empty array matches nothing and
-            // yields an empty list.
-            if (keyTypes != null)
+            // Without keyTypes (the query binds a missing array as an empty one) every owned key is
+            // returned.
+            if (keyTypes is { Length: > 0 })
                 keys = keys.Where(k => keyTypes.Contains(k.KeyType));
             // Only Id and Name are projected, so the key value stays out of this listing too.
             return keys.Select(k => new CredentialKeyItem

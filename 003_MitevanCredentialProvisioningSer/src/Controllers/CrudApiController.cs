@@ -53,8 +53,10 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                 return new ForbidResult();
             else
             {
-                // The stored copy read for the check is let go, so the posted object is the one saved.
+                // The stored copy read for the check is let go, so the posted object is the one saved; so is the
+                // owner the check loaded onto it, whose collections may still hold that copy.
                 HttpContext.RequestServices.GetRequiredService<CredentialProvisioningContext>().ChangeTracker.Clear();
+                if (obj is IOwnedCrudObject owned) owned.Owner = null;
                 await _service.Update(obj);
                 return new OkResult();
             }
