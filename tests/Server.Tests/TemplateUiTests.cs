@@ -300,7 +300,7 @@ public class TemplateUiTests(TemplateUiTests.Fixture server) : IClassFixture<Tem
 }
 
 /// <summary>
-/// A signed-in client that reads pages and sends their forms as a browser does: the fields the
+/// A signed-in client that reads pages, takes their links and sends their forms as a browser does: the fields the
 /// form holds (inputs, checked boxes, selected options, text areas, antiforgery token), with some
 /// values changed.
 /// </summary>
@@ -321,16 +321,40 @@ public class Browser(HttpClient client)
         Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
     /// <summary>
-    /// Sends the first form of the page whose action contains <paramref name="action"/>; each value
-    /// given replaces the form's values of that name.
+    /// Sends the first post form of the page whose action contains <paramref name="action"/>; the
+    /// values given replace the form's values of their names.
     /// </summary>
     public async Task<HttpResponseMessage> Submit(string pageUrl, string action, params (string Name, OneOrMany Values)[] values)
     {
+        var (url, fields) = await Form(pageUrl, action, values);
+        return await Client.PostAsync(url, new FormUrlEncodedContent(fields));
+    }
+
+    /// <summary>Sends the form as <see cref="Submit"/> does, with a file in its file field.</summary>
+    public async Task<HttpResponseMessage> SubmitFile(string pageUrl, string action, (string Field, string Name, byte[] Content) file, params (string Name, OneOrMany Values)[] values)
+    {
+        var (url, fields) = await Form(pageUrl, action, values);
+        var content = new MultipartFormDataContent { { new ByteArrayContent(file.Content), file.Field, file.Name } };
+        fields.ForEach(f => content.Add(new StringContent(f.Value), f.Key));
+        return await Client.PostAsync(url, content);
+    }
+
+    /// <summary>The address of the page's first link whose href starts with <paramref name="href"/>.</summary>
+    public async Task<string> Link(string pageUrl, string href)
+    {
+        var link = Regex.Match(await Page(pageUrl), $"<a\\b[^>]*href=\"({Regex.Escape(href)}[^\"]*)\"");
+        Assert.True(link.Success, $"no link {href} in {pageUrl}");
+        return WebUtility.HtmlDecode(link.Groups[1].Value);
+    }
+
+    private async Task<(string Url, List<KeyValuePair<string, string>> Fields)> Form(string pageUrl, string action, (string Name, OneOrMany Values)[] values)
+    {
         var html = await Page(pageUrl);
-        var form = Regex.Match(html, $"<form[^>]*action=\"([^\"]*{Regex.Escape(action)}[^\"]*)\"[^>]*>(.*?)</form>", RegexOptions.Singleline);
+        var form = Regex.Match(html, $"<form(?![^>]*method=\"get\")[^>]*action=\"([^\"]*{Regex.Escape(action)}[^\"]*)\"[^>]*>(.*?)</form>", RegexOptions.Singleline);
         Assert.True(form.Success, $"no form {action} in {pageUrl}");
         var fields = new List<KeyValuePair<string, string>>();
-        var body = form.Groups[2].Value;
+        // A template's fields are not sent.
+        var body = Regex.Replace(form.Groups[2].Value, "<template\\b.*?</template>", "", RegexOptions.Singleline);
         foreach (Match tag in Regex.Matches(body, "<input\\b([^>]*)>|<select\\b([^>]*)>(.*?)</select>|<textarea\\b([^>]*)>(.*?)</textarea>", RegexOptions.Singleline))
         {
             if (tag.Groups[1].Success)
@@ -357,12 +381,9 @@ public class Browser(HttpClient client)
                 fields.Add(new(Attributes(tag.Groups[4].Value)["name"], text.StartsWith('\n') ? text[1..] : text));
             }
         }
-        foreach (var (name, given) in values)
-        {
-            fields.RemoveAll(f => f.Key == name);
-            fields.AddRange(given.Values.Select(v => new KeyValuePair<string, string>(name, v)));
-        }
-        return await Client.PostAsync(WebUtility.HtmlDecode(form.Groups[1].Value), new FormUrlEncodedContent(fields));
+        fields.RemoveAll(f => values.Any(v => v.Name == f.Key));
+        fields.AddRange(values.SelectMany(v => v.Values.Values.Select(value => new KeyValuePair<string, string>(v.Name, value))));
+        return (WebUtility.HtmlDecode(form.Groups[1].Value), fields);
     }
 
     private static Dictionary<string, string> Attributes(string tag) =>

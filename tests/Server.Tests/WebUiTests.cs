@@ -17,13 +17,12 @@ using Xunit;
 namespace Server.Tests;
 
 /// <summary>
-/// A signed-in browser on the server's pages: keeps the cookies, reads each form's anti-forgery
-/// token, posts forms.
+/// A signed-in <see cref="Browser"/> on the server's pages. Post and PostFile send what a page does
+/// not offer (a form left open before the set was locked, a value with no option) with the
+/// anti-forgery token of another page.
 /// </summary>
-public sealed class PageBrowser(HttpClient client)
+public sealed class PageBrowser(HttpClient client) : Browser(client)
 {
-    public HttpClient Client { get; } = client;
-
     public static async Task<PageBrowser> SignIn(ServerFactory server, string user = ServerFactory.AdminUser, string password = ServerFactory.AdminPassword)
     {
         var client = server.CreateBrowser();
@@ -31,16 +30,6 @@ public sealed class PageBrowser(HttpClient client)
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
         return new PageBrowser(client);
     }
-
-    public async Task<string> Page(string url)
-    {
-        var response = await Client.GetAsync(url);
-        Assert.True(response.StatusCode == HttpStatusCode.OK, $"{url}: {response.StatusCode}");
-        return await response.Content.ReadAsStringAsync();
-    }
-
-    public static string Token(string page) =>
-        Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
     /// <summary>
     /// Posts the fields to the url with the token of the page at formPage.
@@ -100,7 +89,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
     private async Task<Guid> CreateSet(PageBrowser browser, string name, Guid? templateId = null)
     {
         var teamId = await TeamId();
-        var response = await browser.Post("/Credential/ProductionSet/Create", "/Credential/ProductionSet/Create",
+        var response = await browser.Submit(await browser.Link("/Credential/ProductionSet", "/Credential/ProductionSet/Create"), "/Credential/ProductionSet/Create",
             ("Name", name), ("Owner", teamId.ToString()), ("DefaultCredentialTemplate", templateId?.ToString() ?? ""),
             ("CredentialAllocation", "Manual"), ("Completion", "Default"));
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
@@ -118,29 +107,28 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         var browser = await PageBrowser.SignIn(Server);
         var templateId = await Template([Field("Email"), Field("Badge", "B-0")]);
         var setId = await CreateSet(browser, "Visitors 2026", templateId);
-        Assert.Contains("Visitors 2026", await browser.Page($"/Credential/ProductionSet/Details/{setId}"));
+        var details = $"/Credential/ProductionSet/Details/{setId}";
+        Assert.Contains("Visitors 2026", await browser.Page(details));
 
-        // A credential created from the set's page belongs to it, with the set's template.
-        var created = await browser.Post($"/Credential/Credential/Create?productionSet={setId}", $"/Credential/Credential/Create?productionSet={setId}",
+        // A credential created from the set's credentials belongs to it, with the set's template.
+        var index = await browser.Link(details, "/Credential/Credential?productionSet=");
+        var created = await browser.Submit(await browser.Link(index, "/Credential/Credential/Create"), "/Credential/Credential/Create",
             ("Name", "Ada"), ("Owner", (await TeamId()).ToString()), ("CredentialTemplate", templateId.ToString()));
         Assert.Contains("Ada", await browser.Follow(created));
 
         // An existing credential of the team is picked and added.
         var existing = await NewCredential(templateId);
-        var picker = await browser.Page($"/Credential/ProductionSet/AddCredential/{setId}");
-        Assert.Contains(existing.ToString(), picker);
-        await browser.Follow(await browser.Post($"/Credential/ProductionSet/AddCredential/{setId}", $"/Credential/ProductionSet/AddCredential/{setId}",
-            ("credentialIds", existing.ToString())));
+        var picker = await browser.Link(details, "/Credential/ProductionSet/AddCredential/");
+        Assert.Contains(existing.ToString(), await browser.Page(picker));
+        await browser.Follow(await browser.Submit(picker, "/Credential/ProductionSet/AddCredential/", ("credentialIds", existing.ToString())));
 
         // The CSV header is read for the mapping, then the rows are imported.
         var csv = Encoding.UTF8.GetBytes("Full name,Mail\r\nBob,bob@example.org\r\n\"Lovelace, Ada\",ada@example.org\r\n");
         var preview = await browser.Client.PostAsync("/Credential/Credential/PreviewCsvMapping",
             new MultipartFormDataContent { { new ByteArrayContent(csv), "csvFile", "people.csv" } });
         Assert.Equal(["Full name", "Mail"], await preview.Content.ReadFromJsonAsync<string[]>());
-        var index = $"/Credential/Credential/Index?productionSet={setId}";
-        var imported = await browser.Follow(await browser.PostFile(index, "/Credential/Credential/ImportCsv", "csvFile", "people.csv", csv,
-            ("productionSet", setId.ToString()), ("csvColumns", "Full name"), ("importFields", "Name"),
-            ("csvColumns", "Mail"), ("importFields", "Email"), ("csvColumns", ""), ("importFields", "Badge")));
+        var imported = await browser.Follow(await browser.SubmitFile(index, "/Credential/Credential/ImportCsv", ("csvFile", "people.csv", csv),
+            ("csvColumns", new[] { "Full name", "Mail", "" }), ("importFields", new[] { "Name", "Email", "Badge" })));
         Assert.Contains("Lovelace, Ada", imported);
         Assert.Contains("bob@example.org", imported);
 
@@ -153,6 +141,14 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         var export = Encoding.UTF8.GetString(await browser.Client.GetByteArrayAsync($"/Credential/Credential/ExportCsv?productionSet={setId}&sortOrder=CreationDate"));
         Assert.StartsWith("\uFEFFName,Badge,Email\n", export.ReplaceLineEndings("\n"));
         Assert.Contains("\"Lovelace, Ada\",B-0,ada@example.org", export);
+
+        // A credential deleted from the list brings back the set's list; then the set is deleted.
+        var deleted = await browser.Submit(await browser.Link(index, "/Credential/Credential/Delete/"), "/Credential/Credential/Delete/");
+        Assert.Equal(index, deleted.Headers.Location?.OriginalString);
+        Assert.Equal(3, (await Set(setId)).Credentials.Count);
+        var setDeleted = await browser.Submit(await browser.Link(details, "/Credential/ProductionSet/Delete/"), "/Credential/ProductionSet/Delete/");
+        Assert.Equal(HttpStatusCode.Redirect, setDeleted.StatusCode);
+        Assert.False(await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.AnyAsync(p => p.Id == setId)));
     }
 
     [Fact]
@@ -160,7 +156,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
     {
         var browser = await PageBrowser.SignIn(Server);
         var setId = await CreateSet(browser, "Badges");
-        await browser.Follow(await browser.Post($"/Credential/ProductionSet/Details/{setId}", $"/Credential/ProductionSet/CreateProductionToken/{setId}", ("n", "2")));
+        await browser.Follow(await browser.Submit($"/Credential/ProductionSet/Details/{setId}", "/Credential/ProductionSet/CreateProductionToken/", ("n", "2")));
         var tokens = (await Set(setId)).ProductionTokens.ToList();
         Assert.Equal(2, tokens.Count);
         Assert.All(tokens, t => Assert.Equal(ProductionTokenState.Valid, t.State));
@@ -184,7 +180,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
 
         var details = await browser.Page($"/Credential/ProductionSet/Details/{setId}");
         Assert.Contains("Station 1", details);
-        var run = await browser.Follow(await browser.Post($"/Credential/ProductionSet/Details/{setId}", $"/Credential/ProductionSet/RunProductionToken/{setId}",
+        var run = await browser.Follow(await browser.Submit($"/Credential/ProductionSet/Details/{setId}", "/Credential/ProductionSet/RunProductionToken/",
             ("token", tokens[0].Id), ("agentId", "agent-1")));
         Assert.Contains("role=\"status\"", run);
         Assert.Equal(tokens[0].Id, await started.Task.WaitAsync(TimeSpan.FromSeconds(10)));
@@ -199,7 +195,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         agent.On("StopProduction", () => { lock (commands) commands.Add("stop"); });
         foreach (var handler in new[] { "Pause", "Stop" })
         {
-            var page = await browser.Follow(await browser.Post("/ProductionAgents", $"/ProductionAgents?handler={handler}&agentId=agent-1"));
+            var page = await browser.Follow(await browser.Submit("/ProductionAgents", $"handler={handler}"));
             Assert.Contains("Station 1", page);
         }
         var deadline = DateTime.UtcNow.AddSeconds(10);
@@ -214,24 +210,17 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         var browser = await PageBrowser.SignIn(Server);
         var setId = await CreateSet(browser, "Exported set");
 
-        var export = await browser.Post("/Admin/Export/Export", "/Admin/Export/Export",
+        var export = await browser.Submit("/Admin/Export/Export", "/Admin/Export/Export",
             ("Name", "Project"), ("Description", "A set"), ("SelectedProductionSets", setId.ToString()));
         Assert.Equal(HttpStatusCode.OK, export.StatusCode);
         Assert.Equal("lcpexport.json", export.Content.Headers.ContentDisposition?.FileName?.Trim('"'));
         var package = await export.Content.ReadAsByteArrayAsync();
 
-        var import = await browser.PostFile("/Admin/Export/Import", "/Admin/Export/Import", "File", "lcpexport.json", package,
+        var import = await browser.SubmitFile("/Admin/Export/Import", "/Admin/Export/Import", ("File", "lcpexport.json", package),
             ("Owner", (await TeamId()).ToString()), ("Options.ProductionSets", "AlwaysCopy"));
         var review = await browser.Follow(import);
         Assert.Contains("Exported set", review);
-        var draftId = Regex.Match(review, "name=\"DraftId\" value=\"([^\"]+)\"").Groups[1].Value;
-        var done = await browser.Client.PostAsync(import.Headers.Location!.OriginalString, new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["__RequestVerificationToken"] = PageBrowser.Token(review),
-            ["DraftId"] = draftId,
-            ["ProductionSets[0].Id"] = setId.ToString(),
-            ["ProductionSets[0].Selected"] = "true",
-        }));
+        var done = await browser.Submit(import.Headers.Location!.OriginalString, "/Admin/Export/Review", ("ProductionSets[0].Selected", "true"));
         Assert.Equal(HttpStatusCode.Redirect, done.StatusCode);
         Assert.Equal(2, await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.CountAsync(p => p.Name.EndsWith("Exported set"))));
     }
@@ -243,22 +232,25 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         await Scoped(sp => sp.GetRequiredService<UserManager<ApplicationUser>>().CreateAsync(
             new ApplicationUser { UserName = "grace@vendor.example", Email = "grace@vendor.example" }, "P@ssword1"));
 
-        var created = await browser.Post("/General/Team/Create", "/General/Team/Create", ("Name", "Printers"));
+        var created = await browser.Submit(await browser.Link("/General/Team", "/General/Team/Create"), "/General/Team/Create", ("Name", "Printers"));
         Assert.Equal(HttpStatusCode.Redirect, created.StatusCode);
         var teamPage = created.Headers.Location!.OriginalString;
-        var teamId = teamPage.Split('/').Last();
         Assert.Contains("Printers", await browser.Page("/General/Team"));
 
         Assert.Equal(["grace@vendor.example"], await browser.Client.GetFromJsonAsync<string[]>("/General/Team/GetUsernames?term=grace"));
-        var details = await browser.Follow(await browser.Post($"/General/Team/AddMember/{teamId}", $"/General/Team/AddMember/{teamId}",
-            ("Username", "grace@vendor.example"), ("Permission", "Read")));
+        var addMember = await browser.Link(teamPage, "/General/Team/AddMember/");
+        var details = await browser.Follow(await browser.Submit(addMember, "/General/Team/AddMember/", ("Username", "grace@vendor.example"), ("Permission", "Read")));
         Assert.Contains("grace@vendor.example", details);
+        // The list counts the creator and the new member.
+        Assert.Matches(">Printers</a></td>\\s*<td>2</td>", await browser.Page("/General/Team"));
 
         // A second add of the same user is refused on the form.
-        var again = await browser.Post($"/General/Team/AddMember/{teamId}", $"/General/Team/AddMember/{teamId}",
-            ("Username", "grace@vendor.example"), ("Permission", "Read"));
+        var again = await browser.Submit(addMember, "/General/Team/AddMember/", ("Username", "grace@vendor.example"), ("Permission", "Read"));
         Assert.Equal(HttpStatusCode.OK, again.StatusCode);
         Assert.Contains("already a member", await again.Content.ReadAsStringAsync());
+
+        Assert.Equal(HttpStatusCode.Redirect, (await browser.Submit(await browser.Link(teamPage, "/General/Team/Delete/"), "/General/Team/Delete/")).StatusCode);
+        Assert.DoesNotContain("Printers", await browser.Page("/General/Team"));
     }
 
     [Fact]
@@ -289,7 +281,9 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
             // The gallery's sample links lead nowhere.
             if (response.Content.Headers.ContentType?.MediaType != "text/html" || url == "/Admin/System/Components")
                 continue;
-            foreach (Match link in Regex.Matches(await response.Content.ReadAsStringAsync(), "<a [^>]*href=\"(/[^\"#]*)"))
+            var html = await response.Content.ReadAsStringAsync();
+            Assert.DoesNotMatch("(href|action)=\"/api/", html);
+            foreach (Match link in Regex.Matches(html, "<a [^>]*href=\"(/[^\"#]*)"))
             {
                 var href = WebUtility.HtmlDecode(link.Groups[1].Value);
                 if (Regex.IsMatch(href, "^/(Credential|General|Admin|ProductionAgents|$)") && !href.StartsWith("/Admin/System/DownloadLogs") && seen.Add(href))
@@ -300,7 +294,7 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         Assert.Contains($"/Credential/Credential?productionSet={setId}", seen);
 
         // The licence stand-in refuses every key; the page says so.
-        var register = await browser.Post("/Admin/System/Register", "/Admin/System/Register", ("LicenseKey", "ABCD-EFGH"), ("VerificationCode", "1234"));
+        var register = await browser.Submit("/Admin/System/Register", "/Admin/System/Register", ("LicenseKey", "ABCD-EFGH"), ("VerificationCode", "1234"));
         Assert.Equal(HttpStatusCode.OK, register.StatusCode);
         Assert.Contains("Licence registration failed.", await register.Content.ReadAsStringAsync());
     }
@@ -349,7 +343,7 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
         var templateId = await Template([Field("Email")]);
         var setId = await NewSet("Locked set", templateId: templateId);
         var details = $"/Credential/ProductionSet/Details/{setId}";
-        await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/ToggleLock/{setId}"));
+        await browser.Follow(await browser.Submit(details, "/Credential/ProductionSet/ToggleLock/"));
         Assert.True((await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.AsNoTracking().SingleAsync(p => p.Id == setId))).Locked);
 
         var edit = await browser.Client.GetAsync($"/Credential/ProductionSet/Edit/{setId}");
@@ -365,8 +359,9 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
         Assert.Equal(("Locked set", 0), (set.Name, set.Credentials.Count));
 
         // Unlocked, it takes them.
-        await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/ToggleLock/{setId}"));
-        await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/AddCredential/{setId}", ("credentialIds", credentialId.ToString())));
+        await browser.Follow(await browser.Submit(details, "/Credential/ProductionSet/ToggleLock/"));
+        await browser.Follow(await browser.Submit(await browser.Link(details, "/Credential/ProductionSet/AddCredential/"), "/Credential/ProductionSet/AddCredential/",
+            ("credentialIds", credentialId.ToString())));
         Assert.Single((await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.Include(p => p.Credentials).AsNoTracking().SingleAsync(p => p.Id == setId))).Credentials);
     }
 
@@ -377,15 +372,15 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
         var teamId = (await TeamId()).ToString();
         var before = await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.CountAsync());
 
-        var noName = await browser.Post("/Credential/ProductionSet/Create", "/Credential/ProductionSet/Create", ("Name", ""), ("Owner", teamId));
+        var noName = await browser.Submit("/Credential/ProductionSet/Create", "/Credential/ProductionSet/Create", ("Name", ""), ("Owner", teamId));
         Assert.Equal(HttpStatusCode.OK, noName.StatusCode);
-        var badUri = await browser.Post("/Credential/ProductionSet/Create", "/Credential/ProductionSet/Create", ("Name", "Notified"), ("Owner", teamId),
+        var badUri = await browser.Submit("/Credential/ProductionSet/Create", "/Credential/ProductionSet/Create", ("Name", "Notified"), ("Owner", teamId),
             ("Notifications.index", "a"), ("Notifications[a].Type", "Rest"), ("Notifications[a].Request.Uri", "not a uri"));
         Assert.Contains("absolute URI", await badUri.Content.ReadAsStringAsync());
         Assert.Equal(before, await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.CountAsync()));
 
         // Notifications keep their kind and states.
-        var created = await browser.Post("/Credential/ProductionSet/Create", "/Credential/ProductionSet/Create", ("Name", "Notified"), ("Owner", teamId),
+        var created = await browser.Submit("/Credential/ProductionSet/Create", "/Credential/ProductionSet/Create", ("Name", "Notified"), ("Owner", teamId),
             ("Notifications.index", "a"), ("Notifications[a].Type", "Rest"), ("Notifications[a].Request.Uri", "http://127.0.0.1:9/hook"), ("Notifications[a].States", "Completed"),
             ("Notifications.index", "b"), ("Notifications[b].Type", "Email"), ("Notifications[b].States", "Failed"));
         var id = Guid.Parse(created.Headers.Location!.OriginalString.Split('/').Last());
@@ -393,19 +388,24 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
         Assert.Equal([("rest", ProvisioningState.Completed), ("email", ProvisioningState.Failed)],
             notifications.Notifications.Select(n => (n is RestProductionSetNotification ? "rest" : "email", n.States.Single())).OrderByDescending(n => n.Item1));
 
-        // An edit keeps a notification by its id and drops the ones not posted.
+        // An edit keeps a notification by its id, drops the ones not posted and saves one added on the page (its row as the page's template makes it).
         var restId = notifications.Notifications.OfType<RestProductionSetNotification>().Single().Id;
-        await browser.Follow(await browser.Post($"/Credential/ProductionSet/Edit/{id}", $"/Credential/ProductionSet/Edit/{id}", ("Name", "Renamed"), ("Owner", teamId),
-            ("Notifications.index", "a"), ("Notifications[a].Type", "Rest"), ("Notifications[a].Id", restId.ToString()),
-            ("Notifications[a].Request.Uri", "http://127.0.0.1:9/other"), ("Notifications[a].States", "Failed")));
+        await browser.Follow(await browser.Submit($"/Credential/ProductionSet/Edit/{id}", "/Credential/ProductionSet/Edit/", ("Name", "Renamed"),
+            ("Notifications.index", new[] { "a", "n1" }), ("Notifications[a].Type", "Rest"), ("Notifications[a].Id", restId.ToString()),
+            ("Notifications[a].Request.Uri", "http://127.0.0.1:9/other"), ("Notifications[a].States", "Failed"),
+            ("Notifications[n1].Type", "Email"), ("Notifications[n1].Id", Guid.Empty.ToString()), ("Notifications[n1].States", "Completed")));
         var edited = await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.Include(p => p.Notifications).AsNoTracking().SingleAsync(p => p.Id == id));
-        var kept = (RestProductionSetNotification)edited.Notifications.Single();
+        var kept = edited.Notifications.OfType<RestProductionSetNotification>().Single();
         Assert.Equal(("Renamed", restId, "http://127.0.0.1:9/other", ProvisioningState.Failed), (edited.Name, kept.Id, kept.Request.Uri, kept.States.Single()));
+        var added = edited.Notifications.OfType<EmailProductionSetNotification>().Single();
+        Assert.Equal((2, ProvisioningState.Completed), (edited.Notifications.Count, added.States.Single()));
+        Assert.DoesNotContain(notifications.Notifications, n => n.Id == added.Id);
 
         var noOwner = await browser.Post("/Credential/Credential/Create", "/Credential/Credential/Create", ("Name", "Nobody's"));
         Assert.Equal(HttpStatusCode.OK, noOwner.StatusCode);
-        var team = (await browser.Post("/General/Team/Create", "/General/Team/Create", ("Name", "Members"))).Headers.Location!.OriginalString.Split('/').Last();
-        var unknown = await browser.Post($"/General/Team/AddMember/{team}", $"/General/Team/AddMember/{team}", ("Username", "nobody@vendor.example"), ("Permission", "Read"));
+        // The list's create dialog.
+        var team = (await browser.Submit("/General/Team/CreateModal", "/General/Team/Create", ("Name", "Members"))).Headers.Location!.OriginalString.Split('/').Last();
+        var unknown = await browser.Submit($"/General/Team/AddMember/{team}", "/General/Team/AddMember/", ("Username", "nobody@vendor.example"), ("Permission", "Read"));
         Assert.Contains("cannot be found", await unknown.Content.ReadAsStringAsync());
         var badPermission = await browser.Post($"/General/Team/AddMember/{team}", $"/General/Team/AddMember/{team}", ("Username", ServerFactory.AdminUser), ("Permission", "God"));
         Assert.Equal(HttpStatusCode.BadRequest, badPermission.StatusCode);
@@ -422,8 +422,8 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
         var index = $"/Credential/Credential/Index?productionSet={setId}";
 
         // Columns taken by their names when none is mapped; a row without name is left out.
-        await browser.Follow(await browser.PostFile(index, "/Credential/Credential/ImportCsv", "csvFile", "a.csv",
-            Encoding.UTF8.GetBytes("Name,Email\nAda,ada@old.example\n,nobody@example.org\n"), ("productionSet", setId.ToString())));
+        await browser.Follow(await browser.SubmitFile(index, "/Credential/Credential/ImportCsv",
+            ("csvFile", "a.csv", Encoding.UTF8.GetBytes("Name,Email\nAda,ada@old.example\n,nobody@example.org\n"))));
         // With Email as identifier, the row updates Ada; the ZIP's files fill the image fields.
         var png = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 1, 2, 3 };
         using var zip = new MemoryStream();
@@ -434,10 +434,8 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
             using var entry = archive.CreateEntry("data/img/ada.png").Open();
             entry.Write(png);
         }
-        await browser.Follow(await browser.PostFile(index, "/Credential/Credential/ImportCsv", "csvFile", "people.zip", zip.ToArray(),
-            ("productionSet", setId.ToString()), ("uniqueIdentifierField", "Email"),
-            ("csvColumns", "Name"), ("importFields", "Name"), ("csvColumns", "Email"), ("importFields", "Email"),
-            ("csvColumns", "Photo"), ("importFields", "Photo"), ("csvColumns", "Scan"), ("importFields", "Scan")));
+        await browser.Follow(await browser.SubmitFile(index, "/Credential/Credential/ImportCsv", ("csvFile", "people.zip", zip.ToArray()), ("uniqueIdentifierField", "Email"),
+            ("csvColumns", new[] { "Name", "Email", "Photo", "Scan" }), ("importFields", new[] { "Name", "Email", "Photo", "Scan" })));
 
         var credential = (await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets
             .Include(p => p.Credentials).ThenInclude(c => c.Data).ThenInclude(d => d.DataField).AsNoTracking().SingleAsync(p => p.Id == setId))).Credentials.Single();
@@ -460,19 +458,19 @@ public class WebUiRuleTests(WebUiServer server) : ProvisioningTests(server), ICl
         var browser = await PageBrowser.SignIn(Server);
         var setId = await NewSet("Tokens");
         var details = $"/Credential/ProductionSet/Details/{setId}";
-        await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/CreateProductionToken/{setId}", ("n", "3")));
+        await browser.Follow(await browser.Submit(details, "/Credential/ProductionSet/CreateProductionToken/", ("n", "3")));
         var tokens = await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().AuthTokens.Where(t => t.ProductionSetId == setId).Select(t => t.Id).ToListAsync());
 
-        await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/RevokeProductionToken/{setId}", ("token", tokens[0])));
+        await browser.Follow(await browser.Submit(details, "/Credential/ProductionSet/RevokeProductionToken/", ("token", tokens[0])));
         var revoked = await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/RunProductionToken/{setId}", ("token", tokens[0]), ("agentId", "agent-x")));
         Assert.Contains("role=\"alert\"", revoked);
         // A valid token on an agent that is not connected is refused too.
         Assert.Contains("role=\"alert\"", await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/RunProductionToken/{setId}", ("token", tokens[1]), ("agentId", "agent-x"))));
 
         // Deleting the closed tokens leaves the valid ones; revoking all closes them.
-        await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/DeleteProductionToken/{setId}"));
+        await browser.Follow(await browser.Submit(details, "/Credential/ProductionSet/DeleteProductionToken/"));
         Assert.Equal(2, await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().AuthTokens.CountAsync(t => t.ProductionSetId == setId)));
-        await browser.Follow(await browser.Post(details, $"/Credential/ProductionSet/RevokeProductionToken/{setId}"));
+        await browser.Follow(await browser.Submit(details, "/Credential/ProductionSet/RevokeProductionToken/"));
         Assert.True(await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().AuthTokens.Where(t => t.ProductionSetId == setId).AllAsync(t => t.State == ProductionTokenState.Revoked)));
     }
 }

@@ -215,10 +215,11 @@ public class ProductionSetService : OwnedCrudService<ProductionSet>,
             throw new DuplicateIdException("Duplicated notification Id.");
         }
 
-        //Attempted to save entity with a non-existant notification
+        // A notification with no row yet (a new one has its id already) is inserted.
         foreach (ProductionSetNotification notif in obj.Notifications)
         {
-            await _dbContext.Set<ProductionSetNotification>().Where(n => n.Id == notif.Id).CountAsync();
+            if (await _dbContext.Set<ProductionSetNotification>().Where(n => n.Id == notif.Id).CountAsync() == 0)
+                _dbContext.Entry(notif).State = EntityState.Added;
         }
 
         await base.Update(obj);

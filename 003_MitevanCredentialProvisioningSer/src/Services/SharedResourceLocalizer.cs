@@ -51,14 +51,8 @@ public sealed class SharedResourceLocalizer : IStringLocalizer<SharedResource>
         {
             var culture = _culture ?? CultureInfo.CurrentUICulture;
             var value = _resourceManager.GetString(name, culture);
-            if (value == null)
-            {
-                // Arguments are not applied to the key fallback, so a missing resource never
-                // throws a format exception.
-                return new LocalizedString(name, name, true);
-            }
-
-            return new LocalizedString(name, string.Format(culture, value, arguments));
+            // A missing key is its own text (a message given as the key), its arguments applied too.
+            return new LocalizedString(name, string.Format(culture, value ?? name, arguments), value == null);
         }
     }
 

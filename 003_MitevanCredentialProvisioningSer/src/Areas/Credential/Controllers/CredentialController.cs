@@ -602,7 +602,7 @@ public class CredentialController : Controller
                 }
             }
         }
-        catch (InvalidDataException ex)
+        catch (Exception ex)
         {
             _logger.LogWarning(ex, "CSV import refused.");
             this.SetWarningToast("ToastImportFailed");

@@ -10,6 +10,7 @@ using Mitevan.CredentialProvisioning.Server.Shared;
 using Mitevan.CredentialProvisioning.Server.Shared.Services;
 using Mitevan.CredentialProvisioning.Server.Areas.General.ViewModels;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
 
 /// <summary>
 /// TeamController Class
@@ -57,7 +58,8 @@ public class TeamController : Controller
     /// <returns></returns>
     public ActionResult Index(string sortOrder, string currentFilter, string searchString, int? pageNumber, int? pageSize)
     {
-        var teams = _service.GetAll(_userManager.GetUserId(HttpContext.User));
+        // The list shows each team's member count.
+        IEnumerable<Team> teams = _service.GetAll(_userManager.GetUserId(HttpContext.User)).AsQueryable().Include(t => t.TeamMembers);
 
         ViewData["Avatar"] = "protect";
         ViewData["CurrentSort"] = sortOrder;
