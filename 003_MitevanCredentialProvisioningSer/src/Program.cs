@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Identity.UI.Services;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.AI;
@@ -187,6 +188,8 @@ services.AddScoped<ITeamService, TeamService>();
 services.AddScoped<ITagService, TagService>();
 services.AddScoped<IProductionStateService, ProductionStateService>();
 services.AddScoped<IProductionSetNotificationService, ProductionSetNotificationService>();
+// Replaces the default UI's sender, which sends nothing: the account pages' mails go out here too.
+services.AddSingleton<IEmailSender, SmtpEmailSender>();
 services.AddScoped<DataProviderExecutionServiceFactory>();
 services.AddScoped<ExportService>();
 services.AddScoped<PromptUploadContextService>();

@@ -87,7 +87,7 @@ public class SigningAndNotificationTests(SigningServer server) : ProvisioningTes
                     },
                 },
                 new RestProductionSetNotification { States = [ProvisioningState.Failed], Request = new RestApiRequestConfiguration { Uri = endpoint.Url + "failed" } },
-                // Email is enabled, but no IEmailSender is registered: nothing is sent.
+                // Email is enabled with no mail server at its address: the failure is logged, the REST requests still go.
                 new EmailProductionSetNotification { States = [ProvisioningState.Completed] },
             ],
         };
