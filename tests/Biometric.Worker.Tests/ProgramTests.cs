@@ -1,7 +1,8 @@
 using System.CommandLine;
+using System.Diagnostics;
+using System.Net;
 using System.Net.Sockets;
 using Mitevan.CredentialProvisioning.Biometric.Worker.Server;
-using Mitevan.CredentialProvisioning.Biometric.Worker.Server.Controls;
 using Xunit;
 using static Biometric.Worker.Tests.FormsHelper;
 
@@ -30,31 +31,36 @@ public class ProgramTests
         Assert.True(bound.ManagementApi);
     }
 
+    /// <summary>
+    /// The worker program on the tests' display, with a tray: one signature capture, written with the
+    /// mouse on the pad stand-in's on-screen pad, then Quit in the tray menu.
+    /// </summary>
     [Fact]
-    public void Quit_in_the_tray_menu_ends_the_program()
+    public void Quit_in_the_tray_menu_ends_the_program_after_a_signature_capture()
     {
         const int port = 5397;
-        Environment.SetEnvironmentVariable("BIOMETRIC_WORKER_Port", port.ToString());
-        Environment.SetEnvironmentVariable("BIOMETRIC_WORKER_PipeName", "biometric-worker-quit-test");
-        int? exitCode = null;
-        var program = new Thread(() => exitCode = Program.Main(new[] { "--repository", Path.Combine(Path.GetTempPath(), "bio-quit-test") }));
-        program.SetApartmentState(ApartmentState.STA);
-        program.Start();
+        using var tray = new Tray();
+        var exe = Path.Combine(AppContext.BaseDirectory, "Mitevan.CredentialProvisioning.Biometric.Worker.Server.exe");
+        var start = new ProcessStartInfo("mono", exe + " --repository " + Path.Combine(Path.GetTempPath(), "bio-quit-test")) { UseShellExecute = false };
+        start.EnvironmentVariables["BIOMETRIC_WORKER_Port"] = port.ToString();
+        start.EnvironmentVariables["BIOMETRIC_WORKER_PipeName"] = "biometric-worker-quit-test";
+        using var worker = Process.Start(start);
         try
         {
-            Assert.True(WaitFor(() => Listening(port) && Application.OpenForms.OfType<MainForm>().Any(f => f.IsHandleCreated), 30000));
-            var mainForm = Application.OpenForms.OfType<MainForm>().First();
+            Assert.True(WaitFor(() => Listening(port), 30000));
+            var capture = new WebClient().UploadStringTaskAsync($"http://127.0.0.1:{port}/capture?technology=Signotec", "");
+            Tray.Xdo("search --sync --onlyvisible --name \"^Signature Capture$\" sleep 1 mousemove --window %1 40 60 mousedown 1 "
+                + "mousemove --window %1 110 140 mousemove --window %1 200 60 mouseup 1");
+            Tray.Xdo("search --onlyvisible --name ^Save$ mousemove --window %1 10 10 click 1");
+            // The bitmap comes back base64-encoded: "BM" is "Qk".
+            Assert.StartsWith("\"Qk", capture.Result);
 
-            mainForm.Invoke((Action)(() => Field<ToolStripMenuItem>(mainForm, "quitToolStripMenuItem").PerformClick()));
-
-            Assert.True(program.Join(20000));
-            Assert.Equal(0, exitCode);
-            Assert.False(Listening(port));
+            Assert.True(tray.Quit(worker));
+            Assert.Equal(0, worker.ExitCode);
         }
         finally
         {
-            Environment.SetEnvironmentVariable("BIOMETRIC_WORKER_Port", null);
-            Environment.SetEnvironmentVariable("BIOMETRIC_WORKER_PipeName", null);
+            if (!worker.HasExited) worker.Kill();
         }
     }
 

@@ -28,15 +28,24 @@ public class StationTests
     }
 
     [Fact]
-    public void StationRegistersBothDriversOnLoadAndRemovesThemOnClose()
+    public void StationRegistersBothDriversOnLoadAndQuitFromTheTrayRemovesThemAndEndsIt()
     {
         _env.WriteSettings("desk1");
-        using var form = new MainForm();
-        form.Show();
-        StationFixture.WaitFor(() => _env.Naming.Names.SequenceEqual(new[] { "CardPrinter_desk1", "capture_desk1" }));
+        using var tray = new Tray();
+        using var station = Start("Mitevan.CredentialProvisioning.JalmeMex.exe", "");
+        station.BeginOutputReadLine();
+        try
+        {
+            StationFixture.WaitFor(() => _env.Naming.Names.SequenceEqual(new[] { "CardPrinter_desk1", "capture_desk1" }));
 
-        form.Close();
-        Assert.Empty(_env.Naming.Names);
+            Assert.True(tray.Quit(station));
+            Assert.Equal(0, station.ExitCode);
+            Assert.Empty(_env.Naming.Names);
+        }
+        finally
+        {
+            if (!station.HasExited) station.Kill();
+        }
     }
 
     /// <summary>

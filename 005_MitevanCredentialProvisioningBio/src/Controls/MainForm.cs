@@ -62,8 +62,10 @@ namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server.Controls
         {
             if (disposing && (components != null))
             {
-                // The tray icon and its menu are registered with components, so disposing it
-                // removes the icon from the notification area.
+                // Disposing the tray icon removes it from the notification area. Under Mono the icon
+                // is not registered with components, and left to its finalizer it ends the process
+                // with an error or hangs it.
+                notifyIcon.Dispose();
                 components.Dispose();
             }
             base.Dispose(disposing);

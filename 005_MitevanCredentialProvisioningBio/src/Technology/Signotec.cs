@@ -17,7 +17,7 @@ public class Signotec : BiometricTechnology<Biometric.Technology.Signotec>
         // null result.
         try
         {
-            var signatureCapture = new SignatureCapture();
+            using var signatureCapture = new SignatureCapture();
             if (signatureCapture.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 var signatureBitmap = signatureCapture.SignatureBitmap;

@@ -12,7 +12,7 @@ public class Webcam : BiometricTechnology<Biometric.Technology.Webcam>
 
     public override Task<byte[]> Run(WorkerCredentialContext bioCtx)
     {
-        var cameraForm = new CameraForm();
+        using var cameraForm = new CameraForm();
         // Null is returned when the dialog is cancelled or no snapshot was kept.
         if (cameraForm.ShowDialog() == System.Windows.Forms.DialogResult.OK && cameraForm.Snapshot != null)
         {
