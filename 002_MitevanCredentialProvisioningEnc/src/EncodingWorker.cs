@@ -107,6 +107,7 @@ namespace Mitevan.CredentialProvisioning.Encoding.Client
                 var t1 = sph.WaitAsync(cancel?.Token ?? CancellationToken.None);
                 if (await Task.WhenAny(t1, Task.Delay(MAX_TIMEOUT)) == t1)
                 {
+                    await t1;
                     return state;
                 }
             }

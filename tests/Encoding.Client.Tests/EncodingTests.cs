@@ -30,7 +30,7 @@ public class EncodingTests : IClassFixture<EncodingWorkerProcess>, IDisposable
         Environment.SetEnvironmentVariable("LLA_CARD", null);
     }
 
-    private async Task<(ProvisioningState State, WorkerCredentialBase? Item, List<ProductionLog> Messages)> Produce(string command)
+    private async Task<(ProvisioningState State, WorkerCredentialBase? Item, List<ProductionLog> Messages)> Produce(string command, CancellationTokenSource? cancel = null)
     {
         var services = new ServiceCollection();
         services.AddLogging();
@@ -55,10 +55,16 @@ public class EncodingTests : IClassFixture<EncodingWorkerProcess>, IDisposable
         var itemId = (await worker.API.AddToQueue(templateId, new WorkerCredentialBase { Data = data, Label = "Ada" })).Id;
 
         WorkerCredentialBase? item = null;
-        var state = await worker.Produce(templateId, itemId, new CancellationTokenSource(), true,
-            async () => item = await worker.API.GetFromQueue(templateId, itemId));
-        await worker.Disconnect();
-        return (state, item, messages);
+        try
+        {
+            var state = await worker.Produce(templateId, itemId, cancel ?? new CancellationTokenSource(), true,
+                async () => item = await worker.API.GetFromQueue(templateId, itemId));
+            return (state, item, messages);
+        }
+        finally
+        {
+            await worker.Disconnect();
+        }
     }
 
     private static string? Field(WorkerCredentialBase? item, string name) =>
@@ -75,6 +81,15 @@ public class EncodingTests : IClassFixture<EncodingWorkerProcess>, IDisposable
         Assert.Equal("04A224C2", Field(item, "Identifier"));
         Assert.Contains(messages, m => m.Message == "Card inserted.");
         Assert.DoesNotContain(messages, m => m.Level == "error");
+    }
+
+    [Fact]
+    public async Task A_cancelled_job_ends_in_cancellation_and_not_as_completed()
+    {
+        var cancel = new CancellationTokenSource();
+        cancel.Cancel();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => Produce("FFCA000004", cancel));
     }
 
     [Theory]
