@@ -44,7 +44,7 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
             ViewData["MessageSortParm"] = sortOrder == "Message" ? "Message_desc" : "Message";
             // The date column sorts newest first by default. Its link therefore offers ascending
             // first, and toggles back to descending once ascending is active.
-            ViewData["DateSortParm"] = String.IsNullOrEmpty(sortOrder) ? "Date_desc" : "Date";
+            ViewData["DateSortParm"] = sortOrder == "Date" ? "Date_desc" : "Date";
             ViewData["TargetIdSortParm"] = sortOrder == "TargetId" ? "TargetId_desc" : "TargetId";
             ViewData["TargetTypeSortParm"] = sortOrder == "TargetType" ? "TargetType_desc" : "TargetType";
             ViewData["UserIdSortParm"] = sortOrder == "UserId" ? "UserId_desc" : "UserId";
