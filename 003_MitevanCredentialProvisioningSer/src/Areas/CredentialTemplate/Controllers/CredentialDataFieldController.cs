@@ -165,6 +165,11 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.CredentialTemplate.Control
                 // any references to the field name that may be present.
 
                 CheckViewModel(model, field);
+                authorizationResult = await _authorizationService.AuthorizeAsync(User, field, Operations.Update);
+                if (!authorizationResult.Succeeded)
+                {
+                    return new ForbidResult();
+                }
                 await _service.Update(field);
 
                 // Fields outside a template have no references to rewrite. The update runs even
