@@ -360,7 +360,7 @@ public class CredentialDataFieldLinkController : Controller
     {
         try
         {
-			var result = await CheckAuthorization(id, Operations.Delete);
+			var result = await CheckAuthorization(id, Operations.Update);
 			if(result is not null)
 			{
 				return result;
