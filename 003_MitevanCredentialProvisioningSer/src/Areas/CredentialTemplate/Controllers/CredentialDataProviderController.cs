@@ -258,9 +258,15 @@ public class CredentialDataProviderController : Microsoft.AspNetCore.Mvc.Control
                 return NotFound();
             }
 
-            // Check receives the loaded entity, and that same instance is then authorized and
-            // saved, so the Update policy sees the provider with the submitted values already
-            // applied.
+            // The stored provider is authorized first. Check then receives the loaded entity,
+            // and that same instance is authorized again and saved, so the Update policy also
+            // sees the provider with the submitted values already applied.
+            var isAuthorizedStored = (await _authorizationService.AuthorizeAsync(User, provider, Operations.Update));
+            if (!isAuthorizedStored.Succeeded)
+            {
+                return new ForbidResult();
+            }
+
             model.Check(provider);
 
             var isAuthorized = (await _authorizationService.AuthorizeAsync(User, provider, Operations.Update));
