@@ -648,8 +648,14 @@ public class TeamController : Controller
             return NotFound();
         }
 
-        // Showing the clone form requires Create rights only. The POST additionally requires Read.
-        var authorizationResult = await _authorizationService.AuthorizeAsync(User, clone, Operations.Create);
+        // Showing the clone form requires Read on the source and Create rights, as the POST does.
+        var authorizationResult = await _authorizationService.AuthorizeAsync(User, clone, Operations.Read);
+        if (!authorizationResult.Succeeded)
+        {
+            return new ForbidResult();
+        }
+
+        authorizationResult = await _authorizationService.AuthorizeAsync(User, clone, Operations.Create);
         if (!authorizationResult.Succeeded)
         {
             return new ForbidResult();
