@@ -125,11 +125,35 @@ namespace AspNetCoreGeneratedDocument
                 EndWriteAttribute();
                 WriteLiteral(">\r\n    ");
                 Write(Html.AntiForgeryToken());
-                // The post carries the state filter and page size. An absent page size is sent as
-                // 10, the same default the page-size selector uses.
+                // The post carries the current filters, search, page size and page index. An absent
+                // page size is sent as 10, the same default the page-size selector uses.
                 WriteLiteral("\r\n    <input type=\"hidden\" name=\"stateFilter\"");
                 BeginWriteAttribute("value", " value=\"", 8050, "\"", 8083, 1);
                 WriteAttributeValue("", 8058, Model.StateFilter ?? "", 8058, 25, false);
+                EndWriteAttribute();
+                WriteLiteral(" />\r\n    <input type=\"hidden\" name=\"searchString\"");
+                BeginWriteAttribute("value", " value=\"", 0, "\"", 0, 1);
+                WriteAttributeValue("", 0, Model.SearchString, 0, 0, false);
+                EndWriteAttribute();
+                WriteLiteral(" />\r\n    <input type=\"hidden\" name=\"creationDateAfter\"");
+                BeginWriteAttribute("value", " value=\"", 0, "\"", 0, 1);
+                WriteAttributeValue("", 0, creationDateAfter, 0, 0, false);
+                EndWriteAttribute();
+                WriteLiteral(" />\r\n    <input type=\"hidden\" name=\"creationDateBefore\"");
+                BeginWriteAttribute("value", " value=\"", 0, "\"", 0, 1);
+                WriteAttributeValue("", 0, creationDateBefore, 0, 0, false);
+                EndWriteAttribute();
+                WriteLiteral(" />\r\n    <input type=\"hidden\" name=\"lastUpdateAfter\"");
+                BeginWriteAttribute("value", " value=\"", 0, "\"", 0, 1);
+                WriteAttributeValue("", 0, lastUpdateAfter, 0, 0, false);
+                EndWriteAttribute();
+                WriteLiteral(" />\r\n    <input type=\"hidden\" name=\"lastUpdateBefore\"");
+                BeginWriteAttribute("value", " value=\"", 0, "\"", 0, 1);
+                WriteAttributeValue("", 0, lastUpdateBefore, 0, 0, false);
+                EndWriteAttribute();
+                WriteLiteral(" />\r\n    <input type=\"hidden\" name=\"pageIndex\"");
+                BeginWriteAttribute("value", " value=\"", 0, "\"", 0, 1);
+                WriteAttributeValue("", 0, Model.PageIndex ?? 1, 0, 0, false);
                 EndWriteAttribute();
                 WriteLiteral(" />\r\n    <input type=\"hidden\" name=\"pageSize\"");
                 BeginWriteAttribute("value", " value=\"", 8168, "\"", 8201, 1);
