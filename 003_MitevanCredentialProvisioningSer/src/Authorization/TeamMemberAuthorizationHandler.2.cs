@@ -26,8 +26,9 @@ namespace Mitevan.CredentialProvisioning.Server.Authorization
                         // A resource with no owner id, such as a new key, is assigned the user's
                         // first team. This changes the resource itself, not just the result of the
                         // check.
-                        var tid = teamService.GetAll(userId).FirstOrDefault().Id;
-                        resource.Owner = await teamService.Get(tid);
+                        var team = teamService.GetAll(userId).FirstOrDefault();
+                        if (team != null)
+                            resource.Owner = await teamService.Get(team.Id);
                         if (resource.Owner != null)
                             resource.OwnerId = resource.Owner.Id;
                     }
