@@ -59,6 +59,11 @@ public class OAuthClientsController : ControllerBase
         {
             descriptor.Permissions.Add(OpenIddictConstants.Permissions.GrantTypes.AuthorizationCode);
             descriptor.Permissions.Add(OpenIddictConstants.Permissions.ResponseTypes.Code);
+            if (model.RedirectUris != null)
+            {
+                foreach (var r in model.RedirectUris)
+                    descriptor.RedirectUris.Add(new Uri(r, UriKind.Absolute));
+            }
         }
 
         descriptor.Permissions.Add(OpenIddictConstants.Permissions.Endpoints.Token);
