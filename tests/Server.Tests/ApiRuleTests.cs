@@ -174,6 +174,7 @@ public class ApiRuleTests : IClassFixture<ApiRuleTests.Fixture>
 
         // Unknown, expired and revoked tokens open nothing; the token's own state stays readable.
         Assert.Equal(HttpStatusCode.Unauthorized, Status(await api.GetAsync($"api/ProductionToken/GetCredential?token=unknown&credId={credential}")));
+        Assert.Equal(HttpStatusCode.Unauthorized, Status(await api.GetAsync("api/ProductionToken/GetProductionToken?token=unknown&waitForProductionCompletion=true")));
         var expired = await NewToken(set, DateTime.UtcNow.AddMinutes(-1));
         var refused = await api.GetAsync($"api/ProductionToken/GetCredential?token={expired}&credId={credential}");
         Assert.Equal((HttpStatusCode.Unauthorized, "The production token has expired."), (refused.StatusCode, await refused.Content.ReadAsStringAsync()));

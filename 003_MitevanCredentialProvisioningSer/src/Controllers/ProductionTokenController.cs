@@ -179,7 +179,15 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
 
                 while (!cts.IsCancellationRequested && !leave)
                 {
-                    ProductionSet prodset = await GetProductionSet(token);
+                    ProductionSet prodset;
+                    try
+                    {
+                        prodset = await GetProductionSet(token);
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                        break;
+                    }
 
                     if (prodset.State != ProvisioningState.Processing)
                     {
@@ -195,9 +203,16 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
 
             // Read without the validity check, so a station can still fetch the final state of a
             // token that was revoked or expired while it waited.
-            var tok = await GetProductionToken(token, updateLastUse: true, checkValidity: false);
+            try
+            {
+                var tok = await GetProductionToken(token, updateLastUse: true, checkValidity: false);
 
-            return Ok(tok);
+                return Ok(tok);
+            }
+            catch (UnauthorizedAccessException ue)
+            {
+                return Unauthorized(ue.Message);
+            }
         }
 
         /// <summary>
@@ -487,7 +502,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                     return Unauthorized();
                 }
 
-                var data = await _credentialService.GetData(dataId);
+                var data = _credentialService.GetAllData(credId).Where(d => d.Id == dataId).FirstOrDefault();
 
                 // A missing value and a field not open to client updates both answer 401, so the
                 // caller cannot tell them apart.
