@@ -189,7 +189,7 @@ namespace Mitevan.CredentialProvisioning.Server.Migrations
                     "FROM CredentialFragmentTemplateCredentialTemplate");
 
                 // An inner-join UPDATE touches only fragments with a matching link, and those
-                // without one keep the old fragment template id. If one credential template listed
+                // without one are cleared by the statement below. If one credential template listed
                 // the same fragment template twice, the join would match several rows and the
                 // result would not be deterministic.
                 migrationBuilder.Sql(
@@ -198,6 +198,12 @@ namespace Mitevan.CredentialProvisioning.Server.Migrations
                     "INNER JOIN CredentialBase c ON cf.CredentialId = c.Id " +
                     "INNER JOIN CredentialTemplateFragmentTemplate l ON l.CredentialTemplateId = c.CredentialTemplateId AND l.FragmentTemplateId = cf.FragmentTemplateLinkId");
             }
+
+            // A fragment with no matching link still holds an old fragment template id, which is
+            // not a link id, so its reference is cleared as if its link had been deleted.
+            migrationBuilder.Sql(
+                "UPDATE CredentialFragments SET FragmentTemplateLinkId = NULL " +
+                "WHERE FragmentTemplateLinkId NOT IN (SELECT Id FROM CredentialTemplateFragmentTemplate)");
 
             // The old join table is dropped only after both statements above have read it.
             migrationBuilder.DropTable(
