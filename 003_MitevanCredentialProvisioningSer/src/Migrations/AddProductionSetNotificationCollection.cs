@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Mitevan.CredentialProvisioning.Server.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(Data.CredentialProvisioningContext))]
-    [Migration("20261114121119_AddProductionSetNotificationCollection")]
     public partial class AddProductionSetNotificationCollection : Migration
     {
         /// <inheritdoc />
