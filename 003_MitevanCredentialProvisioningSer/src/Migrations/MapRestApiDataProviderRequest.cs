@@ -120,16 +120,17 @@ namespace Mitevan.CredentialProvisioning.Server.Migrations
                 table: "ProductionSetNotifications",
                 newName: "Request_Uri");
 
-            // Neither notification column existed before this migration. Both are added as
-            // nullable, so existing notification rows get NULL rather than a default, and no
-            // existing data needs to be backfilled.
+            // Neither notification column existed before this migration. Request_HandleHttpCode is
+            // added as non-nullable with a default of false, Request_TimeoutSeconds as nullable, so
+            // no existing data needs to be backfilled.
             migrationBuilder.AddColumn<bool>(
                 name: "Request_HandleHttpCode",
                 table: "ProductionSetNotifications",
                 type: "bit",
-                nullable: true);
+                nullable: false,
+                defaultValue: false);
 
-            // This column is nullable for the same reason as Request_HandleHttpCode. Existing
+            // This column is nullable, so no existing data needs to be backfilled. Existing
             // notifications hold NULL here until a value is written, so readers must treat NULL as
             // "no timeout stored".
             migrationBuilder.AddColumn<int>(
@@ -466,8 +467,8 @@ namespace Mitevan.CredentialProvisioning.Server.Migrations
                                     .HasMaxLength(4000),
                                 "nvarchar(4000)");
 
-                            // The model declares HandleHttpCode as a bool, while Up adds the
-                            // column as nullable, so existing rows start out NULL.
+                            // The model declares HandleHttpCode as a bool, and Up adds the
+                            // column as non-nullable, so existing rows start out false.
                             Microsoft.EntityFrameworkCore.RelationalPropertyBuilderExtensions.HasColumnType<bool>(
                                 Microsoft.EntityFrameworkCore.RelationalPropertyBuilderExtensions.HasColumnName<bool>(b1.Property<bool>("HandleHttpCode"), "Request_HandleHttpCode"),
                                 "bit");
