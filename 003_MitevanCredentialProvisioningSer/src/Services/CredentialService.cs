@@ -210,6 +210,7 @@ public class CredentialService : OwnedCrudService<Credential>, ICredentialServic
                     FragmentDescription = fragment.FragmentDescription.Clone() as FragmentDescription,
                     CredentialId = newCred.Id,
                     Priority = fragment.Priority,
+                    DynamicFragmentTemplateId = fragment.DynamicFragmentTemplateId,
                 });
             }
             
