@@ -55,8 +55,17 @@ public class LocalProjectRepositoryService : IProjectRepositoryService
             foreach (var package in packages)
             {
                 var jsonPackage = await File.ReadAllTextAsync(package);
-                var deserializedPackage = JsonSerializer.Deserialize<ProjectPackage>(jsonPackage,
-                    LCPSerializationHelper.CreateSerializerOptions());
+                ProjectPackage? deserializedPackage;
+                try
+                {
+                    deserializedPackage = JsonSerializer.Deserialize<ProjectPackage>(jsonPackage,
+                        LCPSerializationHelper.CreateSerializerOptions());
+                }
+                catch (JsonException ex)
+                {
+                    _logger.LogWarning(ex, "Package file `{0}` could not be deserialized. Skipped.", package);
+                    continue;
+                }
 
                 if (deserializedPackage == null) continue;
 
