@@ -60,6 +60,11 @@ public class HubTests : IClassFixture<HubTests.Fixture>
         Assert.True(await agent.InvokeAsync<bool>("UpdateState", new ProductionAgentState(ProductionAgentStateKind.Running, Guid.NewGuid())));
         var listed = Assert.Single(await agent.InvokeAsync<ProductionAgentInfo[]>("GetAgents"));
         Assert.Equal(("desk-1", ProductionAgentStateKind.Running), (listed.AgentId, listed.State));
+        // Another user's agent with the same id is refused; the commands below still reach this one.
+        await _server.AddUser("desk-rival@vendor.example", ["User"]);
+        var rival = await Connect("/production-agent", await _server.SignIn("desk-rival@vendor.example"));
+        Assert.False(await rival.InvokeAsync<bool>("RegisterAgent", new ProductionAgentRegistration("desk-1", "Desk 1", "RFID")));
+        await rival.DisposeAsync();
 
         var adminId = (await _server.Client(token).GetFromJsonAsync<ApplicationUserId>($"api/User/Get?userName={ServerFactory.AdminUser}"))!.Id;
         var user = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, adminId)], "test"));

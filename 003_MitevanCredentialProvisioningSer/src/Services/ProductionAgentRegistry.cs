@@ -38,17 +38,26 @@ public sealed class ProductionAgentRegistry : IProductionAgentRegistry
         }
 
         var now = _timeProvider.GetUtcNow();
-        // One production process owns the agent id; reconnection replaces previous ownership.
+        // One production process owns the agent id; reconnection by the same user replaces previous ownership.
+        var accepted = true;
         _agents.AddOrUpdate(registration.AgentId,
-                            new Entry {
-                                          ConnectionId = connectionId, UserId = userId, Registration = registration, ConnectedAt = now,
-                                          LastUpdate = now
-                                      },
-                            (_, existing) => new Entry {
+                            _ => {
+                                accepted = true;
+                                return new Entry {
+                                                     ConnectionId = connectionId, UserId = userId, Registration = registration, ConnectedAt = now,
+                                                     LastUpdate = now
+                                                 };
+                            },
+                            (_, existing) => {
+                                accepted = string.Equals(existing.UserId, userId, StringComparison.Ordinal);
+                                return accepted
+                                           ? new Entry {
                                                            ConnectionId = connectionId, UserId = userId, Registration = registration,
                                                            ConnectedAt = now, LastUpdate = now
-                                                       });
-        return true;
+                                                       }
+                                           : existing;
+                            });
+        return accepted;
     }
 
     public bool UpdateState(string connectionId, ProductionAgentState state)
