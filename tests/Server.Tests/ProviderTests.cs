@@ -128,16 +128,20 @@ public class ProviderTests(ProvidersServer server) : ProvisioningTests(server), 
         using var endpoint = new LoopbackEndpoint("application/json", "{\"data\":{\"badge\":\"B-42\"}}");
         var name = Field("Name", "ada");
         var badge = Field("Badge");
+        var number = Field("Number", "none");
         var provider = Provider(new RestApiDataProvider
         {
             Request = new RestApiRequestConfiguration { HttpMethod = "GET", Uri = endpoint.Url + "badge?name=%{PARAM0}" },
-            ResponseFields = ["Badge=data.badge"],
+            // A path that goes on past a text value finds nothing.
+            ResponseFields = ["Badge=data.badge", "Number=data.badge.number"],
             Parameters = 1,
         });
         Link(provider, "PARAM0", name);
         Link(provider, "Badge", badge);
+        Link(provider, "Number", number);
 
-        Assert.Equal("B-42", (await Provision([name, badge], provider))["Badge"]);
+        var values = await Provision([name, badge, number], provider);
+        Assert.Equal(("B-42", null), (values["Badge"], values["Number"]));
         Assert.Equal("/badge?name=ada", Assert.Single(endpoint.Requests).PathAndQuery);
     }
 

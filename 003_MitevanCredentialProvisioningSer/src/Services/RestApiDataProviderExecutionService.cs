@@ -126,7 +126,7 @@ namespace Mitevan.CredentialProvisioning.Server.Services
                 // "$.data.token" walks "data" then "token", and a bare "$" returns the whole root.
                 foreach (string segment in path.TrimStart('$', '.').Split('.', StringSplitOptions.RemoveEmptyEntries))
                 {
-                    if (!element.TryGetProperty(segment, out element))
+                    if (element.ValueKind != JsonValueKind.Object || !element.TryGetProperty(segment, out element))
                         return null;
                 }
 
