@@ -514,15 +514,17 @@ public class ResizeImageCropControl : UserControl
                 {
                     // Each wheel step trims 1/21 of the image from both sides. Example: width 420
                     // gives a step of 20, so factor 10 leaves a window 20 pixels wide. The window
-                    // keeps its current top-left corner.
+                    // keeps its current top-left corner as far as it still fits inside the image.
                     var xStep = m_theImage.Size.Width / 21;
                     var yStep = m_theImage.Size.Height / 21;
+                    var zoomWidth = (int)(m_theImage.Size.Width - (xStep * ZoomFactor * 2));
+                    var zoomHeight = (int)(m_theImage.Size.Height - (yStep * ZoomFactor * 2));
 
                     ZoomBounds = new Rectangle(
-                        ZoomBounds.X,
-                        ZoomBounds.Y,
-                        (int)(m_theImage.Size.Width - (xStep * ZoomFactor * 2)),
-                        (int)(m_theImage.Size.Height - (yStep * ZoomFactor * 2)));
+                        Math.Max(0, Math.Min(ZoomBounds.X, m_theImage.Size.Width - zoomWidth)),
+                        Math.Max(0, Math.Min(ZoomBounds.Y, m_theImage.Size.Height - zoomHeight)),
+                        zoomWidth,
+                        zoomHeight);
 
                     if (ZoomBounds.Width > 0 && ZoomBounds.Height > 0)
                     {
@@ -588,12 +590,12 @@ public class ResizeImageCropControl : UserControl
 
             m_cropRegionMouseDown = cropArea.Bounds.Contains(e.Location);
 
-            // Dragging pans instead of editing the crop when the crop region is hidden, or when
-            // the image is zoomed and the press lands outside the crop area and its handles.
-            if (!ShowCropRegion ||
+            // Dragging pans only while the image is zoomed, instead of editing the crop, when the
+            // crop region is hidden or the press lands outside the crop area and its handles.
+            if (ZoomFactor > 0 && (!ShowCropRegion ||
                 (!m_cropRegionMouseDown &&
-                 DisplayRectangle.Contains(e.Location) && ZoomFactor > 0 &&
-                 m_cropAreaHitPos == ResizeImageRectangleControl.HitPos.None))
+                 DisplayRectangle.Contains(e.Location) &&
+                 m_cropAreaHitPos == ResizeImageRectangleControl.HitPos.None)))
             {
                 IsZoomMove = true;
                 Cursor = Cursors.Hand;
