@@ -248,9 +248,9 @@ public partial class TemplateEnrollForm : Form
 			Converter converter = new Converter();
 			try
 			{
-				// Each format converts from the uncompressed template in its own try block, so one
+				// Each format converts from the original template in its own try block, so one
 				// failed format leaves only that output null.
-				ansi378 = converter.Convert(originalTemplate, TemplateFormat.PK_FP_TEMPLATE, 0, TemplateFormat.PK_ANSI_378_2004);
+				ansi378 = converter.Convert(originalTemplate, TemplateFormat.PK_COMP, 0, TemplateFormat.PK_ANSI_378_2004);
 			}
 			catch (Exception ex)
 			{
@@ -260,7 +260,7 @@ public partial class TemplateEnrollForm : Form
 
 			try
 			{
-				iso19794_2 = converter.Convert(originalTemplate, TemplateFormat.PK_FP_TEMPLATE, 0, TemplateFormat.PK_ISO_FMR);
+				iso19794_2 = converter.Convert(originalTemplate, TemplateFormat.PK_COMP, 0, TemplateFormat.PK_ISO_FMR);
 			}
 			catch (Exception ex)
 			{
@@ -271,7 +271,7 @@ public partial class TemplateEnrollForm : Form
 
 			try
 			{
-				pkCompV2 = converter.Convert(originalTemplate, TemplateFormat.PK_FP_TEMPLATE, 0, TemplateFormat.PK_COMP);
+				pkCompV2 = converter.Convert(originalTemplate, TemplateFormat.PK_COMP, 0, TemplateFormat.PK_COMP);
 			}
 			catch (Exception ex)
 			{
@@ -281,7 +281,7 @@ public partial class TemplateEnrollForm : Form
 
 			try
 			{
-				pkLite = converter.Convert(originalTemplate, TemplateFormat.PK_FP_TEMPLATE, 0, TemplateFormat.PK_COMP_LITE);
+				pkLite = converter.Convert(originalTemplate, TemplateFormat.PK_COMP, 0, TemplateFormat.PK_COMP_LITE);
 			}
 			catch (Exception ex)
 			{
