@@ -200,6 +200,7 @@ public class Camera : IDisposable
             {
                 lock (_lock)
                 {
+                    if (cameraThrd != Thread.CurrentThread) break;
                     capture?.Read(mat);
 
                     // The previous frame is disposed here, so a subscriber must copy any frame it
@@ -236,14 +237,17 @@ public class Camera : IDisposable
     /// </summary>
     public Bitmap? TakeSnapshot()
     {
-        if (IsCameraRunning && Image is not null)
+        lock (_lock)
         {
-            try
+            if (IsCameraRunning && Image is not null)
             {
-                return new Bitmap(Image);
-            }
-            catch (ArgumentException _)
-            {
+                try
+                {
+                    return new Bitmap(Image);
+                }
+                catch (ArgumentException _)
+                {
+                }
             }
         }
         
