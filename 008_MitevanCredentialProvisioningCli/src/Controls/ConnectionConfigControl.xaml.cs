@@ -138,11 +138,19 @@ public partial class ConnectionConfigControl : UserControl
                 OldPassword = model.LCPServer.Password;
             }
             // Authenticates only when no token exists yet; a token from an earlier test is reused.
-            // This call sits outside the try, so a failed login here is not shown in the snackbar.
+            // A failed login here is shown in the snackbar and stops the change.
             if (string.IsNullOrEmpty(TestToken) && !string.IsNullOrEmpty(OldPassword))
             {
                 // authenticate to get token
-                await Authenticate(model.LCPServer.Username, OldPassword);
+                try
+                {
+                    await Authenticate(model.LCPServer.Username, OldPassword);
+                }
+                catch (Exception ex)
+                {
+                    ShowMessage(Properties.Resources.ChangePasswordFailed, ex);
+                    return;
+                }
             }
             // Any empty field or a mismatch between the new password and its confirmation silently
             // does nothing; the panel stays open.
