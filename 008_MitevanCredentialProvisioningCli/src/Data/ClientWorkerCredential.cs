@@ -163,6 +163,10 @@ public class ClientWorkerCredential : WorkerCredentialBase
 
     protected void UpdateDisplayDataValue(IDictionary<string, object> dataDic, CredentialDataValue dv)
     {
+        if (dv.DataField == null)
+        {
+            return;
+        }
         var k = dv.DataField.Name;
         var v = dv.Value?.ToString();
         UpdateDisplayDataValue(dataDic, k, v);
