@@ -272,9 +272,9 @@ namespace Mitevan.CredentialProvisioning.Client
                     {
                         Application.Current.MainWindow.Closing += (sender, e) =>
                         {
-                            // Only an inactive window's close is turned into a hide, so closing
-                            // from an active window still exits.
-                            if (!Application.Current.MainWindow.IsActive)
+                            // Only an active window's close is turned into a hide, so closing
+                            // from elsewhere still exits.
+                            if (Application.Current.MainWindow.IsActive)
                             {
                                 e.Cancel = true;
                                 ToggleViewInTaskbar(display: false);
