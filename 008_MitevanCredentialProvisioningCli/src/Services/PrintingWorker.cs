@@ -197,10 +197,15 @@ namespace Mitevan.CredentialProvisioning.Client.Services
 
                                     // Print
                                     IDocumentPaginatorSource idpSource = doc;
-                                    dialog.PrintDocument(idpSource.DocumentPaginator, "Mitevan Card");
-
-                                    // Reset
-                                    _bitmaps.Clear();
+                                    try
+                                    {
+                                        dialog.PrintDocument(idpSource.DocumentPaginator, "Mitevan Card");
+                                    }
+                                    finally
+                                    {
+                                        // Reset
+                                        _bitmaps.Clear();
+                                    }
 
                                     // Wait for printing completion
                                     if (_config.WaitForCompletion)
@@ -208,7 +213,7 @@ namespace Mitevan.CredentialProvisioning.Client.Services
                                         // Optionally blocks until the spooler queue is empty, so
                                         // the next card is not sent while this one is still
                                         // printing; it can be cancelled through the token.
-                                        await CardAutomate.WinSpool.WaitSpoolerEmptyAsync(queue.Name, null, cancel?.Token ?? CancellationToken.None);
+                                        await CardAutomate.WinSpool.WaitSpoolerEmptyAsync(queue.Name, null, cancel?.Token ?? CancellationToken.None).ConfigureAwait(false);
                                     }
 
                                     return ProvisioningState.Completed;
