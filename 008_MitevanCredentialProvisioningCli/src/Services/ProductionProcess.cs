@@ -137,7 +137,8 @@ public class ProductionProcess : IDisposable
                 log.Error(e);
                 // A device failure fails the production set on the server only when credential
                 // failures are configured to fail the set.
-                if (_behaviorsConfig.OnCredentialFailure == OnCredentialFailure.FailProductionSet)
+                if (_behaviorsConfig.OnCredentialFailure == OnCredentialFailure.FailProductionSet &&
+                    context.CompletionStrategy != CompletionStrategy.DoNotComplete)
                 {
                     await _server.ProductionTokenAPI.ChangeProductionSetState(context.ProductionToken, ProvisioningState.Error, null);
                 }
@@ -447,6 +448,7 @@ public class ProductionProcess : IDisposable
                         if (onFailure == OnCredentialFailure.Ignore)
                         {
                             log.Info("Skipping credential on failure...");
+                            fragments.Clear();
                         }
                         else
                         {
