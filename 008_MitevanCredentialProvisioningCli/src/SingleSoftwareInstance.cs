@@ -220,10 +220,10 @@ namespace Mitevan.CredentialProvisioning.Client
             {
                 // A MaxCalls of 0 means no limit. _calls counts only handler runs that complete,
                 // not failed or empty connections.
-                if (0 == MaxCalls || _calls < MaxCalls)
+                if (0 == MaxCalls || Volatile.Read(ref _calls) < MaxCalls)
                 {
                     // looping around to listen for the next caller
-                    ListenForArguments(null);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(ListenForArguments));
                 }
                 else
                 {
@@ -256,7 +256,7 @@ namespace Mitevan.CredentialProvisioning.Client
         {
             OnArgumentsReceived(args, out output, out bool result);
 
-            ++_calls;
+            Interlocked.Increment(ref _calls);
 
             return result;
         }
