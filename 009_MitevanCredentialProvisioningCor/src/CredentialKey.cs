@@ -101,6 +101,7 @@ namespace Mitevan.CredentialProvisioning.Core.Models
                 KeyStore = KeyStore,
                 KeyStoreReference = KeyStoreReference,
                 DumpFromKeyStore = DumpFromKeyStore,
+                Value = Value,
                 Exportable = Exportable,
                 Scope = Scope,
                 ScopeDiversifier = ScopeDiversifier,

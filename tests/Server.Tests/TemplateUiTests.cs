@@ -87,14 +87,18 @@ public class TemplateUiTests(TemplateUiTests.Fixture server) : IClassFixture<Tem
 
         // The edit form leaves the value empty: saving it keeps the stored value.
         Assert.EndsWith($"/Details/{id}", Location(await admin.Submit($"{Area}/CredentialKey/Edit/{id}", "/CredentialKey/Edit/", ("Name", "Door key 2"))));
-        await using (var check = server.Services.CreateAsyncScope())
+        async Task<(string, string?)> Stored(Guid keyId)
         {
-            var key = await check.ServiceProvider.GetRequiredService<Mitevan.CredentialProvisioning.Server.Shared.Services.ICredentialKeyService>().Get(id);
-            Assert.Equal(("Door key 2", "00112233445566778899AABBCCDDEEFF"), (key.Name, key.Value));
+            await using var check = server.Services.CreateAsyncScope();
+            var key = await check.ServiceProvider.GetRequiredService<Mitevan.CredentialProvisioning.Server.Shared.Services.ICredentialKeyService>().Get(keyId);
+            return (key!.Name, key.Value);
         }
+        Assert.Equal(("Door key 2", "00112233445566778899AABBCCDDEEFF"), await Stored(id));
 
+        // The copy keeps the key's value.
         var clone = IdIn(Location(await admin.Submit($"{Area}/CredentialKey/Clone/{id}", "/CredentialKey/Clone/")));
         Assert.NotEqual(id, clone);
+        Assert.Equal(("Copy of Door key 2", "00112233445566778899AABBCCDDEEFF"), await Stored(clone));
         Assert.EndsWith("/CredentialKey", Location(await admin.Submit($"{Area}/CredentialKey/Delete/{clone}", "/CredentialKey/Delete/")));
         Assert.Contains("Deleted.", await admin.Page($"{Area}/CredentialKey"));
         Assert.Equal(HttpStatusCode.NotFound, (await admin.Get($"{Area}/CredentialKey/Details/{clone}")).StatusCode);
