@@ -101,11 +101,11 @@ public class CredentialTemplate : IOwnedCrudObject
     public object Clone()
     {
         // Builds a new graph instead of copying references so that edits to the clone never alter
-        // this template's collections. The identifier and owner are kept as they are, and the
-        // update time is reset.
+        // this template's collections. The identifier is left at its default so that a new one is
+        // generated, the owner is kept as it is, and the update time is reset.
         CredentialTemplate result = new CredentialTemplate
         {
-            Id = Id,
+            Id = Guid.Empty,
             Name = Name,
             OwnerId = OwnerId,
             Owner = Owner,
