@@ -54,11 +54,11 @@ public class CredentialTemplateFragmentTemplateParameter : ICrudObject
     /// <returns>A clone of the parameter.</returns>
     public object Clone()
     {
-        // Unlike the parent Clone, this keeps the original Id. CredentialTemplate.Clone then
+        // Like the parent Clone, this leaves the Id empty so a new one is generated. CredentialTemplate.Clone then
         // overwrites the parent identifier.
         return new CredentialTemplateFragmentTemplateParameter()
         {
-            Id = Id,
+            Id = Guid.Empty,
             CredentialTemplateFragmentTemplateId = CredentialTemplateFragmentTemplateId,
             CredentialFragmentTemplateParameterId = CredentialFragmentTemplateParameterId,
             Parameter = Parameter,
