@@ -47,6 +47,7 @@ public class DataConversionTests
         Assert.Equal("010203", new Base64DecodeDataConversion { Parameters = ["true"] }.Convert(null, "AQID"));
         Assert.Equal("0201", new InverseHexStringDataConversion().Convert(null, "0102"));
         Assert.Null(new InverseHexStringDataConversion().Convert(null, "0G"));
+        Assert.Null(new HexStringToStringDataConversion().Convert(null, "0G"));
     }
 
     [Fact]

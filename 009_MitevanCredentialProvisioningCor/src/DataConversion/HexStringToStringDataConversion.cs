@@ -23,11 +23,18 @@ public class HexStringToStringDataConversion : FieldDataConversion
     {
         var data = newValue?.ToString();
 
-        // Only null returns null; invalid hex throws, and bytes that are not valid UTF-8 decode to
+        // Null and invalid hex return null, and bytes that are not valid UTF-8 decode to
         // replacement characters.
         if (data is null)
             return null;
 
-        return System.Text.Encoding.UTF8.GetString(ConvertBackport.FromHexString(data));
+        try
+        {
+            return System.Text.Encoding.UTF8.GetString(ConvertBackport.FromHexString(data));
+        }
+        catch (System.FormatException)
+        {
+            return null;
+        }
     }
 }
