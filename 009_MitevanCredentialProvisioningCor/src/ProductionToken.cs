@@ -88,12 +88,12 @@ public class ProductionToken : ICrudObject<string>, ICloneable
     }
     
     /// <summary>
-    /// Valid only while Active and before expiry. A null expiration never expires, and a time equal
+    /// Valid only while in the Valid state and before expiry. A null expiration never expires, and a time equal
     /// to now counts as expired.
     /// </summary>
     public bool IsValid()
     {
-        if (State != ProductionTokenState.Active) return false;
+        if (State != ProductionTokenState.Valid) return false;
         
         return ExpirationDate == null || ExpirationDate > DateTime.UtcNow;
     }
