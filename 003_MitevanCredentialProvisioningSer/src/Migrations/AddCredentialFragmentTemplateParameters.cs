@@ -11,8 +11,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Mitevan.CredentialProvisioning.Server.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(CredentialProvisioningContext))]
-    [Migration("20261002042734_AddCredentialFragmentTemplateParameters")]
     public partial class AddCredentialFragmentTemplateParameters : Migration
     {
         /// <inheritdoc />
