@@ -346,7 +346,7 @@ namespace Mitevan.CredentialProvisioning.Client.Library
             {
                 ListenForArgumentsOnce(server);
             }
-            while (MaxCalls == 0 || _calls < MaxCalls);
+            while (MaxCalls == 0 || Volatile.Read(ref _calls) < MaxCalls);
 
             _waitEnd.Set();
         }
@@ -437,7 +437,7 @@ namespace Mitevan.CredentialProvisioning.Client.Library
             OnArgumentsReceived(args, out output, out var result);
             // _calls rises only after a handler returns without throwing. On the async path this
             // happens on a worker thread, possibly after the listener has checked the limit.
-            _calls++;
+            Interlocked.Increment(ref _calls);
             return result;
         }
 
