@@ -532,12 +532,18 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.CredentialTemplate.Control
                     return NotFound();
                 }
 
-                // CheckViewModel writes the posted values into the loaded template before
-                // authorization, so the Update check sees the posted owner and fields rather than
-                // the stored ones.
+                // The stored template is authorized first. CheckViewModel then writes the posted
+                // values into the loaded template, so the second Update check sees the posted
+                // owner and fields.
+                var isAuthorized = await _authorizationService.AuthorizeAsync(User, tpl, Operations.Update);
+                if (!isAuthorized.Succeeded)
+                {
+                    return new ForbidResult();
+                }
+
                 await CheckViewModel(model, tpl);
 
-                var isAuthorized = await _authorizationService.AuthorizeAsync(User, tpl, Operations.Update);
+                isAuthorized = await _authorizationService.AuthorizeAsync(User, tpl, Operations.Update);
                 if (!isAuthorized.Succeeded)
                 {
                     return new ForbidResult();
