@@ -146,6 +146,10 @@ public class WebUiTests(WebUiServer server) : ProvisioningTests(server), IClassF
         var deleted = await browser.Submit(await browser.Link(index, "/Credential/Credential/Delete/"), "/Credential/Credential/Delete/");
         Assert.Equal(index, deleted.Headers.Location?.OriginalString);
         Assert.Equal(3, (await Set(setId)).Credentials.Count);
+        // "Delete this page" on a searched list deletes the credentials listed, and no other.
+        await browser.Follow(await browser.Submit(index + "&searchString=Bob", "/Credential/Credential/DeleteAll"));
+        Assert.DoesNotContain("Bob", (await Set(setId)).Credentials.Select(c => c.Name));
+        Assert.Equal(2, (await Set(setId)).Credentials.Count);
         var setDeleted = await browser.Submit(await browser.Link(details, "/Credential/ProductionSet/Delete/"), "/Credential/ProductionSet/Delete/");
         Assert.Equal(HttpStatusCode.Redirect, setDeleted.StatusCode);
         Assert.False(await Scoped(sp => sp.GetRequiredService<CredentialProvisioningContext>().ProductionSets.AnyAsync(p => p.Id == setId)));

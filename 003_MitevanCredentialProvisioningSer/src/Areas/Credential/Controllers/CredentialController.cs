@@ -378,17 +378,19 @@ public class CredentialController : Controller
     }
 
     /// <summary>
-    /// Deletes the credentials of the list's first page (state filter and page size as listed).
-    /// Credentials the user may not delete are left; the first failure stops the deletion.
+    /// Deletes the credentials of the listed page (filters, search, order, page size and index as
+    /// listed). Credentials the user may not delete are left; the first failure stops the deletion.
     /// </summary>
     [HttpPost]
     [ValidateAntiForgeryToken]
     [Authorize(Roles = HelperConstant.CredentialManagementRole)]
-    public async Task<IActionResult> DeleteAll(Guid? productionSet, string? stateFilter, int? pageSize)
+    public async Task<IActionResult> DeleteAll(Guid? productionSet, string? stateFilter, string? searchString,
+        DateTime? creationDateAfter, DateTime? creationDateBefore, DateTime? lastUpdateAfter, DateTime? lastUpdateBefore,
+        string? sortOrder, int? pageSize, int? pageIndex)
     {
-        var ids = Filter(productionSet, stateFilter, null, null, null, null, null, null)
-            .Select(c => c.Id)
-            .Take(pageSize is > 0 ? pageSize.Value : 10)
+        var ids = IndexList<Credential>.Create(Filter(productionSet, stateFilter, searchString, creationDateAfter, creationDateBefore, lastUpdateAfter, lastUpdateBefore, sortOrder),
+                pageIndex is > 0 ? pageIndex.Value : 1, pageSize is > 0 ? pageSize.Value : 10)
+            .Items.Select(c => c.Id)
             .ToList();
 
         this.SetToast("ToastDeleted");
