@@ -24,7 +24,7 @@ public class AiServer : ServerFactory
         ["AI:Ollama:Endpoint"] = $"http://127.0.0.1:{port}",
         ["AI:Ollama:Model"] = "stand-in",
         ["AI:TimeoutSeconds"] = "10",
-        ["AI:WorkspacePath"] = Path.Combine(LdapServer.RepositoryRoot(), "003_MitevanCredentialProvisioningSer", "ai"),
+        ["AI:WorkspacePath"] = Path.Combine(LdapServer.RepositoryRoot(), "Mitevan.CredentialProvisioning.Server", "ai"),
     })
     {
         Endpoint = $"http://127.0.0.1:{port}";

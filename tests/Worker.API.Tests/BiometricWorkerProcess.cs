@@ -30,7 +30,7 @@ public sealed class BiometricWorkerProcess : IDisposable
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Mitevan.CredentialProvisioning.sln")))
             root = Path.GetDirectoryName(root)!;
-        var exe = Path.Combine(root, "005_MitevanCredentialProvisioningBio", "bin", "Debug", "net48", "Mitevan.CredentialProvisioning.Biometric.Worker.Server.exe");
+        var exe = Path.Combine(root, "Mitevan.CredentialProvisioning.Biometric.Worker.Server", "bin", "Debug", "net48", "Mitevan.CredentialProvisioning.Biometric.Worker.Server.exe");
 
         var display = Enumerable.Range(90, 100).First(n => !File.Exists($"/tmp/.X{n}-lock") && !File.Exists($"/tmp/.X11-unix/X{n}"));
         Display = ":" + display;
