@@ -19,7 +19,7 @@ namespace AspNetCoreGeneratedDocument
 
     internal sealed partial class Areas_Credential_Views_Credential_Index : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mitevan.CredentialProvisioning.Server.Contracts.Models.IndexList<Mitevan.CredentialProvisioning.Core.Models.Credential>>
     {
-        private sealed partial class ve
+        private sealed partial class ImportModalWriter
         {
             /// <summary>
             /// Writes the import dialog body. The script from WriteScriptsAsync finds these
@@ -27,82 +27,82 @@ namespace AspNetCoreGeneratedDocument
             /// </summary>
             internal async Task WriteImportModalContentAsync()
             {
-                igf.WriteLiteral("\r\n                    <div class=\"modal-header\">\r\n                        <h2 class=\"modal-title h5\" id=\"importCsvModalLabel\">");
-                igf.Write(igf.Localizer["ImportCredentialsCsv"]);
-                igf.WriteLiteral("</h2>\r\n                        <button type=\"button\" class=\"btn-close\" data-bs-dismiss=\"modal\"");
-                igf.BeginWriteAttribute("aria-label", " aria-label=\"", 25228, "\"", 25260, 1);
-                igf.WriteAttributeValue("", 25241, igf.Localizer["Close"], 25241, 19, false);
-                igf.EndWriteAttribute();
-                igf.WriteLiteral("></button>\r\n                    </div>\r\n                    <div class=\"modal-body\">\r\n                        <div class=\"mb-3\">\r\n                            <label for=\"csvFile\" class=\"form-label\">");
-                igf.Write(igf.Localizer["CsvFile"]);
+                page.WriteLiteral("\r\n                    <div class=\"modal-header\">\r\n                        <h2 class=\"modal-title h5\" id=\"importCsvModalLabel\">");
+                page.Write(page.Localizer["ImportCredentialsCsv"]);
+                page.WriteLiteral("</h2>\r\n                        <button type=\"button\" class=\"btn-close\" data-bs-dismiss=\"modal\"");
+                page.BeginWriteAttribute("aria-label", " aria-label=\"", 25228, "\"", 25260, 1);
+                page.WriteAttributeValue("", 25241, page.Localizer["Close"], 25241, 19, false);
+                page.EndWriteAttribute();
+                page.WriteLiteral("></button>\r\n                    </div>\r\n                    <div class=\"modal-body\">\r\n                        <div class=\"mb-3\">\r\n                            <label for=\"csvFile\" class=\"form-label\">");
+                page.Write(page.Localizer["CsvFile"]);
                 // The accept list admits both .csv and .zip. The preview table is drawn only for
                 // .csv, but both kinds are sent for column mapping.
-                igf.WriteLiteral("</label>\r\n                            <input class=\"form-control\" type=\"file\" id=\"csvFile\" name=\"csvFile\" accept=\".csv,.zip\" required aria-describedby=\"csvFileHelp\" />\r\n                            <div id=\"csvFileHelp\" class=\"form-text\">");
-                igf.Write(igf.Localizer["CsvFileHelp"]);
+                page.WriteLiteral("</label>\r\n                            <input class=\"form-control\" type=\"file\" id=\"csvFile\" name=\"csvFile\" accept=\".csv,.zip\" required aria-describedby=\"csvFileHelp\" />\r\n                            <div id=\"csvFileHelp\" class=\"form-text\">");
+                page.Write(page.Localizer["CsvFileHelp"]);
                 // Hidden until the mapping request fails or returns a non-OK status. A new file
                 // choice hides it again.
-                igf.WriteLiteral("</div>\r\n                        </div>\r\n                        <div id=\"import-preview-error\" class=\"alert alert-danger\" role=\"alert\" hidden>");
-                igf.Write(igf.Localizer["CsvPreviewError"]);
+                page.WriteLiteral("</div>\r\n                        </div>\r\n                        <div id=\"import-preview-error\" class=\"alert alert-danger\" role=\"alert\" hidden>");
+                page.Write(page.Localizer["CsvPreviewError"]);
                 // Everything inside this wrapper stays hidden until the server returns the header
                 // list, so the user cannot map or submit before that.
-                igf.WriteLiteral("</div>\r\n                        <div id=\"import-fields-mapping\" hidden>\r\n                            <div id=\"import-semicolon-warning\" class=\"alert alert-warning\" hidden>");
+                page.WriteLiteral("</div>\r\n                        <div id=\"import-fields-mapping\" hidden>\r\n                            <div id=\"import-semicolon-warning\" class=\"alert alert-warning\" hidden>");
                 // The script shows this only when the header list is a single column containing
                 // ";", because the server splits on commas only.
-                igf.Write(igf.Localizer["CsvSemicolonWarning"]);
+                page.Write(page.Localizer["CsvSemicolonWarning"]);
                 // The preview needs at least a header and one data row. With fewer than 2 parsed
                 // records it stays hidden.
-                igf.WriteLiteral("</div>\r\n                            <div id=\"import-preview\" class=\"mb-3\" hidden>\r\n                                <h3 class=\"app-fieldset-legend\" id=\"import-preview-title\">");
-                igf.Write(igf.Localizer["CsvPreviewTitle"]);
-                igf.WriteLiteral("</h3>\r\n                                <div class=\"table-responsive app-table-card\">\r\n                                    <table class=\"table table-sm mb-0 text-nowrap\" aria-labelledby=\"import-preview-title\">\r\n                                        <thead><tr id=\"import-preview-head\"></tr></thead>\r\n                                        <tbody id=\"import-preview-body\"></tbody>\r\n                                    </table>\r\n                                </div>\r\n                            </div>\r\n                            <fieldset class=\"mb-3\">\r\n                                <legend class=\"app-fieldset-legend\">");
-                igf.Write(igf.Localizer["MapCsvColumns"]);
-                igf.WriteLiteral("</legend>\r\n                                <div class=\"row g-2 small text-body-secondary fw-semibold\" aria-hidden=\"true\">\r\n                                    <div class=\"col-5\">");
-                igf.Write(igf.Localizer["CredentialField"]);
-                igf.WriteLiteral("</div>\r\n                                    <div class=\"col-7\">");
-                igf.Write(igf.Localizer["CsvColumn"]);
+                page.WriteLiteral("</div>\r\n                            <div id=\"import-preview\" class=\"mb-3\" hidden>\r\n                                <h3 class=\"app-fieldset-legend\" id=\"import-preview-title\">");
+                page.Write(page.Localizer["CsvPreviewTitle"]);
+                page.WriteLiteral("</h3>\r\n                                <div class=\"table-responsive app-table-card\">\r\n                                    <table class=\"table table-sm mb-0 text-nowrap\" aria-labelledby=\"import-preview-title\">\r\n                                        <thead><tr id=\"import-preview-head\"></tr></thead>\r\n                                        <tbody id=\"import-preview-body\"></tbody>\r\n                                    </table>\r\n                                </div>\r\n                            </div>\r\n                            <fieldset class=\"mb-3\">\r\n                                <legend class=\"app-fieldset-legend\">");
+                page.Write(page.Localizer["MapCsvColumns"]);
+                page.WriteLiteral("</legend>\r\n                                <div class=\"row g-2 small text-body-secondary fw-semibold\" aria-hidden=\"true\">\r\n                                    <div class=\"col-5\">");
+                page.Write(page.Localizer["CredentialField"]);
+                page.WriteLiteral("</div>\r\n                                    <div class=\"col-7\">");
+                page.Write(page.Localizer["CsvColumn"]);
                 // The script reads data-not-mapped as the text of the empty first option of every
                 // column select. An empty value there means "not mapped".
-                igf.WriteLiteral("</div>\r\n                                </div>\r\n                                <div id=\"mapping-fields\" data-not-mapped=\"");
-                igf.Write(igf.Localizer["NotMapped"]);
+                page.WriteLiteral("</div>\r\n                                </div>\r\n                                <div id=\"mapping-fields\" data-not-mapped=\"");
+                page.Write(page.Localizer["NotMapped"]);
                 // Shown while the select for Name (always id csvColumn_0) is on its empty option,
                 // and re-checked each time that select changes.
-                igf.WriteLiteral("\"></div>\r\n                                <div id=\"import-name-warning\" class=\"alert alert-warning mb-0 mt-2\" aria-live=\"polite\" hidden>");
-                igf.Write(igf.Localizer["CsvNameNotMapped"]);
-                igf.WriteLiteral("</div>\r\n                            </fieldset>\r\n                            <div class=\"mb-3\">\r\n                                <label for=\"uniqueIdentifierField\" class=\"form-label\">");
-                igf.Write(igf.Localizer["UniqueIdentifierField"]);
+                page.WriteLiteral("\"></div>\r\n                                <div id=\"import-name-warning\" class=\"alert alert-warning mb-0 mt-2\" aria-live=\"polite\" hidden>");
+                page.Write(page.Localizer["CsvNameNotMapped"]);
+                page.WriteLiteral("</div>\r\n                            </fieldset>\r\n                            <div class=\"mb-3\">\r\n                                <label for=\"uniqueIdentifierField\" class=\"form-label\">");
+                page.Write(page.Localizer["UniqueIdentifierField"]);
                 // The script clones options[0] of this select as its "none" choice and rebuilds
                 // the rest from the field list. This first option must stay first.
-                igf.WriteLiteral("</label>\r\n                                <select class=\"form-select\" id=\"uniqueIdentifierField\" name=\"uniqueIdentifierField\" aria-describedby=\"uniqueIdentifierFieldHelp\">\r\n                                    ");
+                page.WriteLiteral("</label>\r\n                                <select class=\"form-select\" id=\"uniqueIdentifierField\" name=\"uniqueIdentifierField\" aria-describedby=\"uniqueIdentifierFieldHelp\">\r\n                                    ");
                 // Renders that single first option, with its value taken from
                 // __tagHelperAttribute_10.
-                igf.__tagHelperExecutionContext = igf.__tagHelperScopeManager.Begin("option", TagMode.StartTagAndEndTag, "bb74fdbdbce926ab5f1a653d7470d34cec7608a8f280c1558130c5b457f7d910146980", igk ?? (igk = new Func<Task>(ihc)));
-                igf.__Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper = igf.CreateTagHelper<OptionTagHelper>();
-                igf.__tagHelperExecutionContext.Add(igf.__Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper);
-                igf.__Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper.Value = (string)__tagHelperAttribute_10.Value;
-                igf.__tagHelperExecutionContext.AddTagHelperAttribute(__tagHelperAttribute_10);
-                await igf.__tagHelperRunner.RunAsync(igf.__tagHelperExecutionContext);
+                page.__tagHelperExecutionContext = page.__tagHelperScopeManager.Begin("option", TagMode.StartTagAndEndTag, "bb74fdbdbce926ab5f1a653d7470d34cec7608a8f280c1558130c5b457f7d910146980", optionContent ?? (optionContent = new Func<Task>(WriteOptionContentAsync)));
+                page.__Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper = page.CreateTagHelper<OptionTagHelper>();
+                page.__tagHelperExecutionContext.Add(page.__Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper);
+                page.__Microsoft_AspNetCore_Mvc_TagHelpers_OptionTagHelper.Value = (string)__tagHelperAttribute_10.Value;
+                page.__tagHelperExecutionContext.AddTagHelperAttribute(__tagHelperAttribute_10);
+                await page.__tagHelperRunner.RunAsync(page.__tagHelperExecutionContext);
                 // If no tag helper has set the option's content, the body is rendered through the
                 // child-content callback instead.
-                if (!igf.__tagHelperExecutionContext.Output.IsContentModified)
+                if (!page.__tagHelperExecutionContext.Output.IsContentModified)
                 {
-                    await igf.__tagHelperExecutionContext.SetOutputContentAsync();
+                    await page.__tagHelperExecutionContext.SetOutputContentAsync();
                 }
-                igf.Write(igf.__tagHelperExecutionContext.Output);
-                igf.__tagHelperExecutionContext = igf.__tagHelperScopeManager.End();
-                igf.WriteLiteral("\r\n                                </select>\r\n                                <div id=\"uniqueIdentifierFieldHelp\" class=\"form-text\">");
-                igf.Write(igf.Localizer["UniqueIdentifierFieldHelp"]);
+                page.Write(page.__tagHelperExecutionContext.Output);
+                page.__tagHelperExecutionContext = page.__tagHelperScopeManager.End();
+                page.WriteLiteral("\r\n                                </select>\r\n                                <div id=\"uniqueIdentifierFieldHelp\" class=\"form-text\">");
+                page.Write(page.Localizer["UniqueIdentifierFieldHelp"]);
                 // Posts the current run's production set with the import, so rows go to the set
                 // this page lists.
-                igf.WriteLiteral("</div>\r\n                            </div>\r\n                        </div>\r\n                        <input type=\"hidden\" name=\"productionSet\"");
-                igf.BeginWriteAttribute("value", " value=\"", 28364, "\"", 28398, 1);
-                igf.WriteAttributeValue("", 28372, igf.ViewData["ProductionSet"], 28372, 26, false);
-                igf.EndWriteAttribute();
-                igf.WriteLiteral(" />\r\n                    </div>\r\n                    <div class=\"modal-footer\">\r\n                        <button type=\"button\" class=\"btn btn-outline-secondary\" data-bs-dismiss=\"modal\">");
-                igf.Write(igf.Localizer["Cancel"]);
+                page.WriteLiteral("</div>\r\n                            </div>\r\n                        </div>\r\n                        <input type=\"hidden\" name=\"productionSet\"");
+                page.BeginWriteAttribute("value", " value=\"", 28364, "\"", 28398, 1);
+                page.WriteAttributeValue("", 28372, page.ViewData["ProductionSet"], 28372, 26, false);
+                page.EndWriteAttribute();
+                page.WriteLiteral(" />\r\n                    </div>\r\n                    <div class=\"modal-footer\">\r\n                        <button type=\"button\" class=\"btn btn-outline-secondary\" data-bs-dismiss=\"modal\">");
+                page.Write(page.Localizer["Cancel"]);
                 // Stays hidden until the mapping rows are built, so a form without
                 // csvColumns/importFields pairs cannot be submitted from here.
-                igf.WriteLiteral("</button>\r\n                        <button type=\"submit\" class=\"btn btn-primary\" id=\"importSubmitBtn\" hidden><i class=\"bi bi-upload\" aria-hidden=\"true\"></i> ");
-                igf.Write(igf.Localizer["Import"]);
-                igf.WriteLiteral("</button>\r\n                    </div>\r\n                ");
+                page.WriteLiteral("</button>\r\n                        <button type=\"submit\" class=\"btn btn-primary\" id=\"importSubmitBtn\" hidden><i class=\"bi bi-upload\" aria-hidden=\"true\"></i> ");
+                page.Write(page.Localizer["Import"]);
+                page.WriteLiteral("</button>\r\n                    </div>\r\n                ");
             }
 
             #pragma warning disable 1998
@@ -116,17 +116,17 @@ namespace AspNetCoreGeneratedDocument
 // data-app-check-all or data-app-check-none attribute value must be a CSS selector that matches an
 // element holding the checkboxes. The import block exits early when there is no csvFile input, so
 // the script can load where the dialog is absent.
-igf.WriteLiteral("\r\n    <script>\r\n        // Export: select all / none\r\n        document.addEventListener(\'click\', function (event) {\r\n            const button = event.target.closest(\'[data-app-check-all], [data-app-check-none]\');\r\n            if (!button) {\r\n                return;\r\n            }\r\n            const all = button.hasAttribute(\'data-app-check-all\');\r\n            const list = document.querySelector(button.getAttribute(all ? \'data-app-check-all\' : \'data-app-check-none\'));\r\n            list.querySelectorAll(\'input[type=\"checkbox\"]\').forEach(function (checkbox) {\r\n                checkbox.checked = all;\r\n            });\r\n        });\r\n\r\n        // Import: once a CSV or ZIP file is chosen, read its header and let the user map each credential field to a column\r\n        (function () {\r\n            const fileInput = document.getElementById(\'csvFile\');\r\n            if (!fileInput) {\r\n                return;\r\n            }\r\n            const fieldLabels = ");
+page.WriteLiteral("\r\n    <script>\r\n        // Export: select all / none\r\n        document.addEventListener(\'click\', function (event) {\r\n            const button = event.target.closest(\'[data-app-check-all], [data-app-check-none]\');\r\n            if (!button) {\r\n                return;\r\n            }\r\n            const all = button.hasAttribute(\'data-app-check-all\');\r\n            const list = document.querySelector(button.getAttribute(all ? \'data-app-check-all\' : \'data-app-check-none\'));\r\n            list.querySelectorAll(\'input[type=\"checkbox\"]\').forEach(function (checkbox) {\r\n                checkbox.checked = all;\r\n            });\r\n        });\r\n\r\n        // Import: once a CSV or ZIP file is chosen, read its header and let the user map each credential field to a column\r\n        (function () {\r\n            const fileInput = document.getElementById(\'csvFile\');\r\n            if (!fileInput) {\r\n                return;\r\n            }\r\n            const fieldLabels = ");
 // Json.Serialize turns the labels into a JavaScript object literal. Html.Raw keeps the writer from
 // HTML-encoding it a second time inside the script.
-igf.Write(igf.Html.Raw(igf.Json.Serialize(fieldLabels)));
-igf.WriteLiteral(@";
+page.Write(page.Html.Raw(page.Json.Serialize(fieldLabels)));
+page.WriteLiteral(@";
             // In the mapping, ""Name"" is the credential name, not a person's name
             const importLabels = Object.assign({}, fieldLabels, { Name: ");
 // Overrides only the Name label for the import, so a data field whose label is the generic "name"
 // is not auto-matched to the credential-name column.
-igf.Write(igf.Html.Raw(igf.Json.Serialize(igf.Localizer["CredentialNameField"].Value)));
-igf.WriteLiteral(@" });
+page.Write(page.Html.Raw(page.Json.Serialize(page.Localizer["CredentialNameField"].Value)));
+page.WriteLiteral(@" });
             const allFields = ['Name'].concat(");
 // Field order is Name first, then these fields. Index i becomes select id csvColumn_i, and each
 // select posts as csvColumns next to a hidden importFields input holding the field. The server
@@ -134,8 +134,8 @@ igf.WriteLiteral(@" });
 // ["Name", "Email"] maps Name to column Badge and leaves Email unmapped. Matching ignores case and
 // accents, so "PRENOM" matches a field labelled "Prénom". Only the first header that matches is
 // preselected.
-igf.Write(igf.Html.Raw(igf.Json.Serialize(dynamicFields)));
-igf.WriteLiteral(@");
+page.Write(page.Html.Raw(page.Json.Serialize(dynamicFields)));
+page.WriteLiteral(@");
             const mappingDiv = document.getElementById('mapping-fields');
             const mappingSection = document.getElementById('import-fields-mapping');
             const error = document.getElementById('import-preview-error');
@@ -274,8 +274,8 @@ igf.WriteLiteral(@");
 // array of header strings. Any other reply shows the preview error. The local preview reads only
 // the first 64 KB of a .csv, parsed with commas and double quotes (a doubled "" inside quotes is
 // one quote). It asks for previewRows + 1 = 6 records: one header plus five rows.
-igf.Write(igf.Url.Action("PreviewCsvMapping", "Credential", new { area = "Credential" }));
-igf.WriteLiteral(@"', { method: 'POST', body: formData })
+page.Write(page.Url.Action("PreviewCsvMapping", "Credential", new { area = "Credential" }));
+page.WriteLiteral(@"', { method: 'POST', body: formData })
                     .then(function (resp) {
                         if (!resp.ok) {
                             throw new Error(resp.statusText);
@@ -337,7 +337,7 @@ igf.WriteLiteral(@"', { method: 'POST', body: formData })
             /// </summary>
             internal async Task WriteAllStatesOptionAsync()
             {
-                igf.Write(igf.Localizer["AllStates"]);
+                page.Write(page.Localizer["AllStates"]);
             }
 
             /// <summary>
@@ -346,8 +346,8 @@ igf.WriteLiteral(@"', { method: 'POST', body: formData })
             /// </summary>
             internal async Task WriteResetButtonContentAsync()
             {
-                igf.WriteLiteral("<i class=\"bi bi-x-lg\" aria-hidden=\"true\"></i> ");
-                igf.Write(igf.Localizer["Reset"]);
+                page.WriteLiteral("<i class=\"bi bi-x-lg\" aria-hidden=\"true\"></i> ");
+                page.Write(page.Localizer["Reset"]);
             }
 
             /// <summary>
@@ -355,11 +355,11 @@ igf.WriteLiteral(@"', { method: 'POST', body: formData })
             /// </summary>
             internal async Task WriteFilterProductionSetInputAsync()
             {
-                igf.WriteLiteral("\r\n                                        <input type=\"hidden\" name=\"productionSet\"");
-                igf.BeginWriteAttribute("value", " value=\"", 21079, "\"", 21113, 1);
-                igf.WriteAttributeValue("", 21087, igf.ViewData["ProductionSet"], 21087, 26, false);
-                igf.EndWriteAttribute();
-                igf.WriteLiteral(" />\r\n                                    ");
+                page.WriteLiteral("\r\n                                        <input type=\"hidden\" name=\"productionSet\"");
+                page.BeginWriteAttribute("value", " value=\"", 21079, "\"", 21113, 1);
+                page.WriteAttributeValue("", 21087, page.ViewData["ProductionSet"], 21087, 26, false);
+                page.EndWriteAttribute();
+                page.WriteLiteral(" />\r\n                                    ");
             }
 
             /// <summary>
@@ -368,12 +368,12 @@ igf.WriteLiteral(@"', { method: 'POST', body: formData })
             /// </summary>
             internal async Task WriteNoneOptionAsync()
             {
-                igf.Write(igf.Localizer["NoneOption"]);
+                page.Write(page.Localizer["NoneOption"]);
             }
 
             internal async Task WriteProductionSetsLinkContentAsync()
             {
-                igf.Write(igf.Localizer["ProductionSets"]);
+                page.Write(page.Localizer["ProductionSets"]);
             }
 
             /// <summary>
@@ -382,8 +382,8 @@ igf.WriteLiteral(@"', { method: 'POST', body: formData })
             /// </summary>
             internal async Task WriteCreateNewButtonContentAsync()
             {
-                igf.WriteLiteral("<i class=\"bi bi-plus-lg\" aria-hidden=\"true\"></i> ");
-                igf.Write(igf.Localizer["CreateNew"]);
+                page.WriteLiteral("<i class=\"bi bi-plus-lg\" aria-hidden=\"true\"></i> ");
+                page.Write(page.Localizer["CreateNew"]);
             }
 
             /// <summary>
@@ -392,8 +392,8 @@ igf.WriteLiteral(@"', { method: 'POST', body: formData })
             /// </summary>
             internal async Task WriteDeleteAllButtonContentAsync()
             {
-                igf.WriteLiteral("<i class=\"bi bi-trash\" aria-hidden=\"true\"></i> ");
-                igf.Write(igf.Localizer["DeleteAll"]);
+                page.WriteLiteral("<i class=\"bi bi-trash\" aria-hidden=\"true\"></i> ");
+                page.Write(page.Localizer["DeleteAll"]);
             }
 
             /// <summary>
@@ -402,11 +402,11 @@ igf.WriteLiteral(@"', { method: 'POST', body: formData })
             /// </summary>
             internal async Task WriteProductionSetInputAsync()
             {
-                igf.WriteLiteral("\r\n                    <input type=\"hidden\" name=\"productionSet\"");
-                igf.BeginWriteAttribute("value", " value=\"", 7840, "\"", 7874, 1);
-                igf.WriteAttributeValue("", 7848, igf.ViewData["ProductionSet"], 7848, 26, false);
-                igf.EndWriteAttribute();
-                igf.WriteLiteral(" />\r\n                ");
+                page.WriteLiteral("\r\n                    <input type=\"hidden\" name=\"productionSet\"");
+                page.BeginWriteAttribute("value", " value=\"", 7840, "\"", 7874, 1);
+                page.WriteAttributeValue("", 7848, page.ViewData["ProductionSet"], 7848, 26, false);
+                page.EndWriteAttribute();
+                page.WriteLiteral(" />\r\n                ");
             }
             #pragma warning restore 1998
         }
