@@ -35,6 +35,7 @@ public class DataConversionTests
     public void NumberConversionsRoundTripThroughHex()
     {
         Assert.Equal(4660L, new HexStringToNumberDataConversion().Convert(null, "1234"));
+        Assert.Equal(0L, new HexStringToNumberDataConversion().Convert(null, "0G"));
         Assert.Equal("1234", new NumberToHexStringDataConversion().Convert(null, 4660L));
         Assert.Equal(4670L, new DecimalAdditionDataConversion { Parameters = ["10"] }.Convert(null, "4660"));
         Assert.Equal("05032024", new DateTimeFormatDataConversion { Parameters = ["ddMMyyyy", ""] }.Convert(null, "2024-03-05"));

@@ -23,10 +23,15 @@ public class HexStringToNumberDataConversion : FieldDataConversion
         var output = 0L;
         var val = newValue?.ToString();
 
-        // Null or empty input gives zero; any other non-hex text makes ToInt64 throw, which is not
-        // caught.
+        // Null, empty or non-hex input gives zero.
         if (!string.IsNullOrEmpty(val))
-            output = System.Convert.ToInt64(val, 16);
+            try
+            {
+                output = System.Convert.ToInt64(val, 16);
+            }
+            catch (FormatException)
+            {
+            }
 
         return output;
     }
