@@ -235,7 +235,7 @@ namespace Mitevan.CredentialProvisioning.Server.Areas
                 return new ForbidResult();
             }
 
-            var modal = new CredentialKeyViewModel()
+            var model = new CredentialKeyViewModel()
             {
                 Id = key.Id,
                 Name = key.Name,
@@ -255,7 +255,7 @@ namespace Mitevan.CredentialProvisioning.Server.Areas
                 Tags = key.Tags
             };
 
-            return View(modal);
+            return View(model);
         }
 
         // POST: CredentialKeyController/Edit/5
