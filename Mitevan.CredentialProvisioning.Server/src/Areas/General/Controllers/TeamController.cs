@@ -641,27 +641,27 @@ public class TeamController : Controller
     /// <returns></returns>
     public async Task<IActionResult> Clone(Guid id)
     {
-        Team? clone = await _service.Get(id);
+        Team? team = await _service.Get(id);
 
-        if (clone == null)
+        if (team == null)
         {
             return NotFound();
         }
 
         // Showing the clone form requires Read on the source and Create rights, as the POST does.
-        var authorizationResult = await _authorizationService.AuthorizeAsync(User, clone, Operations.Read);
+        var authorizationResult = await _authorizationService.AuthorizeAsync(User, team, Operations.Read);
         if (!authorizationResult.Succeeded)
         {
             return new ForbidResult();
         }
 
-        authorizationResult = await _authorizationService.AuthorizeAsync(User, clone, Operations.Create);
+        authorizationResult = await _authorizationService.AuthorizeAsync(User, team, Operations.Create);
         if (!authorizationResult.Succeeded)
         {
             return new ForbidResult();
         }
 
-        return View(clone);
+        return View(team);
     }
 
     /// <summary>
