@@ -27,8 +27,8 @@ public class EnableManagementApiMiddleware
     {
         var endpoint = httpContext.GetEndpoint();
 
-        var token = endpoint?.Metadata.GetMetadata<ManagementApiAttribute>();
-        if (token != null)
+        var managementApi = endpoint?.Metadata.GetMetadata<ManagementApiAttribute>();
+        if (managementApi != null)
         {
             if (!_featuresSettings.EnableManagementApi)
             {
