@@ -35,9 +35,9 @@ public class EnableManagementApiMiddleware
                 // Swapping in an endpoint that returns 403 replaces the selected action, so the
                 // controller is never invoked.
                 httpContext.SetEndpoint(
-                    new Endpoint(_ =>
+                    new Endpoint(context =>
                         {
-                            _.Response.StatusCode = StatusCodes.Status403Forbidden;
+                            context.Response.StatusCode = StatusCodes.Status403Forbidden;
                             return Task.CompletedTask;
                         },
                         EndpointMetadataCollection.Empty,
