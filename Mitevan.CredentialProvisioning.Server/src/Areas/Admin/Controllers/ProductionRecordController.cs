@@ -34,7 +34,7 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
         public ActionResult Index(string sortOrder, string currentFilter, string targetTypeFilter, string targetIdFilter, string searchString, int? pageNumber)
         {
             // This starts as the full record set, and every filter below narrows it further.
-            var li = _service.GetAll(null);
+            var records = _service.GetAll(null);
 
             ViewData["Avatar"] = "graph";
 
@@ -60,12 +60,12 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
             // Apply all filters
             if(!String.IsNullOrEmpty(searchString))
             {
-                li = li.Where(s => s.Message.Contains(searchString));
+                records = records.Where(s => s.Message.Contains(searchString));
             }
 
             if(!String.IsNullOrEmpty( targetTypeFilter))
             {
-                li = li.Where(s => s.TargetType == targetTypeFilter);
+                records = records.Where(s => s.TargetType == targetTypeFilter);
             }
 
             if(!String.IsNullOrEmpty(targetIdFilter))
@@ -74,7 +74,7 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
                 // list stays unfiltered on that field.
                 if(Guid.TryParse(targetIdFilter, out Guid targetId))
                 {
-                    li = li.Where(s => s.TargetId == targetId);
+                    records = records.Where(s => s.TargetId == targetId);
                 }
             }
 
@@ -94,7 +94,7 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
 
             // The chart uses the already filtered list, so search, target type and target id also
             // narrow the chart. Sorting is applied only after this point and does not affect it.
-            var lines = li.Select(r => new
+            var lines = records.Select(r => new
             {
                 r.Action,
                 r.TargetType
@@ -116,7 +116,7 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
                     // Each count matches on the calendar date only, so records at any time of that
                     // day count. One query runs per line per day: with 3 action/target-type pairs
                     // that is 3 × 7 = 21 counts.
-                    yAxis.Add(li.Where(r => r.TargetType == line.TargetType && r.Action == line.Action && r.LastUpdate.Date == d.Date).Count());
+                    yAxis.Add(records.Where(r => r.TargetType == line.TargetType && r.Action == line.Action && r.LastUpdate.Date == d.Date).Count());
                 }
 
                 tmp.data = yAxis.ToArray();
@@ -131,48 +131,48 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
             switch (sortOrder)
             {
                 case "Message_desc":
-                    li = li.OrderByDescending(s => s.Message);
+                    records = records.OrderByDescending(s => s.Message);
                     break;
 
                 case "Message":
-                    li = li.OrderBy(s => s.Message);
+                    records = records.OrderBy(s => s.Message);
                     break;
 
                 case "TargetType":
-                    li = li.OrderBy(s => s.TargetType);
+                    records = records.OrderBy(s => s.TargetType);
                     break;
 
                 case "TargetType_desc":
-                    li = li.OrderByDescending(s => s.TargetType);
+                    records = records.OrderByDescending(s => s.TargetType);
                     break;
 
                 case "TargetId":
-                    li = li.OrderBy(s => s.TargetId);
+                    records = records.OrderBy(s => s.TargetId);
                     break;
 
                 case "TargetId_desc":
-                    li = li.OrderByDescending(s => s.TargetId);
+                    records = records.OrderByDescending(s => s.TargetId);
                     break;
 
                 case "UserId":
-                    li = li.OrderBy(s => s.UserId);
+                    records = records.OrderBy(s => s.UserId);
                     break;
 
                 case "UserId_desc":
-                    li = li.OrderByDescending(s => s.UserId);
+                    records = records.OrderByDescending(s => s.UserId);
                     break;
 
                 case "Date":
-                    li = li.OrderBy(s => s.LastUpdate);
+                    records = records.OrderBy(s => s.LastUpdate);
                     break;
 
                 default:
-                    li = li.OrderByDescending(s => s.LastUpdate);
+                    records = records.OrderByDescending(s => s.LastUpdate);
                     break;
             }
 
             // A missing page number falls back to page 1, and each page holds 10 records.
-            return View(IndexList<ProductionRecord>.Create(li, pageNumber ?? 1, 10));
+            return View(IndexList<ProductionRecord>.Create(records, pageNumber ?? 1, 10));
         }
 
         #endregion
