@@ -105,11 +105,11 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
             foreach (var line in lines)
             {
                 var yAxis = new List<int>();
-                dynamic tmp = new ExpandoObject();
+                dynamic dataset = new ExpandoObject();
 
                 // The label pairs action and target type, and each data array holds one count per
                 // entry in StatsLabels, in the same order.
-                tmp.label = $"{line.Action} {line.TargetType}";
+                dataset.label = $"{line.Action} {line.TargetType}";
 
                 foreach (var d in xAxis)
                 {
@@ -119,9 +119,9 @@ namespace Mitevan.CredentialProvisioning.Server.Areas.Admin.Controllers
                     yAxis.Add(records.Where(r => r.TargetType == line.TargetType && r.Action == line.Action && r.LastUpdate.Date == d.Date).Count());
                 }
 
-                tmp.data = yAxis.ToArray();
+                dataset.data = yAxis.ToArray();
 
-                data.Add(tmp);
+                data.Add(dataset);
             }
 
             ViewData["StatsLabels"] = xAxisAsLabel.ToArray();
