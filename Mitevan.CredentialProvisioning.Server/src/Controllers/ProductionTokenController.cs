@@ -934,9 +934,9 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
                     return Unauthorized();
                 }
 
-                var csts = await GetCredentials(token);
+                var credentials = await GetCredentials(token);
 
-                if (!csts.Any(c => c.Fragments.Where(f => f.FragmentTemplateId == fragmentTemplateId).Any()))
+                if (!credentials.Any(c => c.Fragments.Where(f => f.FragmentTemplateId == fragmentTemplateId).Any()))
                 {
                     return Unauthorized();
                 }
