@@ -898,9 +898,7 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
 
                     if (workerSettings != null)
                     {
-                        var worker = await GetWorkerResponse(fragment, workerSettings);
-
-                        return Ok(worker);
+                        return Ok(await GetWorkerResponse(fragment, workerSettings));
                     }
                 }
 
