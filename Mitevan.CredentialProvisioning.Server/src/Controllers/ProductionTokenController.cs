@@ -1244,13 +1244,11 @@ namespace Mitevan.CredentialProvisioning.Server.Controllers
 
             var worker = RestService.For<Worker.API.IWorkerAPI>(address, CreateRefitSettings());
 
-            var authToken = await worker.Authenticate(new Contracts.Models.AuthenticateWithAPIKeyRequest()
+            return await worker.Authenticate(new Contracts.Models.AuthenticateWithAPIKeyRequest()
             {
                 ApiKey = apiKey,
                 Context = context
             });
-
-            return authToken;
         }
     }
 }
