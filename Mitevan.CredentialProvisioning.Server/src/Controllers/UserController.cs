@@ -49,17 +49,13 @@ public class UserController : ApiController
     [HttpGet(Name = "GetUserById")]
     public async Task<ApplicationUser?> GetById(Guid userId)
     {
-        var result = await _userManager.FindByIdAsync(userId.ToString());
-
-        return result;
+        return await _userManager.FindByIdAsync(userId.ToString());
     }
 
     [HttpGet(Name = "GetUser")]
     public async Task<ApplicationUser?> Get(string userName)
     {
-        var result = await _userManager.FindByNameAsync(userName);
-
-        return result;
+        return await _userManager.FindByNameAsync(userName);
     }
 
     [HttpPost(Name = "Authenticate")]
