@@ -58,8 +58,7 @@ public class ProductionSetController : OwnedCrudApiController<IProductionSetServ
         if (prodset.Locked) {
             return Conflict("Production Set is locked.");
         }
-        IActionResult result = await base.Update(obj);
-        return result;
+        return await base.Update(obj);
     }
 
     [HttpPost(Name = "SetProductionSetLocked")]
