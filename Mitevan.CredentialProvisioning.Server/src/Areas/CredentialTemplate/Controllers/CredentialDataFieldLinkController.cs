@@ -55,9 +55,7 @@ public class CredentialDataFieldLinkController : Controller
         // A link that is not found is passed on as null, and the overload below turns that into
         // NotFound.
         var link = await _service.Get(id);
-        var result = await CheckAuthorization(link, requirement);
-
-        return result;
+        return await CheckAuthorization(link, requirement);
     }
 
     /// <summary>
