@@ -207,9 +207,7 @@ public class ExportController : Controller
             return View("Customize", CreateCustomizationViewModel(id, draft));
         }
 
-        var result = await ExecuteImport(id, draft);
-
-        return result;
+        return await ExecuteImport(id, draft);
     }
 
     [HttpPost]
@@ -223,9 +221,7 @@ public class ExportController : Controller
 
         ApplyParameterValues(draft.Package, model.Parameters);
 
-        var result = await ExecuteImport(id, draft);
-
-        return result;
+        return await ExecuteImport(id, draft);
     }
 
     private async Task<IActionResult> ExecuteImport(Guid id, ImportDraft draft)
