@@ -77,12 +77,11 @@ public class ExportController : Controller
 
     protected ImportViewModel CreateImportViewModel()
     {
-        var model = new ImportViewModel
+        return new ImportViewModel
         {
             Teams = new SelectList(_teamService.GetAll(_userManager.GetUserId(HttpContext.User!)!), "Id", "Name"),
             Repositories = new SelectList(_repositoryFactory.GetRepositories())
         };
-        return model;
     }
 
     public ActionResult Export()
@@ -244,7 +243,7 @@ public class ExportController : Controller
     {
         // Every item starts selected, and null collections in the package become empty lists so
         // the view never receives null.
-        var model = new ImportReviewViewModel
+        return new ImportReviewViewModel
         {
             DraftId = id.ToString(),
             Options = draft.Options,
@@ -287,8 +286,6 @@ public class ExportController : Controller
                 })
                 .ToList() ?? [],
         };
-
-        return model;
     }
 
     private ImportCustomizationViewModel CreateCustomizationViewModel(Guid id, ImportDraft draft)
