@@ -92,43 +92,35 @@ public class IndexModel : PageModel
                                     .Where(p => p.State == ProvisioningState.Active);
         // All Active sets are counted before the limit is applied, so this count can be larger
         // than the number of sets listed.
-        var activeCount = await active.CountAsync();
-        ActiveProductionSetCount = activeCount;
+        ActiveProductionSetCount = await active.CountAsync();
         // Newest LastUpdate comes first. With the limit of 5, a user with 8 Active sets sees 5 of
         // them and a count of 8.
-        var activeList = await active.OrderByDescending(p => p.LastUpdate)
-                                     .Take(ActiveProductionSetLimit)
-                                     .ToListAsync();
-        ActiveProductionSets = activeList;
+        ActiveProductionSets = await active.OrderByDescending(p => p.LastUpdate)
+                                           .Take(ActiveProductionSetLimit)
+                                           .ToListAsync();
         // The counts query is skipped when no sets are listed, and the counts dictionary stays
         // empty.
         if (ActiveProductionSets.Count > 0)
         {
-            var counts = await _prodsetService.GetCredentialCounts(ActiveProductionSets.Select(p => p.Id));
-
-            ActiveProductionSetCounts = counts;
+            ActiveProductionSetCounts = await _prodsetService.GetCredentialCounts(ActiveProductionSets.Select(p => p.Id));
         }
 
-        var credentialCount = await _dbContext.Credentials.CountAsync();
-        TotalCredentials = credentialCount;
+        TotalCredentials = await _dbContext.Credentials.CountAsync();
 
         var now = DateTime.UtcNow;
         // Both year and month are compared against the current UTC time, so the same month in an
         // earlier year is not counted.
-        var producedThisMonth = await _dbContext.Credentials
+        ProducedThisMonth = await _dbContext.Credentials
             .Where(c => c.State == ProvisioningState.Produced &&
                         c.LastUpdate.Year == now.Year &&
                         c.LastUpdate.Month == now.Month)
             .CountAsync();
-        ProducedThisMonth = producedThisMonth;
 
-        var userCount = await _dbContext.Users.CountAsync();
-        UserCount = userCount;
+        UserCount = await _dbContext.Users.CountAsync();
 
         // Counts credentials still in the Active state.
-        var remaining = await _dbContext.Credentials
+        RemainingToProduce = await _dbContext.Credentials
             .Where(c => c.State == ProvisioningState.Active)
             .CountAsync();
-        RemainingToProduce = remaining;
     }
 }
