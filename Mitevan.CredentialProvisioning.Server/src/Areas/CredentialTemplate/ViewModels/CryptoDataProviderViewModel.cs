@@ -39,7 +39,7 @@ public class CryptoDataProviderViewModel() : CredentialDataProviderViewModel()
   /// Hash choices come from the fixed lower-case name list below, not from an enum. A stored name
   /// outside that list is still loaded into HashAlgorithm as is.
   /// </summary>
-  public SelectList? HashAlgorithms { get; set; } = new(items);
+  public SelectList? HashAlgorithms { get; set; } = new(hashAlgorithmNames);
 
   public SelectList? CipherModes { get; set; } = new(Enum.GetValues<CipherMode>());
 
@@ -83,7 +83,7 @@ public class CryptoDataProviderViewModel() : CredentialDataProviderViewModel()
     }
   }
   
-  private static readonly string[] items =
+  private static readonly string[] hashAlgorithmNames =
   [
     "md5", "sha1", "sha256", "sha512",
   ];
