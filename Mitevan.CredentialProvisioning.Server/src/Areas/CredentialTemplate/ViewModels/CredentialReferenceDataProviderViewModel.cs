@@ -18,7 +18,6 @@ public class CredentialReferenceDataProviderViewModel() : CredentialDataProvider
     // A null provider means a new one is being created, so a fresh instance is passed to the base
     // check.
     provider ??= new CredentialReferenceDataProvider();
-    _ = (provider as CredentialReferenceDataProvider)!;
     return base.Check(provider);
   }
 
@@ -26,6 +25,5 @@ public class CredentialReferenceDataProviderViewModel() : CredentialDataProvider
   public override void Load(CredentialDataProvider provider)
   {
     base.Load(provider);
-    _ = (provider as CredentialReferenceDataProvider)!;
   }
 }
