@@ -886,13 +886,13 @@ public class ResizeImageCropControl : UserControl
         // 112x112 at (94,56); a 150x300 control with ratio 0.75 gives 75x100.
         if (((float)displaySize.Width / displaySize.Height) > _currentRatio)
         {
-            var maxWidth = displaySize.Height / 2;
-            areaSize = new Size((int)(maxWidth * _currentRatio), maxWidth);
+            var maxHeight = displaySize.Height / 2;
+            areaSize = new Size((int)(maxHeight * _currentRatio), maxHeight);
         }
         else
         {
-            var maxHeight = displaySize.Width / 2;
-            areaSize = new Size(maxHeight, (int)(maxHeight / _currentRatio));
+            var maxWidth = displaySize.Width / 2;
+            areaSize = new Size(maxWidth, (int)(maxWidth / _currentRatio));
         }
 
         var areaY = ((displaySize.Height / 2) - (areaSize.Height / 2));
