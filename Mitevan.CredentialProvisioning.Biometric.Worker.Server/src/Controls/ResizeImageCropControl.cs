@@ -550,17 +550,17 @@ public class ResizeImageCropControl : UserControl
     /// </summary>
     private void ResizeImageCropControl_Load(object sender, EventArgs e)
     {
-        var areaWidth = Width - 10;
-        var areaX = Width - (areaWidth * 2);
+        var areaX = Width - 10;
+        var areaWidth = Width - (areaX * 2);
 
-        var areaHeight = Height - 10;
-        var areaY = Height - (areaHeight * 2);
+        var areaY = Height - 10;
+        var areaHeight = Height - (areaY * 2);
 
         if (cropArea.Size.IsEmpty)
         {
             cropArea = new ResizeImageRectangleControl(
-                new Point(areaWidth, areaHeight),
-                new Size(areaX, areaY));
+                new Point(areaX, areaY),
+                new Size(areaWidth, areaHeight));
         }
 
         cropArea.PenWidth = 2;
