@@ -57,8 +57,8 @@ namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server.Controls
                         // error leaves Rectangle.Empty.
                         for (int i = 0; i < faces.Length; ++i)
                         {
-                            var score = faces[i];
-                            location = new Rectangle(score.X, score.Y, score.Width, score.Height);
+                            var face = faces[i];
+                            location = new Rectangle(face.X, face.Y, face.Width, face.Height);
                             break;
                         }
                     }
