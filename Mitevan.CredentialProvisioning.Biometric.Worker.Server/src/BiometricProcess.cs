@@ -98,8 +98,7 @@ namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server
 
         public BiometricTechnology? CreateTechnology(BiometricTechnologyProperties technoProp)
         {
-            var tech = CreateMiddlewareImpl<BiometricTechnology, BiometricTechnologyProperties>(typeof(BiometricTechnology<>), technoProp);
-            return tech;
+            return CreateMiddlewareImpl<BiometricTechnology, BiometricTechnologyProperties>(typeof(BiometricTechnology<>), technoProp);
         }
         
         /// <summary>

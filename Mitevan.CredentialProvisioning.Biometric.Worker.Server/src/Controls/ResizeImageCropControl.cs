@@ -860,8 +860,7 @@ public class ResizeImageCropControl : UserControl
 
         try
         {
-            var bmp = new Bitmap(m_theImage, m_imageDisplaySize);
-            BackgroundImage = bmp;
+            BackgroundImage = new Bitmap(m_theImage, m_imageDisplaySize);
         }
         catch (Exception)
         {

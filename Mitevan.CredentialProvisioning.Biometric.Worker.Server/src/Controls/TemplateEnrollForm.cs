@@ -217,8 +217,7 @@ public partial class TemplateEnrollForm : Form
 			return null;
 		}
 
-		TemplateCompressor tc = new TemplateCompressor();
-		return tc.Compress(template, DEFAULT_SAGEM_TEMPLATE_SIZE);
+		return new TemplateCompressor().Compress(template, DEFAULT_SAGEM_TEMPLATE_SIZE);
 	}
 
 	/// <summary>
