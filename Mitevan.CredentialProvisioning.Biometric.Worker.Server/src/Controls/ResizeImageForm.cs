@@ -175,7 +175,7 @@ namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server.Controls
                     {
                         panelPreview.Width = MAX_PREVIEW_WIDTH;
                     }
-                    panelPreview.Height = (int)(previewImage.Height * ((double)panelPreview.Width / (double)previewImage.Width));
+                    panelPreview.Height = (int)(previewImage.Height * ((double)panelPreview.Width / previewImage.Width));
                 }
                 else
                 {
@@ -187,7 +187,7 @@ namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server.Controls
                     {
                         panelPreview.Height = MAX_PREVIEW_HEIGHT;
                     }
-                    panelPreview.Width = (int)(previewImage.Width * ((double)panelPreview.Height / (double)previewImage.Height));
+                    panelPreview.Width = (int)(previewImage.Width * ((double)panelPreview.Height / previewImage.Height));
                 }
                 panelPreview.Refresh();
                 Bitmap backgroundImage = new Bitmap(panelPreview.Width, panelPreview.Height);
@@ -238,7 +238,7 @@ namespace Mitevan.CredentialProvisioning.Biometric.Worker.Server.Controls
                 {
                     float ratioX = (img.HorizontalResolution / dpi);
                     float ratioY = (img.VerticalResolution / dpi);
-                    Bitmap thumbnail = new Bitmap((int)((float)img.Width / ratioX), (int)((float)img.Height / ratioY));
+                    Bitmap thumbnail = new Bitmap((int)(img.Width / ratioX), (int)(img.Height / ratioY));
                     thumbnail.SetResolution(dpi, dpi);
                     Graphics graphic = System.Drawing.Graphics.FromImage(thumbnail);
                     graphic.InterpolationMode = InterpolationMode.HighQualityBicubic;
