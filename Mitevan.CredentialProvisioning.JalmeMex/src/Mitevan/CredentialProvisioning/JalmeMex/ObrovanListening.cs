@@ -435,7 +435,7 @@ namespace Mitevan.CredentialProvisioning.JalmeMex
             m_bThreadrunning = false;
             if (m_threadServer != null)
             {
-                if (!m_threadServer.Join((int)(3000)))
+                if (!m_threadServer.Join(3000))
                     m_threadServer.Interrupt();
                 m_threadServer = null;
             }
