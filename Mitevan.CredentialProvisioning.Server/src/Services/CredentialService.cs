@@ -250,15 +250,15 @@ public class CredentialService : OwnedCrudService<Credential>, ICredentialServic
             
             foreach (CredentialDataValue data in cred.Data)
             {
-                CredentialDataValue? data2 = _dbContext.CredentialDataValues
+                CredentialDataValue? newData = _dbContext.CredentialDataValues
                     .Where(v => v.CredentialId == newCred.Id && v.DataFieldId == data.DataFieldId)
                     .FirstOrDefault();
                 // Source values for fields the template no longer defines have no row here and are
                 // dropped.
-                if (data2 != null)
+                if (newData != null)
                 {
-                    data2.Value = data.Value;
-                    _dbContext.CredentialDataValues.Update(data2);
+                    newData.Value = data.Value;
+                    _dbContext.CredentialDataValues.Update(newData);
                 }
             }
             await _dbContext.SaveChangesAsync();
@@ -487,14 +487,14 @@ public class CredentialService : OwnedCrudService<Credential>, ICredentialServic
         {
             // Drops dynamic templates that already have a fragment on this credential. Each
             // remaining one maps to its candidate fragment templates.
-            IEnumerable<DynamicFragmentTemplate> tpL = tpl.DynamicFragmentTemplates.ExceptBy(cred.Fragments
+            IEnumerable<DynamicFragmentTemplate> unallocatedDyns = tpl.DynamicFragmentTemplates.ExceptBy(cred.Fragments
                 .Where(f => f.DynamicFragmentTemplateId != null)
                 .Select(f => f.DynamicFragmentTemplateId), f => f.Id);
 
-            foreach (DynamicFragmentTemplate tpLk in tpL)
+            foreach (DynamicFragmentTemplate dyn in unallocatedDyns)
             {
-                var fragTpls = _credentialTemplateService.GetMatchingFragmentTemplates(cred.OwnerId, cred, tpLk);
-                missing.Add(tpLk.Id, fragTpls);
+                var fragTpls = _credentialTemplateService.GetMatchingFragmentTemplates(cred.OwnerId, cred, dyn);
+                missing.Add(dyn.Id, fragTpls);
             }
         }
         
