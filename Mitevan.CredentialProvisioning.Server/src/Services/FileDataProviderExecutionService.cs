@@ -42,7 +42,7 @@ namespace Mitevan.CredentialProvisioning.Server.Services
 
         public override async Task Execute(CredentialDataProviderTracker tracker, bool runDry = false)
         {
-            if (tracker is FileDataProviderTracker ldapTracker)
+            if (tracker is FileDataProviderTracker fileTracker)
             {
                 // Parameters are synced before the file path is resolved, because the path
                 // template is filled from the tracker's credential.
