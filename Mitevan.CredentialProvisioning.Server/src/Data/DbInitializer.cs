@@ -44,10 +44,10 @@ namespace Mitevan.CredentialProvisioning.Server.Data
                 if (context.Users.Any())
                     return;
 
-                var loggerFactory =
+                var logger =
                     services.GetService<ILogger<CredentialProvisioningContext>>();
-                if(loggerFactory != null)
-                    loggerFactory.LogInformation("Seeding Database...");
+                if(logger != null)
+                    logger.LogInformation("Seeding Database...");
 
                 // Roles go in before the user is created so that the assignments below find them.
                 // EnsureRole also creates any role it is given.
