@@ -186,24 +186,24 @@ public class ProductionSetService : OwnedCrudService<ProductionSet>,
                                bool withProdTokens = false,
                                bool withOwner = false)
     {
-        IQueryable<ProductionSet> tmp = _dbSet
+        IQueryable<ProductionSet> query = _dbSet
             .Include(productionSet => productionSet.Notifications);
 
         if (withCredentials)
         {
             // Fragments are loaded together with the credentials, with their template links (the
             // fragments' template ids are read through them).
-            tmp = tmp.Include(t => t.Credentials).ThenInclude(c => c.Fragments).ThenInclude(f => f.FragmentTemplateLink);
+            query = query.Include(t => t.Credentials).ThenInclude(c => c.Fragments).ThenInclude(f => f.FragmentTemplateLink);
         }
         if (withProdTokens)
         {
-            tmp = tmp.Include(t => t.ProductionTokens);
+            query = query.Include(t => t.ProductionTokens);
         }
         if (withOwner)
         {
-            tmp = tmp.Include(t => t.Owner).Include(t=>t.Owner.TeamMembers);
+            query = query.Include(t => t.Owner).Include(t=>t.Owner.TeamMembers);
         }
-        return tmp.FirstOrDefaultAsync(u => u.Id == prodsetId);
+        return query.FirstOrDefaultAsync(u => u.Id == prodsetId);
     }
 
     public override async Task Update(ProductionSet obj)
