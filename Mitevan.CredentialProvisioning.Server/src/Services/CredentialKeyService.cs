@@ -119,20 +119,20 @@ public class CredentialKeyService(ILogger<CredentialKeyService> logger, Credenti
     /// <inheritdoc />
     public async Task<Guid?> Clone(Guid keyId)
     {
-        var k = await Get(keyId);
-        if (k is null)
+        var original = await Get(keyId);
+        if (original is null)
         {
             return null;
         }
 
-        var k2 = k.Clone() as CredentialKey;
+        var clone = original.Clone() as CredentialKey;
         // The id is cleared so the copy does not keep the source key's id.
-        k2!.Id = Guid.Empty;
-        k2.Name = "Copy of " + k2.Name;
+        clone!.Id = Guid.Empty;
+        clone.Name = "Copy of " + clone.Name;
 
-        await Create(k2);
+        await Create(clone);
         await _dbContext.SaveChangesAsync();
         
-        return k2.Id;
+        return clone.Id;
     }
 }
