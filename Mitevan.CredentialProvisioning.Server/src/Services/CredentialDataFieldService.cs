@@ -46,22 +46,22 @@ public class CredentialDataFieldService(
     {
         // Only reference providers of this template can point at another template's field by name,
         // so only their links are renamed.
-        var dbIds = await _dbContext.CredentialDataProviders.
+        var providerIds = await _dbContext.CredentialDataProviders.
         Where(c => c.CredentialTemplateId == credtplId).
         OfType<CredentialReferenceDataProvider>().Select(c => c.Id).ToListAsync();
 
-        foreach (var pid in dbIds)
+        foreach (var pid in providerIds)
         {
             // The rename matches the field name exactly and is case-sensitive only as far as the
             // database collation is.
             var list = await _dbContext.CredentialDataFieldLinks.Where(f =>
             f.DataProviderId != null && f.DataProviderId == pid && f.FieldName == currentField).ToListAsync();
 
-            foreach (var dl in list)
+            foreach (var link in list)
             {
-                dl.FieldName = newField;
+                link.FieldName = newField;
 
-                _dbContext.Update(dl);
+                _dbContext.Update(link);
             }
         }
 
