@@ -52,7 +52,7 @@ public class SoapApiDataProviderExecutionService : CredentialDataProviderExecuti
 			var handler = new HttpClientHandler();
 			if (_provider.IgnoreInvalidSsl)
 			{
-				handler.ServerCertificateCustomValidationCallback = (HttpRequestMessage, cert, chain, errors) => true;
+				handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => true;
 			}
 
 			using var client = new HttpClient(handler);
