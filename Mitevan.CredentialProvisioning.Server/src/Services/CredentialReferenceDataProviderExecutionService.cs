@@ -43,12 +43,11 @@ public class CredentialReferenceDataProviderExecutionService : CredentialDataPro
     /// <inheritdoc />
     public override CredentialDataProviderTracker CreateTracker()
     {
-        var trackerObj = new CredentialReferenceDataProviderTracker()
+        return new CredentialReferenceDataProviderTracker()
         {
             DataProvider = _provider,
             DataProviderId = _provider.Id,
         };
-        return trackerObj;
     }
 
     /// <inheritdoc />

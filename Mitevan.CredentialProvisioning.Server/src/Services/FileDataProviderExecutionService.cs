@@ -31,13 +31,11 @@ namespace Mitevan.CredentialProvisioning.Server.Services
 
         public override CredentialDataProviderTracker CreateTracker()
         {
-            var t = new FileDataProviderTracker()
+            return new FileDataProviderTracker()
             {
                 DataProvider = _provider,
                 DataProviderId = _provider.Id
             };
-
-            return t;
         }
 
         public override async Task Execute(CredentialDataProviderTracker tracker, bool runDry = false)
@@ -104,9 +102,7 @@ namespace Mitevan.CredentialProvisioning.Server.Services
         /// </summary>
         public override async Task<string[]> GetFieldNames()
         {
-            var s = await base.GetFieldNames();
-
-            var fields = new List<string>(s);
+            var fields = new List<string>(await base.GetFieldNames());
             fields.Add(FIELD_DATA);
 
             return fields.ToArray();

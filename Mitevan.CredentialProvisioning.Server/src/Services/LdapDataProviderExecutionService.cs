@@ -25,13 +25,12 @@ namespace Mitevan.CredentialProvisioning.Server.Services
 
         public override CredentialDataProviderTracker CreateTracker()
         {
-            var t = new LdapDataProviderTracker()
+            return new LdapDataProviderTracker()
             {
                 DataProvider = _provider,
                 DataProviderId = _provider.Id,
                 Index = _provider.LatestIndex++
             };
-            return t;
         }
 
         public override async Task Execute(CredentialDataProviderTracker tracker, bool runDry = false)
