@@ -84,9 +84,7 @@ public class CryptoDataProviderExecutionService
             }
             else
             {
-                var svalue = value.ToString();
-
-                data = Convert.FromHexString(svalue!);            
+                data = Convert.FromHexString(value.ToString()!);            
             }
         }
         else
