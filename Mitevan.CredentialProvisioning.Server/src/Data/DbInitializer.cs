@@ -188,9 +188,7 @@ namespace Mitevan.CredentialProvisioning.Server.Data
                 throw new Exception("The user's password was probably not strong enough!");
             }
 
-            var IR = await userManager.AddToRoleAsync(user, role);
-
-            return IR;
+            return await userManager.AddToRoleAsync(user, role);
         }
 
         private static async Task<IdentityResult> EnsureRole(IServiceProvider services, string role)

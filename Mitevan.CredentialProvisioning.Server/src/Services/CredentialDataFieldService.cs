@@ -30,9 +30,7 @@ public class CredentialDataFieldService(
             query = query.Include(f => f.FieldLinks).ThenInclude(l => l.DataConversions);
         }
 
-        var field = await query.FirstOrDefaultAsync(u => u.Id == fieldId);
-
-        return field;
+        return await query.FirstOrDefaultAsync(u => u.Id == fieldId);
     }
 
     /// <inheritdoc />

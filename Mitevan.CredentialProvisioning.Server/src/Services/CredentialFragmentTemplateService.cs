@@ -41,9 +41,7 @@ public class CredentialFragmentTemplateService : OwnedCrudService<CredentialFrag
 
         AssignParameterIds(obj);
 
-        var result = await base.Create(obj);
-
-        return result;
+        return await base.Create(obj);
     }
 
     /// <summary>

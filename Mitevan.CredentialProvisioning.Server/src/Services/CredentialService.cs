@@ -60,13 +60,12 @@ public class CredentialService : OwnedCrudService<Credential>, ICredentialServic
     /// </summary>
     protected async Task<CredentialTemplate?> GetCredentialTemplate(Guid templateId)
     {
-        CredentialTemplate? tpl = await _credentialTemplateService.Get(templateId,
+        return await _credentialTemplateService.Get(templateId,
             withFragments: true,
             withDataFields: false,
             withDataProviders: false,
             withFieldLinks: false,
             withOwner: false);
-        return tpl;
     }
 
     public async Task<Guid> Create(Credential cred, IEnumerable<Guid>? overrideFragmentTemplates)

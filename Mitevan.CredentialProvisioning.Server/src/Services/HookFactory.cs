@@ -27,8 +27,7 @@ namespace Mitevan.CredentialProvisioning.Server.Services
             // GetService returns null when no IProductionHook is registered, so callers get null
             // rather than an exception. Registration lifetime decides whether instances are
             // shared.
-            var t = _serviceProvider.GetService<IProductionHook>();
-            return t;
+            return _serviceProvider.GetService<IProductionHook>();
         }
 
     }
