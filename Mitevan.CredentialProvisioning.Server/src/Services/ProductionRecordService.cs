@@ -52,8 +52,7 @@ namespace Mitevan.CredentialProvisioning.Server.Services
           userName = await _dbContext.Users.Where(u => u.Id == record.UserId).Select(u => u.UserName).FirstOrDefaultAsync();
 
         // The clock is read once so the privileged and team groups share the same lease.
-        var clockNow = clock.GetUtcNow();
-        var lease = GetNotificationLease(clockNow);
+        var lease = GetNotificationLease(clock.GetUtcNow());
         // The privileged group is always notified; the team group is added only when an owner was
         // resolved.
         var notificationGroups = new List<string> { GetNotificationGroup(record.TargetType, record.Action, null, lease) };
