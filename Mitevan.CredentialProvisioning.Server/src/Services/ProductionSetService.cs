@@ -101,11 +101,10 @@ public class ProductionSetService : OwnedCrudService<ProductionSet>,
         var start = prodset.CreationDate;
         // Project the credentials to a small anonymous type before materializing: only ids,
         // states and dates are needed.
-        var rows = await _dbContext.Credentials
+        var credentials = await _dbContext.Credentials
             .Where(c => c.ProductionSets.Any(ps => ps.Id == prodsetId))
             .Select(c => new { c.Id, c.State, c.LastUpdate })
             .ToListAsync();
-        var credentials = rows;
         // With no credentials, the series runs from creation to the current time and every count
         // is zero.
         var end = credentials.Any() ? credentials.Max(c => c.LastUpdate) : DateTime.UtcNow;
