@@ -71,8 +71,7 @@ namespace Mitevan.CredentialProvisioning.Client.Services
                 url = string.Format("{0}/{1}", url, path);
             }
 
-            var kiosk = Refit.RestService.For<T>(url, refitSettings);
-            return kiosk;
+            return Refit.RestService.For<T>(url, refitSettings);
         }
 
         // 30 seconds of tolerance before declaring a token expired, so we don't decide a token is
