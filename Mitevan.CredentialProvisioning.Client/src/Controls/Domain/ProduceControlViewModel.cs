@@ -1334,7 +1334,7 @@ public class ProduceControlViewModel : ObservableObject
                     mainWindow.Topmost = true;
                     mainWindow.WindowState = WindowState.Maximized;
                     // Escape leaves fullscreen. The handler is removed when fullscreen is exited.
-                    mainWindow.KeyUp += W_KeyUp;
+                    mainWindow.KeyUp += MainWindow_KeyUp;
                 }
                 catch (Exception ex)
                 {
@@ -1351,7 +1351,7 @@ public class ProduceControlViewModel : ObservableObject
                         mainWindow.ResizeMode = _previousResizeMode.Value;
                         mainWindow.Topmost = _previousTopmost.Value;
                         mainWindow.WindowState = _previousWindowState.Value;
-                        mainWindow.KeyUp -= W_KeyUp;
+                        mainWindow.KeyUp -= MainWindow_KeyUp;
                     }
                     catch (Exception ex)
                     {
@@ -1372,7 +1372,7 @@ public class ProduceControlViewModel : ObservableObject
 
     }
 
-    private void W_KeyUp(object sender, KeyEventArgs e)
+    private void MainWindow_KeyUp(object sender, KeyEventArgs e)
     {
         if (e.Key == Key.Escape)
         {
