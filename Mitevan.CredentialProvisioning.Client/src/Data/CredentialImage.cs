@@ -36,7 +36,7 @@ public class CredentialImage : ObservableObject
         set => SetProperty(ref _originalPath, value);
     }
 
-    // Load an image and create a small thumbnail, CCPO-662 use less memory
+    // Load an image and create a small thumbnail, use less memory
     public static CredentialImage FromFile(string path)
     {
         // Returns null for an empty path or a missing file instead of throwing.
