@@ -187,7 +187,7 @@ public class ProductionSet : IOwnedCrudObject
                 RestProductionSetNotification restNotification => new RestProductionSetNotification()
                 {
                     States = restNotification.States.ToArray(),
-                    Request = (RestApiRequestConfiguration)restNotification.Request.Clone(),
+                    Request = restNotification.Request.Clone(),
                 },
                 _ => throw new InvalidOperationException("Unsupported notification type `" + notification.GetType().Name + "`.")
             }))
