@@ -23,8 +23,7 @@ public class ConcatDataConversion : FieldDataConversion
     {
         // A null old value counts as empty, so the result is never null; null and null give an
         // empty string.
-        var first = oldValue?.ToString() ?? string.Empty;
-        var result = first;
+        var result = oldValue?.ToString() ?? string.Empty;
 
         // A null new value leaves the old value unchanged, for example "AB" and null give "AB".
         if (newValue != null) result += newValue.ToString();
