@@ -193,8 +193,7 @@ public class WorkerCredentialBase
                 var base64 = Convert.ToBase64String(bytes);
                 // When no signature matches, mimeType is null and the URI starts "data:;base64,".
                 // Example: bytes FF D8 FF E0 give "data:image/jpeg;base64,/9j/4A==".
-                var dataUri = $"data:{mimeType};base64,{base64}";
-                return dataUri;
+                return $"data:{mimeType};base64,{base64}";
             }
             catch (Exception)
             {
