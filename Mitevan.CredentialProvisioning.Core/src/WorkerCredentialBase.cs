@@ -102,20 +102,20 @@ public class WorkerCredentialBase
         // worker credential are dropped.
         var data = new ExpandoObject();
         var dict = data as IDictionary<string, object>;
-        foreach (var cred in serverCred.Data)
+        foreach (var dataValue in serverCred.Data)
         {
             // Values without a data field are skipped, because the field name is the dictionary
             // key.
-            if (cred.DataField is not null)
+            if (dataValue.DataField is not null)
             {
                 // Add throws on a duplicate field name, so two values for the same data field make
                 // the whole conversion fail.
-                dict.Add(cred.DataField.Name, GetValue(cred));
+                dict.Add(dataValue.DataField.Name, GetValue(dataValue));
                 // LastUpdate is only raised, never lowered, so it ends as the latest update among
                 // the field values and any value already on the worker credential.
-                if (!workerCred.LastUpdate.HasValue || cred.LastUpdate > workerCred.LastUpdate)
+                if (!workerCred.LastUpdate.HasValue || dataValue.LastUpdate > workerCred.LastUpdate)
                 {
-                    workerCred.LastUpdate = cred.LastUpdate;
+                    workerCred.LastUpdate = dataValue.LastUpdate;
                 }
             }
         }
