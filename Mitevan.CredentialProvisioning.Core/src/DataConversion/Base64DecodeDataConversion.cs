@@ -35,13 +35,13 @@ public class Base64DecodeDataConversion : FieldDataConversion
     {
         // A null input gives null; any other value is turned into text through ToString before
         // decoding.
-        var correctText = newValue?.ToString();
-        if (correctText is null)
+        var text = newValue?.ToString();
+        if (text is null)
         {
             return null;
         }
         // Invalid base64 throws FormatException here; it is not caught.
-        var bytes = System.Convert.FromBase64String(correctText);
+        var bytes = System.Convert.FromBase64String(text);
         // FromBase64String returns an array rather than null, so this branch does not run for
         // valid input.
         if (bytes is null)
