@@ -16,5 +16,5 @@ public interface ITeamService : ICrudService<Team>
     /// <summary>
     /// Returns the clone's id, or null when no clone was made.
     /// </summary>
-    Task<Guid?>              Clone(Guid           keyId);
+    Task<Guid?>              Clone(Guid           teamId);
 }
