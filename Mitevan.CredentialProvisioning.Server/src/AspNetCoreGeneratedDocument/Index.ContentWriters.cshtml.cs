@@ -19,7 +19,7 @@ namespace AspNetCoreGeneratedDocument
 
     internal sealed partial class Areas_Credential_Views_Credential_Index : global::Microsoft.AspNetCore.Mvc.Razor.RazorPage<Mitevan.CredentialProvisioning.Server.Contracts.Models.IndexList<Mitevan.CredentialProvisioning.Core.Models.Credential>>
     {
-        private sealed partial class ImportModalWriter
+        private sealed partial class ContentWriters
         {
             /// <summary>
             /// Writes the import dialog body. The script from WriteScriptsAsync finds these
