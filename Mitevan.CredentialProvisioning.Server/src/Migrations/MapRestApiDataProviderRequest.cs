@@ -121,8 +121,8 @@ namespace Mitevan.CredentialProvisioning.Server.Migrations
                 newName: "Request_Uri");
 
             // Neither notification column existed before this migration. Request_HandleHttpCode is
-            // added as non-nullable with a default of false, Request_TimeoutSeconds as nullable, so
-            // no existing data needs to be backfilled.
+            // added as non-nullable with a default of false, Request_TimeoutSeconds with a default
+            // of 0 (no timeout), so existing rows are backfilled with values the model can read.
             migrationBuilder.AddColumn<bool>(
                 name: "Request_HandleHttpCode",
                 table: "ProductionSetNotifications",
@@ -130,14 +130,14 @@ namespace Mitevan.CredentialProvisioning.Server.Migrations
                 nullable: false,
                 defaultValue: false);
 
-            // This column is nullable, so no existing data needs to be backfilled. Existing
-            // notifications hold NULL here until a value is written, so readers must treat NULL as
-            // "no timeout stored".
+            // The model maps this column to a non-nullable int, so existing notifications get 0,
+            // which the request executor reads as "no timeout".
             migrationBuilder.AddColumn<int>(
                 name: "Request_TimeoutSeconds",
                 table: "ProductionSetNotifications",
                 type: "int",
-                nullable: true);
+                nullable: false,
+                defaultValue: 0);
         }
 
         /// <inheritdoc />
@@ -497,8 +497,7 @@ namespace Mitevan.CredentialProvisioning.Server.Migrations
                                 Microsoft.EntityFrameworkCore.RelationalPropertyBuilderExtensions.HasColumnName<int>(b1.Property<int>("RetryDelaySeconds"), "Request_RetryDelaySeconds"),
                                 "int");
 
-                            // TimeoutSeconds is declared as an int here, while the column added in
-                            // Up is nullable.
+                            // TimeoutSeconds is declared as an int here, as is the column added in Up.
                             Microsoft.EntityFrameworkCore.RelationalPropertyBuilderExtensions.HasColumnType<int>(
                                 Microsoft.EntityFrameworkCore.RelationalPropertyBuilderExtensions.HasColumnName<int>(b1.Property<int>("TimeoutSeconds"), "Request_TimeoutSeconds"),
                                 "int");
