@@ -265,7 +265,7 @@ public class ProduceControlViewModel : ObservableObject
                 SetNotificationVisual(ColorZoneMode.PrimaryMid, PackIconKind.CheckBoldOutline,
                     _customizationConfig.CurrentValue.BackgroundColorOnSuccess);
                 if (!IsMute)
-                    SystemSounds.Hand.Play();
+                    SystemSounds.Asterisk.Play();
                 break;
 
             case VisualNotificationType.ImportantFailure:
