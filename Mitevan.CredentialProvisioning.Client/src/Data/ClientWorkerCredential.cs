@@ -227,9 +227,8 @@ public class ClientWorkerCredential : WorkerCredentialBase
             }
             else if (dataDic[k] is byte[] arr)
             {
-                // A blob placeholder is replaced by the hex of the current array, not by the
-                // incoming value.
-                dataDic[k] = Convert.ToHexString(arr);
+                // Blob values arrive as hex text, which replaces the empty placeholder as is.
+                dataDic[k] = v;
             }
             else
             {
