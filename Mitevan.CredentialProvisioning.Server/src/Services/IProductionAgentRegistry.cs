@@ -9,9 +9,22 @@ namespace Mitevan.CredentialProvisioning.Server.Services;
 public interface IProductionAgentRegistry
 {
     IReadOnlyList<ProductionAgentInfo> GetAgents(string userId, bool canAccessAll);
+
+    /// <summary>
+    /// Keyed by SignalR connection, so state updates and unregistration use the connection
+    /// identifier, not the agent identifier.
+    /// </summary>
     bool Register(string connectionId, string userId, ProductionAgentRegistration registration);
+
     bool UpdateState(string connectionId, ProductionAgentState state);
-    bool TryGet(string agentId, string userId, bool canAccessAll, out ProductionAgentInfo agent, out string connectionId);
-    bool TryGetUserId(string connectionId, out string userId);
+
+    /// <summary>
+    /// Returns false when the agent is unknown or not visible to the user unless canAccessAll is
+    /// set.
+    /// </summary>
+    bool TryGet(string agentId, string userId, bool canAccessAll, out ProductionAgentInfo? agent, out string? connectionId);
+
+    bool TryGetUserId(string connectionId, out string? userId);
+
     bool Unregister(string connectionId);
 }
