@@ -11,8 +11,8 @@ public interface IProductionAgentRegistry
     IReadOnlyList<ProductionAgentInfo> GetAgents(string userId, bool canAccessAll);
 
     /// <summary>
-    /// Keyed by SignalR connection, so state updates and unregistration use the connection
-    /// identifier, not the agent identifier.
+    /// The agent is stored under its agent id and owned by its SignalR connection, so state
+    /// updates and unregistration use the connection identifier, not the agent identifier.
     /// </summary>
     bool Register(string connectionId, string userId, ProductionAgentRegistration registration);
 
