@@ -225,7 +225,7 @@ public class ClientWorkerCredential : WorkerCredentialBase
             {
                 dataDic[k] = new StringBuilder(v);
             }
-            else if (dataDic[k] is byte[] arr)
+            else if (dataDic[k] is byte[])
             {
                 // Blob values arrive as hex text, which replaces the empty placeholder as is.
                 dataDic[k] = v;
